@@ -1,0 +1,237 @@
+using Application;
+using Application.Commands;
+using Application.Dtos;
+using Application.Interfaces;
+using AutoMapper;
+using Domain.Entities;
+using Infrastructure.Persistence.Contexts;
+using Infrastructure.Shared.Helpers;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Infrastructure.Persistence.Repositories
+{
+    public partial class EntityManagerAsync : IEntityManager
+    {
+
+        /// <summary>
+        /// Splits one received payment into payer shares. StatusId is 1 only when the commit writes
+        /// rows; every other outcome returns -1 with a reason in StatusMessage.
+        /// </summary>
+        public async Task<MessageClass> ingestPaymentSplitting(PaymentSplittingCommand request, CancellationToken cancellationToken)
+        {
+            MessageClass message = new MessageClass();
+
+            List<CollectionReport> cr = new List<CollectionReport>();
+            try
+            {
+                // The transaction is opened before the reads, so the duplicate check and the
+                // inserts happen inside it.
+                await _context.BeginTransactionAsync(cancellationToken);
+                cr = await _context.CollectionReports.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
+                if (cr.Any())
+                {
+                    // This sums every collection row with the reference, not just the first. With
+                    // nullable amounts, Sum skips nulls, so a null Amount counts as 0.
+                    if (cr.Sum(x => x.Amount) != request.AmountPaid)
+                    {
+                        message.StatusId = -1;
+                        message.StatusMessage = $"Payment Amount {cr.Sum(x => x.Amount)} must be equal to the requested amount {request.AmountPaid} for Payment Reference No. Found {request.PaymentRefNumber}.";
+                        return message;
+                    }
+                    else
+                    {
+                        // Together with the check above, the shares must add up exactly to the
+                        // stored total. For example, a stored 1000 and AmountPaid 1000 accept
+                        // shares of 600 + 400 but refuse 600 + 300.
+                        if (request.PaymentSplittedDetail.Sum(x => x.SplitedAmount) != request.AmountPaid)
+                        {
+                            message.StatusId = -1;
+                            message.StatusMessage = $"Request Amount {request.AmountPaid} must be equal to the requested amount details {request.PaymentSplittedDetail.Sum(x => x.SplitedAmount)} for Payment Reference No. Found {request.PaymentRefNumber}.";
+                            return message;
+                        }
+                        // The copy of the original payment is saved under the payment's own
+                        // reference (see the record built below), so a repeat request for the same
+                        // reference is found here and refused. Share rows carry their own
+                        // references instead.
+                        var data1 = await _context.CollectionSplittedReport.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
+                        if (data1.Any())
+                        {
+                            message.StatusId = -1;
+                            message.StatusMessage = $"Request previously received for Payment Reference No. {request.PaymentRefNumber}. ";
+                            return message;
+                        }
+                        IQueryable<PaymentSplittedDetails> p1 = request.PaymentSplittedDetail.AsQueryable();
+                        // A null SplitedAmount compares false with <= 0 and so passes this check.
+                        // It is stored as 0 below.
+                        if (p1.Where(p => p.SplitedAmount <= 0).OrderBy(p => p.PayerName).ToList().Any())
+                        {
+                            message.StatusId = -1;
+                            message.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}. ";
+                            return message;
+                        }
+                        // Only the first row for the reference is copied and flagged, although the
+                        // sums above covered all matching rows.
+                        var c1 = cr.FirstOrDefault();
+                        // The split runs only when the payment still has a positive balance.
+                        // Otherwise it falls through to the balance message below.
+                        if (c1 != null && c1.PaymentBalance > 0)
+                        {
+                            // This copies the original payment unchanged, stamped with who
+                            // approved the split and when.
+                            var splittedReport = new CollectionSplittedReportDto
+                            {
+                                PayerName = c1.PayerName,
+                                Amount = c1.Amount ?? 0,
+                                PayerUtin = c1.PayerUtin,
+                                PayerID = c1.PayerUtin,
+                                PayerAddress = c1.PayerAddress,
+                                MerchantCode = c1?.MerchantCode,
+                                ColProviderCode = c1.ColProviderCode,
+                                ChannelCode = c1.ChannelCode,
+                                PaymentRefNumber = c1.PaymentRefNumber,
+                                PaymentDate = c1.PaymentDate,
+                                DepositSlipNumber = c1.DepositSlipNumber,
+                                TelephoneNumber = c1.TelephoneNumber,
+                                PaymentMethodCode = c1.PaymentMethodCode,
+                                PaymentValueStatusCode = c1.PaymentValueStatusCode,
+                                ValueStatus = c1.ValueStatus,
+                                ValueDate = c1.ValueDate,
+
+                                ReceiptNo = c1.ReceiptNo,
+                                ReceiptDate = c1.ReceiptDate,
+                                IcmaReceipt = c1.IcmaReceipt,
+                                IcmaReceiptDate = c1.IcmaReceiptDate,
+
+                                RevenueCode = c1.RevenueCode,
+                                RevenueName = c1.RevenueName,
+                                AgencyCode = c1.AgencyCode,
+                                AgencyName = c1.AgencyName,
+                                BankCode = c1.BankCode,
+                                BankName = c1.BankName,
+                                BranchCode = c1.BranchCode,
+                                BranchName = c1.BranchName,
+                                ChequeNumber = c1.ChequeNumber,
+                                ChequeBankCode = c1.ChequeBankCode,
+                                ChequeBankName = c1.ChequeBankName,
+
+                                PostedBy = c1.PostedBy,
+                                CreatedDate = c1.CreatedDate,
+                                IsReversed = c1.IsReversed,
+                                ReversedDate = c1.ReversedDate,
+                                ReversalId = c1.ReversalId,
+
+                                SplittedOn = request.ApprovedOn,
+                                SplittedBy = request.ApprovedBy,
+                                AssessmentNo = c1.AssessmentNo,
+                                ControlNumber = c1.ControlNumber,
+
+                                PaymentPeriod = c1.PaymentPeriod,
+                                PlatformCode = c1.PlatformCode,
+                                CurrencyCode = c1.CurrencyCode,
+                            };
+                            var mapped2 = _mapper.Map<CollectionSplittedReport>(splittedReport);
+                            _context.CollectionSplittedReport.Add(mapped2);
+
+                            // c1 came from a tracked query, so this flag is saved by the same
+                            // commit as the new rows.
+                            c1.IsSplitted = true;
+                            foreach (var split in request.PaymentSplittedDetail)
+                            {
+                                // Each share inherits the payment, bank and revenue details of the
+                                // original. It takes its own payer, amount, reference and receipt
+                                // numbers, and its receipts are dated at approval.
+                                // ParentPaymentRefNumber links the share back to the original
+                                // payment.
+                                var splittedReport1 = new CollectionSplittedReportDto
+                                {
+                                    PayerName = split.PayerName,
+                                    Amount = split.SplitedAmount ?? 0,
+                                    PayerUtin = SessionNullChecker.ObjectToString(split.PayerUtin),
+                                    PayerID = SessionNullChecker.ObjectToString(split.PayerUtin),
+                                    PayerAddress = SessionNullChecker.ObjectToString(split.PayerAddress),
+                                    MerchantCode = c1?.MerchantCode,
+                                    ColProviderCode = c1.ColProviderCode,
+                                    ChannelCode = c1.ChannelCode,
+                                    PaymentRefNumber = split.SplittedPaymentRefNumber,
+                                    ParentPaymentRefNumber = c1.PaymentRefNumber,
+                                    PaymentDate = c1.PaymentDate,
+                                    DepositSlipNumber = c1.DepositSlipNumber,
+                                    TelephoneNumber = c1.TelephoneNumber,
+                                    PaymentMethodCode = c1.PaymentMethodCode,
+                                    PaymentValueStatusCode = c1.PaymentValueStatusCode,
+                                    ValueStatus = c1.ValueStatus,
+                                    ValueDate = c1.ValueDate,
+
+                                    ReceiptNo = split.SplittedReceiptNo,
+                                    ReceiptDate = request.ApprovedOn,
+                                    IcmaReceipt = split.SplittedIcmaReceipt,
+                                    IcmaReceiptDate = request.ApprovedOn,
+
+                                    RevenueCode = c1.RevenueCode,
+                                    RevenueName = c1.RevenueName,
+                                    AgencyCode = c1.AgencyCode,
+                                    AgencyName = c1.AgencyName,
+                                    BankCode = c1.BankCode,
+                                    BankName = c1.BankName,
+                                    BranchCode = c1.BranchCode,
+                                    BranchName = c1.BranchName,
+                                    ChequeNumber = c1.ChequeNumber,
+                                    ChequeBankCode = c1.ChequeBankCode,
+                                    ChequeBankName = c1.ChequeBankName,
+
+                                    PostedBy = c1.PostedBy,
+                                    CreatedDate = c1.CreatedDate,
+                                    IsReversed = c1.IsReversed,
+                                    ReversedDate = c1.ReversedDate,
+                                    ReversalId = c1.ReversalId,
+
+                                    SplittedOn = request.ApprovedOn,
+                                    SplittedBy = request.ApprovedBy,
+
+                                    PaymentPeriod = c1.PaymentPeriod,
+                                    PlatformCode = c1.PlatformCode,
+                                    CurrencyCode = c1.CurrencyCode,
+                                };
+                                var mapped1 = _mapper.Map<CollectionSplittedReport>(splittedReport1);
+                                await _context.CollectionSplittedReport.AddAsync(mapped1);
+                            }
+
+                            // The original copy, every share and the IsSplitted flag are committed
+                            // together. A positive result is treated as success.
+                            if (await _context.CommitTransactionAsync(cancellationToken) > 0)
+                            {
+                                message.StatusId = 1;
+                                message.StatusMessage = $"Record received successfully For :- {request.PaymentRefNumber}";
+                                return message;
+                            }
+                            message.StatusId = -1;
+                            message.StatusMessage = $"Unable to process record successfully For :- {request.PaymentRefNumber}";
+                            return message;
+                        }
+                        message.StatusId = -1;
+                        message.StatusMessage = $"Payment Balance can't be less than zero For Payment Ref. No. :- {request.PaymentRefNumber}";
+                        return message;
+                    }
+                }
+                // This is reached only when no collection row has the requested reference.
+                message.StatusId = -1;
+                message.StatusMessage = "Payment Reference No. Not Found " + request.PaymentRefNumber;
+            }
+            catch (Exception ex)
+            {
+                message.StatusId = -1;
+                message.StatusMessage = ex.Output();
+                // Any exception discards the pending work in the transaction. The exception text
+                // becomes the status message.
+                await _context.RollbackTransactionAsync(cancellationToken);
+            }
+            return message;
+
+        }
+    }
+}
