@@ -51,6 +51,11 @@ namespace Infrastructure.Shared.ApiNegotiator
             }
         }
 
+        public Task<T> GetSingleParameterAsync<T>(string uri, string param)
+        {
+            return GetAsync<T>($"{uri}/{Uri.EscapeDataString(param)}", "");
+        }
+
         /// <summary>
         /// The same type T is used for both the request body and the parsed response.
         /// </summary>

@@ -11,6 +11,10 @@ namespace Infrastructure.Shared.ApiNegotiator
     {
         Task<T> GetAsync<T>(string uri, string authToken = "", Dictionary<string,string>? headers=null);
         /// <summary>
+        /// A GET with a single parameter, sent as the last segment of the path.
+        /// </summary>
+        Task<T> GetSingleParameterAsync<T>(string uri, string param);
+        /// <summary>
         /// Posts a T body and parses the response as TR, whatever the status.
         /// </summary>
         Task<TR> PostAsync<T, TR>(string uri, T data, string authToken = "",Dictionary<string, string>? headers=null);

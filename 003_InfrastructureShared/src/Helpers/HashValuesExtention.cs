@@ -4,13 +4,13 @@ using System.Text;
 
 namespace Infrastructure.Shared.Helpers
 {
-    public class HashValuesExtention
+    public static class HashValuesExtention
     {
         /// <summary>
         /// Returns the SHA-512 digest of the UTF-8 text as 128 lowercase hex characters, two per
         /// byte.
         /// </summary>
-        public static string CreateSHA512(string strData)
+        public static string CreateSHA512(this string strData)
         {
             return SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes(strData))
                              .Aggregate("", (current, x) => current + $"{x:x2}");
