@@ -24,6 +24,7 @@ namespace Application
         public string PayValueServiceBaseUrl { get; set; }
         public string PaymentNormalizationBaseUrl { get; set; }
         public string ReceiptPrefixValue { get; set; }
+        public string RemitaServiceUrl { get; set; }
         public string RoadWorthenessRevenueCode { get; set; }
         public string StateName { get; set; }
         public string UnclassifiedRevenueCode { get; set; }

@@ -470,5 +470,29 @@ namespace Infrastructure.Persistence.Repositories
             await _context.CollectionReportNormalisations.AddRangeAsync(colPayments);
             return await _context.SaveChangesAsync();
         }
+
+        /// <summary>
+        /// Asks the VIS job service to push one road-worthiness record, as the scheduler's job of
+        /// the same name does.
+        /// </summary>
+        public async Task<MessageClass> PushSingleAutoRegRoadWorthinessToVIS(string transactionRefNo, CancellationToken cancellationToken)
+        {
+            MessageClass messageClass = new MessageClass();
+            try
+            {
+                var apiResponse = await _genericHttpClientHandlerService.GetSingleParameterAsync<Response<string>>(
+                    _appSettings.VisServiceBaseUrl + AppConstants.VisPushAutoRegSingleRoadWorthinessMethod,
+                    transactionRefNo
+                    );
+                messageClass.StatusId = apiResponse != null && apiResponse.Succeeded ? 1 : -1;
+                messageClass.StatusMessage = apiResponse == null ? "Service Return this error - " : apiResponse.Succeeded ? apiResponse.Message : $"Service Return this message - {apiResponse.Message}";
+            }
+            catch (Exception err)
+            {
+                messageClass.StatusId = -1;
+                messageClass.StatusMessage = $"{err.Output()} as at {DateTime.UtcNow}";
+            }
+            return messageClass;
+        }
     }
 }

@@ -85,6 +85,12 @@ namespace Infrastructure.Persistence.Repositories
 
                 }
 
+                else if (await _context.CollectionRevenues.AnyAsync(x => x.RevenueName.Equals(request.RevenueName)))
+                {
+                    response.Message = "This Revenue name already exist";
+                    response.Succeeded = false;
+                }
+
                 else if (await _context.CollectionRevenues.AnyAsync(x => string.Equals(x.RevenueCode, request.RevenueCode)))
                 {
                     response.Message = "This Revenue code already exist, please try another one";
@@ -115,7 +121,7 @@ namespace Infrastructure.Persistence.Repositories
                             isInternal = !request.IsExternalParty,
                         };
                         //if mode is auto, generate revenue number
-                        if(request.Mode.ToString() == AgencyRevenueCreationModeEnum.Automatic.ToString())
+                        if(request.Mode.ToString() == AgencyRevenueCreationModeEnum.AUTO_GENERATE.ToString())
                         {
                             // This stays at zero when the table is empty, so the first automatic
                             // code is "1".

@@ -169,6 +169,17 @@ namespace Infrastructure.Persistence.Repositories
             }
         }
 
+        /// <summary>
+        /// Asks the gateway for the reference's payment and saves it as an online payment, approved
+        /// or pending.
+        /// </summary>
+        public async Task<Response<OnlinePaymentDetails>> GenerateOnlineReceiptAsync(GenerateOnlineReceiptQuery request, CancellationToken cancellationToken)
+        {
+            var response = await AddRemitaCollection(request.RefNo, new OnlinePaymentDetails { CreatedOn = DateTime.Now });
+            await _context.SaveChangeAsync(cancellationToken);
+            return response;
+        }
+
         public async Task<Response<List<CollectionSearchResponseDto>>> GetCollectionSearch(GetCollectionSearchQuery input)
         {
             var response = new Response<List<CollectionSearchResponseDto>>();
@@ -528,6 +539,28 @@ namespace Infrastructure.Persistence.Repositories
                 // The message joins the exception text and its stack trace with a single space.
                 response.Message = ex.Message + " " + ex.StackTrace;
                 return response;
+            }
+        }
+
+        /// <summary>
+        /// Asks the Remita gateway (RemitaServiceUrl + "/" + reference) for a payment's status. Data
+        /// is the parsed reply; Succeeded is false when the call fails or the gateway answers an error.
+        /// </summary>
+        public Response<object> HttpWebRequest(string refNo)
+        {
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                {
+                    var result = client.GetAsync(_appSettings.RemitaServiceUrl + "/" + Uri.EscapeDataString(refNo.Trim())).GetAwaiter().GetResult();
+                    var content = result.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                    var data = JsonConvert.DeserializeObject<object>(content);
+                    return new Response<object>(data, result.IsSuccessStatusCode, $"Remita service returned {(int)result.StatusCode} {result.ReasonPhrase}");
+                }
+            }
+            catch (Exception ex)
+            {
+                return new Response<object>(null, false, ex.Message);
             }
         }
     }

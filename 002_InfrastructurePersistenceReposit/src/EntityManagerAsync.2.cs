@@ -201,6 +201,14 @@ namespace Infrastructure.Persistence.Repositories
             return result;
         }
 
+        /// <summary>
+        /// The split lines as categories, member by member of the same names.
+        /// </summary>
+        private static List<CollectionSplittedReportDto> ToCollectionReportCategoryDto(List<CollectionSplittedReport> splits)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<CollectionSplittedReportDto>>(Newtonsoft.Json.JsonConvert.SerializeObject(splits));
+        }
+
         #endregion
 
         #region RoadTaxes

@@ -59,13 +59,13 @@ namespace Infrastructure.Persistence.Repositories
             // The count covers every unreversed row for the merchant, downloaded or not.
             // TotalCount can therefore be larger than the number of rows returned, which is at
             // most 500.
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             
 
 
             // The SQL already caps the rows at 500 and keeps only undownloaded ones. The in-memory
             // steps below can only narrow or reorder this set.
-            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
           
             // When no rows come back, TotalCount stays 0 and Succeeded is false, even if the
             // merchant has rows that were already downloaded.
@@ -163,6 +163,42 @@ namespace Infrastructure.Persistence.Repositories
 
 
         /// <summary>
+        /// One page of the merchant's unreversed collection rows, newest payment first, with the
+        /// merchant's total unreversed count. Page numbers start at 1.
+        /// </summary>
+        public async Task<Response<PDMSCollectionReportDto>> GetAllPaymentsWithPaginationAsync(GetAllPaymentsWithPaginationQuery request, CancellationToken cancellationToken)
+        {
+            var payments = _context.CollectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && !x.IsReversed);
+            var paymentTotalCount = await payments.LongCountAsync(cancellationToken);
+            var pageSize = Math.Max(1, request.PageSize);
+            var collectionReportDetails = await payments.OrderByDescending(x => x.PaymentDate)
+                .Skip((Math.Max(1, request.PageNumber) - 1) * pageSize).Take(pageSize)
+                .Select(collectionReportDto => new CollectionReportDetails
+                {
+                    PayerName = collectionReportDto.PayerName,
+                    PayerUtin = collectionReportDto.PayerUtin,
+                    PaymentRefNumber = collectionReportDto.PaymentRefNumber,
+                    AgencyCode = collectionReportDto.AgencyCode,
+                    AgencyName = collectionReportDto.AgencyName,
+                    RevenueCode = collectionReportDto.RevenueCode,
+                    RevenueName = collectionReportDto.RevenueName,
+                    Amount = collectionReportDto.Amount,
+                    BankName = collectionReportDto.BankName,
+                    ChannelOfPayment = collectionReportDto.ChannelCode,
+                    IcmaReceipt = collectionReportDto.ReceiptNo,
+                    PayerAddress = collectionReportDto.PayerAddress,
+                    PaymentDate = collectionReportDto.PaymentDate,
+                    BranchName = collectionReportDto.BranchName,
+                    PostedBy = collectionReportDto.PostedBy,
+                    CreatedDate = collectionReportDto.CreatedDate
+                }).ToListAsync(cancellationToken);
+            var data = new PDMSCollectionReportDto { TotalCount = paymentTotalCount, collectionReportDetails = collectionReportDetails };
+            return collectionReportDetails.Any()
+                ? new Response<PDMSCollectionReportDto>(data, true, "Record found")
+                : new Response<PDMSCollectionReportDto>(data, false, "Record not found");
+        }
+
+        /// <summary>
         /// This is the vehicle ownership version of the collection feed. It has no merchant filter,
         /// and it uses ReceivedOn for the window and the sort instead of PaymentDate.
         /// </summary>
@@ -191,10 +227,10 @@ namespace Infrastructure.Persistence.Repositories
 
             // This counts every row in the table, including ones already downloaded, so TotalCount
             // is not the number of rows waiting.
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
 
 
-            var collectionReports = await Task.FromResult(_dapper.GetAll<FRSCVehicleOwnership>(query, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            var collectionReports = await Task.FromResult(_dapper.GetAll<FRSCVehicleOwnership>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             
             if (!collectionReports.Any())
             {
@@ -310,8 +346,8 @@ namespace Infrastructure.Persistence.Repositories
             var value = new Response<PaymentsPulledDto>();
             var payments = new PaymentsPulledDto();
             long? paymentTotalCount = 0;
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
-            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             // This returns early only when the window is empty and the merchant has rows. When the
             // merchant has none at all, the code falls through to the check further down, which
             // gives the same failed response.
@@ -419,7 +455,7 @@ namespace Infrastructure.Persistence.Repositories
                 Select(y => y.PaymentRefNumber).ToListAsync().ConfigureAwait(false);
 
 
-            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connectionName: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             if (!collectionReports.Any())
             {
                 payments = new PaymentsPulledDto()

@@ -2,6 +2,7 @@ using Application;
 using Application.Dtos;
 using Application.Enums;
 using Application.Response;
+using Dapper;
 using AutoMapper;
 using Domain.Entities;
 using Infrastructure.Persistence.Contexts;
@@ -15,6 +16,7 @@ using Newtonsoft.Json;
 using Serilog;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -843,6 +845,37 @@ namespace WebApi.Services
             return messageClass;
         }
 
+        /// <summary>
+        /// Records in the collections table that the repository has normalized the payment, which
+        /// takes it out of future batches.
+        /// </summary>
+        private async Task<MessageClass> InsertMultipleIntoCollectionsTable(CollectionReport paymentRecord, NormalizedPaymentResponse normalizedPayment)
+        {
+            paymentRecord.isRepositoryUpdate = true;
+            var saveChanges = await _context.SaveChangeAsync();
+            return new MessageClass
+            {
+                StatusId = saveChanges > 0 ? 1 : -1,
+                StatusMessage = (saveChanges > 0 ? "Record updated in collections table successfully" : "Unable to update record in collections table") + $" for Payment Ref. No - {paymentRecord.PaymentRefNumber}"
+            };
+        }
 
+        /// <summary>
+        /// Deletes the service's log entries older than 25 days, as the entity manager does.
+        /// </summary>
+        private async Task<MessageClass> DeletePreviousLogsAsync()
+        {
+            var parameters = new DynamicParameters();
+            parameters.Add("TimeStamp", DateTime.Now.AddDays(-25).ToString("yyyy MMM dd hh:mm:ss tt", CultureInfo.InvariantCulture));
+            try
+            {
+                _dapper.Execute<int>("DELETE FROM Logs.PaymentCollectionsService WHERE TimeStamp <= @TimeStamp", parameters, CommandType.Text, _appSettings.DMPSLOGEVENTSConnection);
+                return new MessageClass { StatusId = 1, StatusMessage = "Record deleted successfully" };
+            }
+            catch (Exception e)
+            {
+                return new MessageClass { StatusId = -1, StatusMessage = e.Output() };
+            }
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace Application.Handlers.CommandHandlers
         {
             // No envelope or prefix is added here, so response wording depends entirely on the
             // manager.
-            return await _entityManager.CreateRevenue(request, cancellationToken);
+            return await _entityManager.CreateRevenue(request);
 
             
         }

@@ -26,7 +26,7 @@ namespace Application.Handlers.QueryHandlers
         public async Task<Response<List<CollectionBankAndBranchDto>>> Handle(GetAllIGRBanksAndBranchesQuery request, CancellationToken cancellationToken)
         {
             // No input check; the query is passed through as it stands.
-            var query = await _entityManager.GetAllIGRBanksAndBranches(request, cancellationToken);
+            var query = await _entityManager.GetAllCollectionBankAndBranch();
             if (!query.Succeeded)
             {
                 // On failure the data is null and the entity manager's reason follows a fixed

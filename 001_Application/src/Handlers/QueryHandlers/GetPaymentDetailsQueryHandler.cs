@@ -29,7 +29,7 @@ namespace Application.Handlers.QueryHandlers
 
         public async Task<Response<List<CollectionReportDto>>> Handle(GetPaymentDetailsQuery request, CancellationToken cancellationToken)
         {
-            var result = await _entityManager.GetPaymentDetails(request, cancellationToken);
+            var result = await _entityManager.GetPaymentDetailsFromFinance(request, cancellationToken);
             if (result.Succeeded == false)
             {
                 // The error text is the manager's message prefixed with "Transaction Unsuccessful

@@ -28,7 +28,7 @@ namespace Application.Handlers.QueryHandlers
 
         public async Task<Response<VerifyReceiptsDetailsResponse>> Handle(VerifyReceiptsDetailsQuery request, CancellationToken cancellationToken)
         {
-            var result = await _entityManager.VerifyReceiptsDetailsAsync(request, cancellationToken);
+            var result = await _entityManager.VerifyReceiptsDetails(request, cancellationToken);
 
             // A null result is a failure even if the manager reported success. Non-null data
             // counts as success even if the manager reported failure.

@@ -18,6 +18,21 @@ namespace Application.Models.AutoRegPaymentNotification
         /// Null when the notification has no line items.
         /// </summary>
         public List<ServicesDetails>? ServicesDetails { get; set; }
+        /// <summary>
+        /// Category fields, set when the notification describes one of a customer's pending road
+        /// tax payment categories; amounts are carried as text.
+        /// </summary>
+        public string? Amount { get; set; }
+        public string? ConvenienceFee { get; set; }
+        public string? Title_en { get; set; }
+        public string? Title_ar { get; set; }
+        public string? CategoryPaymentCode { get; set; }
+        public string? TotalAmountWithVat { get; set; }
+        public string? VatAmount { get; set; }
+        public string? CriteriaId { get; set; }
+        public string? BankName { get; set; }
+        public string? categoryItem { get; set; }
+        public string? revenueCode { get; set; }
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Application.Models.AutoRegPaymentNotification
 {
     /// <summary>
@@ -12,5 +14,9 @@ namespace Application.Models.AutoRegPaymentNotification
         public double? TotalAmount { get; set; }
         public string? CustomerId { get; set; }
         public string? PaymentRefNumber { get; set; }
+        /// <summary>
+        /// The customer's pending payment categories, one notification per category.
+        /// </summary>
+        public List<RoadTaxesPaymentNotification>? PaymentCategories { get; set; }
     }
 }

@@ -48,5 +48,6 @@ namespace Application.Models.Collections
         public string? PaymentPeriod { get; set; } = string.Empty;
         public string? PayerUtin { get; set; } = string.Empty;
         public string? PlatformCode { get; set; } = string.Empty;
+        public string? DratetraReceipt { get; set; } = string.Empty;
     }
 }

@@ -25,7 +25,7 @@ namespace Application.Handlers.QueryHandlers.Collections
 
         public async Task<Response<List<CollectionSearchResponseDto>>> Handle(GetCollectionSearchQuery request, CancellationToken cancellationToken)
         {
-            var response = await _entityManager.GetCollectionSearch(request, cancellationToken);
+            var response = await _entityManager.GetCollectionSearch(request);
             // Success is hard-coded to true, so the manager's failure flag and message never reach
             // the caller. An empty or null list still reads as successful.
             return new Response<List<CollectionSearchResponseDto>>(response.Data,true, "Successful.");
