@@ -288,7 +288,6 @@ namespace Infrastructure.Persistence.Repositories
                         BillValidationRequired = false,
                         CreatedBy = "1",
                         EnCommCode = 0,
-                        RevenueId = 578,
                         AgencyCode = item.AgencyCode,
                         AgencyId = 81,
                         Amount = item.EffectiveFee,
@@ -299,11 +298,11 @@ namespace Infrastructure.Persistence.Repositories
                         CriteriaId = 1580,
                         MerchantCode = item.MerchantCode,
                         RevenueCategory = item.RevenueCategory,
-                        PaymentIdDescriptionArabic = item.PaymentIdDescription,
+                        PaymentIdDescriptionArabic = item.PaymentIdDescriptionArabic,
                         ItemCode = item.ItemCode,
                         RevenueNameArabic = item.RevenueNameArabic,
                         PaymentCode = item.PaymentCode,
-                        PaymentIdDescription = item.PaymentIdDescriptionArabic,
+                        PaymentIdDescription = item.PaymentIdDescription,
                         RevenueName = item.RevenueName,
                     };
 

@@ -24,8 +24,8 @@ namespace Infrastructure.Persistence.Repositories
     public partial class EntityManagerAsync : IEntityManager
     {
         /// <summary>
-        /// Returns ownership records ordered by ReceivedOn. The date window is wider than the
-        /// requested dates.
+        /// Returns ownership records ordered by ReceivedOn, received from StartDate through the
+        /// day of EndDate.
         /// </summary>
         public async Task<Response<List<FRSCVehicleOwnership>>> ViewAllFRSCVehicleOwnershipDetails(ViewAllFRSCVehicleOwnershipQuery request, CancellationToken cancellationToken)
         {
@@ -33,14 +33,11 @@ namespace Infrastructure.Persistence.Repositories
             Response<List<FRSCVehicleOwnership>> bc = new Response<List<FRSCVehicleOwnership>>();
             List<FRSCVehicleOwnership> result;
             // StartDate and EndDate are turned into text and parsed back with the current culture,
-            // so their string form must parse as a date. The window is also wider than the
-            // request. A start at midnight of day D gives a bound one tick before D-1 begins, so
-            // all of D-1 and the last tick of D-2 are included.
-            var yesterday = Convert.ToDateTime(request.StartDate.ToString()).AddDays(-1).AddTicks(-1);
-            // An end at midnight of day E gives a bound one tick after E+1 begins, so all of E is
-            // included, plus a record stamped exactly at the start of E+1. An end that carries a
-            // time of day moves this bound by that time.
-            var tomorrow = Convert.ToDateTime(request.EndDate.ToString()).AddDays(1).AddTicks(1);
+            // so their string form must parse as a date.
+            var yesterday = Convert.ToDateTime(request.StartDate.ToString());
+            // An end at midnight of day E gives a bound at the start of E+1, so all of E is
+            // included. An end that carries a time of day moves this bound by that time.
+            var tomorrow = Convert.ToDateTime(request.EndDate.ToString()).AddDays(1);
 
             result = await _context.FRSCVehicleOwnership.Where(x => x.ReceivedOn >= yesterday && x.ReceivedOn < tomorrow).OrderBy(x => x.ReceivedOn)
                .ToListAsync(cancellationToken).ConfigureAwait(false);

@@ -204,7 +204,7 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<FRSCVehicleOwnershipDto>> GetAllFRSCVehicleOwnershipForPdmsAsync(GetAllFRSCVehicleOwnershipForPdmsQuery request, CancellationToken cancellationToken)
         {
-            var yesterdayDate = DateTime.Today.AddDays(-1).AddTicks(-10000000);
+            var yesterdayDate = DateTime.Today.AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
             var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(10000000);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
@@ -213,7 +213,7 @@ namespace Infrastructure.Persistence.Repositories
             var query = "SELECT TOP 500* " +
                 "FROM Collection.FRSCVehicleOwnership " +
                 "WHERE IsDownloadedToPDMS = '0' " +
-                "ORDER BY PaymentDate DESC";
+                "ORDER BY ReceivedOn DESC";
 
 
             //Get Count
@@ -258,9 +258,9 @@ namespace Infrastructure.Persistence.Repositories
                 }
                 else
                 {
-                    // The window works as in the collection feed, from midnight yesterday up to
-                    // midnight the day after tomorrow, but it is applied to ReceivedOn. Take runs
-                    // before the sort, so the 500 kept rows follow the SQL's PaymentDate order.
+                    // The window runs from midnight yesterday up to midnight tonight, applied to
+                    // ReceivedOn. Take runs before the sort, so the 500 kept rows follow the SQL's
+                    // ReceivedOn order.
                     collectionReportDetails = collectionReports.Where(x => x.ReceivedOn >= Convert.ToDateTime(yesterday) && x.ReceivedOn < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).Distinct().
                            Take(500).OrderByDescending(x => x.ReceivedOn).
                            ToList();

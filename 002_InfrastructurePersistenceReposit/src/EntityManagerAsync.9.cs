@@ -86,9 +86,9 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<PDMSRoadTaxesReport>> GetAllRoadTaxesForPdmsAsync(DownloadAllRoadTaxesPdmsQuery request, CancellationToken cancellationToken)
         {
-            // The string keeps only the date, so the subtracted tick has no effect; today
-            // 2024-05-10 gives "2024-05-09". The window therefore spans yesterday and today.
-            var yesterday = DateTime.Today.AddDays(-1).AddTicks(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            // The string keeps only the date; today 2024-05-10 gives "2024-05-09". The window
+            // therefore spans yesterday and today.
+            var yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             // Likewise this is just tomorrow's date, used as an exclusive upper bound, so records
             // dated tomorrow are left out.
             var tomorrow = DateTime.Today.AddDays(1).AddTicks(1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -217,7 +217,7 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<PDMSRoadTaxesDetailsReport>> GetAllRoadTaxesDetailsForPdmsAsync(DownloadAllRoadTaxesDetailsPdmsQuery request, CancellationToken cancellationToken)
         {
-            var yesterday = DateTime.Today.AddDays(-1).AddTicks(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             var tomorrow = DateTime.Today.AddDays(1).AddTicks(1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
             var totalCountQuery = "SELECT COUNT(*) FROM dbo.RoadTaxesTransactionDetails";

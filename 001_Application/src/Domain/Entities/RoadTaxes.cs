@@ -128,7 +128,6 @@ namespace Domain.Entities
         public string VehicleCategory { get; set; }
         public string VehicleType { get; set; }
         public string Center { get; set; }
-        public DateTime? PaymentDate { get; set; }
         public DateTime ReceivedOn { get; set; } = DateTime.Now;
         public bool IsDownloadedToPDMS { get; set; }
     }
