@@ -398,9 +398,7 @@ namespace WebApi.Services
                    .ToListAsync().ConfigureAwait(false);
                 if (paymentRecordsForUnspecifyAgency.Any())
                 {
-                    // This filter keeps any AssessmentNo that is not null or empty, so a value of
-                    // only spaces still passes.
-                    var PaymentRecordWithAssessmentNo = paymentRecordsForUnspecifyAgency.Where(x => !string.IsNullOrEmpty(x.AssessmentNo) || !string.IsNullOrWhiteSpace(x.AssessmentNo))
+                    var PaymentRecordWithAssessmentNo = paymentRecordsForUnspecifyAgency.Where(x => !string.IsNullOrEmpty(x.AssessmentNo) && !string.IsNullOrWhiteSpace(x.AssessmentNo))
                         .OrderByDescending(x => x.PaymentDate);
 
                     if (PaymentRecordWithAssessmentNo.Any())
@@ -408,7 +406,7 @@ namespace WebApi.Services
 
                         // Each item is sent on its own request. A failed or null response is only
                         // logged and the loop goes on to the next item.
-                        foreach (var item in paymentRecordsForUnspecifyAgency)
+                        foreach (var item in PaymentRecordWithAssessmentNo)
                         {
 
                             // Assessment Repository Normalization End-Point ...
@@ -521,7 +519,7 @@ namespace WebApi.Services
                    .ToListAsync().ConfigureAwait(false);
                 if (paymentRecordsWithAssessmentNo.Any())
                 {
-                    var PaymentRecordWithAssessmentNo = paymentRecordsWithAssessmentNo.Where(x => !string.IsNullOrEmpty(x.AssessmentNo) || !string.IsNullOrWhiteSpace(x.AssessmentNo))
+                    var PaymentRecordWithAssessmentNo = paymentRecordsWithAssessmentNo.Where(x => !string.IsNullOrEmpty(x.AssessmentNo) && !string.IsNullOrWhiteSpace(x.AssessmentNo))
                         .OrderByDescending(x => x.PaymentDate);
 
                     if (PaymentRecordWithAssessmentNo.Any())
@@ -753,7 +751,7 @@ namespace WebApi.Services
                                         // IsPushedToPlatformOwner flag. Failures leave the record
                                         // untouched.
                                         var updatePushedToPlatFormOwner = await UpdatePushedToPlatFormOwner(item.PaymentRefNumber);
-                                        messageClass.StatusId = 1;
+                                        messageClass.StatusId = updatePushedToPlatFormOwner.StatusId;
                                         messageClass.StatusMessage = updatePushedToPlatFormOwner.StatusMessage;
 
                                     }
@@ -767,9 +765,7 @@ namespace WebApi.Services
                         }
                         else
                         {
-                            // When parsing fails, platform holds the enum's default value, so this
-                            // message shows that value rather than the raw code.
-                            messageClass.StatusMessage = $"Invalid platform code - {platform}";
+                            messageClass.StatusMessage = $"Invalid platform code - {item.PlatformCode}";
                             messageClass.StatusId = -1;
                         }
 
