@@ -19,8 +19,8 @@ BEGIN
            coll.CollectionTypeCode, ctype.CollectionTypeName, coll.Quantity, coll.CollectionChannelId,
            coll.PaymentStatus, coll.ReceiptNumber
     FROM [dbo].[Collections] coll
-    INNER JOIN [dbo].[RevenueHeads] renc ON coll.RevenueHeadCode = renc.RevenueHeadCode
-    INNER JOIN [dbo].[RevenueSubHeads] rsub ON coll.RevenueSubHeadCode = rsub.RevenueSubHeadCodeCode
+    INNER JOIN [dbo].[RevenueHead] renc ON coll.RevenueHeadCode = renc.RevenueHeadCode
+    INNER JOIN [dbo].[RevenueSubHead] rsub ON coll.RevenueSubHeadCode = rsub.RevenueSubHeadCodeCode
     INNER JOIN [dbo].[VWCollectionTypesWithRevenues] ctype ON coll.CollectionTypeCode = ctype.CollectionTypeCode
     WHERE coll.PaymentDate >= @StartDate
       AND coll.PaymentDate <= @EndDate

@@ -527,9 +527,9 @@ namespace Infrastructure.Persistence.Repositories
                     var rslt = await conn.QueryMultipleAsync(sql, new { StartDate = startDateString, EndDate = endDateString });
 
                     var collection = rslt.Read<CollectionReportDto>().ToList();
-                    // An empty result still comes back through this constructor with the
-                    // "Record(s) found" message.
-                    return new Response<List<CollectionReportDto>>(collection, "Record(s) found");
+                    // An empty result still comes back as a success with the "Record(s) found"
+                    // message.
+                    return new Response<List<CollectionReportDto>>(collection, true, "Record(s) found");
                 }
 
             }

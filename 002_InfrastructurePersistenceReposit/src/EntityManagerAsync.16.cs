@@ -130,17 +130,17 @@ on a.PaymentMethodCode equals b.PaymentMethodCode
                 }
             }
 
-            // Every entry with Amount above zero is counted, including mismatched and not-found
-            // ones, because those carry the submitted amount. For example, receipts of 100
-            // (match), 50 (recorded 60) and 30 (not found) give sent 3, valid 3 and total 180.
+            // Only matching entries with Amount above zero are counted. For example, receipts of
+            // 100 (match), 50 (recorded 60) and 30 (not found) give sent 3, valid 1 and total 100.
             objHoraAccplusReportResponse = new VerifyReceiptsDetailsResponse()
             {
                 TotalReceiptSentCount = lstReceiptsDetails.Count,
-                TotalValidReceiptCount = lstReceiptsDetails.Where(x=> x.Amount > 0).Count(),
-                TotalValidAmount = lstReceiptsDetails.Where(x => x.Amount > 0).Sum(x => x.Amount),
+                TotalValidReceiptCount = lstReceiptsDetails.Where(x=> x.IsValid && x.Amount > 0).Count(),
+                TotalValidAmount = lstReceiptsDetails.Where(x => x.IsValid && x.Amount > 0).Sum(x => x.Amount),
                 receiptsDetails = lstReceiptsDetails
             };
 
+            oResponse.Succeeded = true;
             oResponse.Data = objHoraAccplusReportResponse;
             return oResponse;
         }

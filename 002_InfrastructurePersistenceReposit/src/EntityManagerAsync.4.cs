@@ -278,7 +278,7 @@ namespace Infrastructure.Persistence.Repositories
                         {
 
                             message.StatusMessage = $"Unknown Source Id :- {request.SourceId}";
-                            message.StatusId = 1;
+                            message.StatusId = -1;
                             break;
                         }
                 }
@@ -363,9 +363,8 @@ namespace Infrastructure.Persistence.Repositories
             try
             {
                 // Each reference is looked up and saved on its own, so earlier references stay
-                // committed when a later one fails or throws. Succeeded and Message are
-                // overwritten per reference and end up describing only the last one. The list
-                // keeps every outcome.
+                // committed when a later one fails or throws. Once one reference fails, Succeeded
+                // and Message keep that failure. The list keeps every outcome.
                 foreach (var item in request.collectionReportUpdateDetails)
                 {
                     collectionUpdate = new CollectionReportUpdate();
@@ -398,8 +397,11 @@ namespace Infrastructure.Persistence.Repositories
                                 collect.IsDownloadedToPDMS = true;
                                 if (await _context.SaveChangeAsync(cancellationToken) > 0)
                                 {
-                                    bc.Succeeded = true;
-                                    bc.Message = "Record updated successfully.";
+                                    if (collectionUpdateList.All(x => x.StatusId == 1))
+                                    {
+                                        bc.Succeeded = true;
+                                        bc.Message = "Record updated successfully.";
+                                    }
                                     collectionUpdate.StatusMessage = "Record updated successfully.";
                                     collectionUpdate.StatusId = 1;
                                     collectionUpdate.ReferenceNumber = item.PaymentRefNumber;

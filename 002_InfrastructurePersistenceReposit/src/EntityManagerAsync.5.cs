@@ -296,7 +296,7 @@ namespace Infrastructure.Persistence.Repositories
                         PayerID = splittedCollectionReportfirst.PayerID,
                         PayerAddress = splittedCollectionReportfirst.PayerAddress,
                         DepositSlipNumber = splittedCollectionReportfirst.DepositSlipNumber,
-                        TelephoneNumber = splittedCollectionReportfirst.DepositSlipNumber,
+                        TelephoneNumber = splittedCollectionReportfirst.TelephoneNumber,
                         PaymentMethodCode = splittedCollectionReportfirst.PaymentMethodCode,
                         PaymentValueStatusCode = splittedCollectionReportfirst.PaymentValueStatusCode,
                         ValueStatus = splittedCollectionReportfirst.ValueStatus,

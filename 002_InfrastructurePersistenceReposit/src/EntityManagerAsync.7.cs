@@ -67,7 +67,7 @@ namespace Infrastructure.Persistence.Repositories
                 {
                     return new MessageClass()
                     {
-                        StatusId = ResponseMessage.Success,
+                        StatusId = ResponseMessage.Failure,
                         StatusMessage = $"Service return this error - {result}",
                     };
                 }
@@ -76,14 +76,14 @@ namespace Infrastructure.Persistence.Repositories
                 {
                     return new MessageClass()
                     {
-                        StatusId = ResponseMessage.Success,
+                        StatusId = ResponseMessage.Failure,
                         StatusMessage = result.Message,
                     };
                 }
                 return new MessageClass()
                 {
-                    StatusId = ResponseMessage.Failure,
-                    StatusMessage = $"Unable to insert record into payment normalization request table successfully",
+                    StatusId = ResponseMessage.Success,
+                    StatusMessage = $"Record inserted into payment normalization request table successfully",
                 };
 
             }

@@ -29,8 +29,9 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<PDMSCollectionReportDto>> GetAllPaymentsForPdmsAsync(GetAllPaymentsForPdmsQuery request, CancellationToken cancellationToken)
         {
-            // The one-second shift is lost once the value is formatted as a date only. The window
-            // edges fall on midnight, from yesterday up to the day after tomorrow.
+            // The one-second shift moves the lower edge into the day before yesterday, and the
+            // values are then formatted as dates only. The window edges fall on midnight, from the
+            // day before yesterday up to tomorrow.
             var yesterdayDate = DateTime.Today.AddDays(-1).AddTicks(-10000000);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
             var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(10000000);
@@ -99,9 +100,9 @@ namespace Infrastructure.Persistence.Repositories
                     // Rows are already limited to this merchant and not downloaded, so the extra
                     // checks here only narrow by PaymentDate. The window starts one second before
                     // yesterday's midnight, but it is parsed back from a date-only string, so it
-                    // starts at midnight yesterday. It ends before midnight the day after
-                    // tomorrow. For a run on the 10th, it keeps payments from the 9th through the
-                    // 11th. Take runs before the sort, so it keeps the first 500 rows in
+                    // starts at midnight the day before yesterday. It ends before midnight
+                    // tomorrow. For a run on the 10th, it keeps payments from the 8th through the
+                    // 10th. Take runs before the sort, so it keeps the first 500 rows in
                     // PaymentDate order, not the newest by CreatedDate.
                     collectionReportDetails = collectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && x.PaymentDate >= Convert.ToDateTime(yesterday) && x.PaymentDate < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).Distinct().
                            Take(500).OrderByDescending(x => x.CreatedDate).
@@ -334,7 +335,7 @@ namespace Infrastructure.Persistence.Repositories
                 $"AND IsReversed = '0'";
 
             //Get Feed
-            var query = $"SELECT TOP 500 PayerName, PaymentRefNumber, AgencyCode, AgencyName, " +
+            var query = $"SELECT TOP 500 PayerName, PayerUtin, PaymentRefNumber, AgencyCode, AgencyName, " +
                 $"RevenueCode, RevenueName, Amount, BankName, BranchName, ReceiptNo, PayerAddress, " +
                 $"PaymentDate, CreatedDate, PostedBy, ChannelCode " +
                 $"FROM Collection.CollectionReport " +

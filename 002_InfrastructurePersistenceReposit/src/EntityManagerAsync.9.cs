@@ -29,12 +29,12 @@ namespace Infrastructure.Persistence.Repositories
         {
             // MerchantCode is inserted into the SQL text from settings, while the payer value is
             // bound as @PayerUtin and matched against both PayerID and PayerUtin.
-            var query = $"SELECT PaymentRefNumber, PaymentDate, PayerID, PayerUtin, ReceiptNo, Amount, RevenueCode, RevenueName FROM [Collection].[CollectionReport] " +
+            var query = $"SELECT PaymentRefNumber, PaymentDate, PayerID, PayerUtin, PayerName, ReceiptNo, IcmaReceipt, Amount, RevenueCode, RevenueName FROM [Collection].[CollectionReport] " +
                  $"WHERE MerchantCode = '{_appSettings.MerchantCode}' AND IsReversed = '{"0"}' AND ReversalId IS NULL AND (PayerID = @PayerUtin OR PayerUtin = @PayerUtin)";
 
             // Only split rows that point to a parent payment are read, so orphan split rows never
             // reach the payer's list.
-            var querySplitted = $"SELECT PaymentRefNumber, PaymentDate, PayerID, PayerUtin, ReceiptNo, Amount, RevenueCode, RevenueName FROM [Collection].[CollectionSplittedReport] " +
+            var querySplitted = $"SELECT PaymentRefNumber, PaymentDate, PayerID, PayerUtin, PayerName, ReceiptNo, IcmaReceipt, Amount, RevenueCode, RevenueName FROM [Collection].[CollectionSplittedReport] " +
                  $"WHERE MerchantCode = '{_appSettings.MerchantCode}' AND IsReversed = '{"0"}' AND ReversalId IS NULL AND ParentPaymentRefNumber IS NOT NULL AND (PayerID = @PayerUtin OR PayerUtin = @PayerUtin)";
 
             var parameters = new DynamicParameters();

@@ -160,7 +160,7 @@ namespace Infrastructure.Persistence.Repositories
                     return _response;
                 }
 
-                using (var connection = new SqlConnection(_appSettings.DefaultConnection))
+                using (var connection = new SqlConnection(_configuration.GetConnectionString(_appSettings.DefaultConnection)))
                 {
                     await connection.OpenAsync();
 
@@ -442,8 +442,7 @@ namespace Infrastructure.Persistence.Repositories
                             AND normal.PaymentRefNumber IS NULL;
                     ";
 
-            // This connection string is a literal rather than the configured DefaultConnection.
-            using (var connection = new SqlConnection("YourConnectionString"))
+            using (var connection = new SqlConnection(_configuration.GetConnectionString(_appSettings.DefaultConnection)))
 
             {
                 var combinedResult = connection.Query<CollectionReportNormalInternalDto>(sql,

@@ -40,7 +40,7 @@ namespace Application.Models
 
     /// <summary>
     /// Outcome of a receipt verification: one entry per submitted receipt, with counts and the
-    /// total amount of the entries whose Amount is above zero.
+    /// total amount of the matching entries whose Amount is above zero.
     /// </summary>
     public class VerifyReceiptsDetailsResponse
     {
