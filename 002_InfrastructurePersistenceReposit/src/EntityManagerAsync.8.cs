@@ -29,10 +29,9 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<PDMSCollectionReportDto>> GetAllPaymentsForPdmsAsync(GetAllPaymentsForPdmsQuery request, CancellationToken cancellationToken)
         {
-            // The one-second shift moves the lower edge into the day before yesterday, and the
-            // values are then formatted as dates only. The window edges fall on midnight, from the
-            // day before yesterday up to tomorrow.
-            var yesterdayDate = DateTime.Today.AddDays(-1).AddTicks(-10000000);
+            // The values are formatted as dates only, so the window edges fall on midnight, from
+            // yesterday up to tomorrow.
+            var yesterdayDate = DateTime.Today.AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
             var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(10000000);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
@@ -98,12 +97,10 @@ namespace Infrastructure.Persistence.Repositories
                 else
                 {
                     // Rows are already limited to this merchant and not downloaded, so the extra
-                    // checks here only narrow by PaymentDate. The window starts one second before
-                    // yesterday's midnight, but it is parsed back from a date-only string, so it
-                    // starts at midnight the day before yesterday. It ends before midnight
-                    // tomorrow. For a run on the 10th, it keeps payments from the 8th through the
-                    // 10th. Take runs before the sort, so it keeps the first 500 rows in
-                    // PaymentDate order, not the newest by CreatedDate.
+                    // checks here only narrow by PaymentDate. The window starts at midnight
+                    // yesterday and ends before midnight tomorrow. For a run on the 10th, it keeps
+                    // payments from the 9th through the 10th. Take runs before the sort, so it
+                    // keeps the first 500 rows in PaymentDate order, not the newest by CreatedDate.
                     collectionReportDetails = collectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && x.PaymentDate >= Convert.ToDateTime(yesterday) && x.PaymentDate < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).Distinct().
                            Take(500).OrderByDescending(x => x.CreatedDate).
                            ToList();
@@ -115,25 +112,7 @@ namespace Infrastructure.Persistence.Repositories
                 
                 if (collectionReportDetails.Any())
                 {
-                    collectionReportDetailsDto.AddRange(collectionReportDetails.Select(collectionReportDto => new CollectionReportDetails
-                    {
-                        PayerName = collectionReportDto.PayerName,
-                        PayerUtin = collectionReportDto.PayerUtin,
-                        PaymentRefNumber = collectionReportDto.PaymentRefNumber,
-                        AgencyCode = collectionReportDto.AgencyCode,
-                        AgencyName = collectionReportDto.AgencyName,
-                        RevenueCode = collectionReportDto.RevenueCode,
-                        RevenueName = collectionReportDto.RevenueName,
-                        Amount = collectionReportDto.Amount,
-                        BankName = collectionReportDto.BankName,
-                        ChannelOfPayment = collectionReportDto.ChannelCode,
-                        IcmaReceipt = collectionReportDto.ReceiptNo,
-                        PayerAddress = collectionReportDto.PayerAddress,
-                        PaymentDate = collectionReportDto.PaymentDate,
-                        BranchName = collectionReportDto.BranchName,
-                        PostedBy = collectionReportDto.PostedBy,
-                        CreatedDate = collectionReportDto.CreatedDate
-                    }));
+                    collectionReportDetailsDto.AddRange(collectionReportDetails.Select(ToCollectionReportDetails));
                     payments = new PDMSCollectionReportDto()
                     {
                         TotalCount = paymentTotalCount,
@@ -172,31 +151,37 @@ namespace Infrastructure.Persistence.Repositories
             var payments = _context.CollectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && !x.IsReversed);
             var paymentTotalCount = await payments.LongCountAsync(cancellationToken);
             var pageSize = Math.Max(1, request.PageSize);
-            var collectionReportDetails = await payments.OrderByDescending(x => x.PaymentDate)
+            var page = await payments.OrderByDescending(x => x.PaymentDate)
                 .Skip((Math.Max(1, request.PageNumber) - 1) * pageSize).Take(pageSize)
-                .Select(collectionReportDto => new CollectionReportDetails
-                {
-                    PayerName = collectionReportDto.PayerName,
-                    PayerUtin = collectionReportDto.PayerUtin,
-                    PaymentRefNumber = collectionReportDto.PaymentRefNumber,
-                    AgencyCode = collectionReportDto.AgencyCode,
-                    AgencyName = collectionReportDto.AgencyName,
-                    RevenueCode = collectionReportDto.RevenueCode,
-                    RevenueName = collectionReportDto.RevenueName,
-                    Amount = collectionReportDto.Amount,
-                    BankName = collectionReportDto.BankName,
-                    ChannelOfPayment = collectionReportDto.ChannelCode,
-                    IcmaReceipt = collectionReportDto.ReceiptNo,
-                    PayerAddress = collectionReportDto.PayerAddress,
-                    PaymentDate = collectionReportDto.PaymentDate,
-                    BranchName = collectionReportDto.BranchName,
-                    PostedBy = collectionReportDto.PostedBy,
-                    CreatedDate = collectionReportDto.CreatedDate
-                }).ToListAsync(cancellationToken);
+                .ToListAsync(cancellationToken);
+            var collectionReportDetails = page.Select(ToCollectionReportDetails).ToList();
             var data = new PDMSCollectionReportDto { TotalCount = paymentTotalCount, collectionReportDetails = collectionReportDetails };
             return collectionReportDetails.Any()
                 ? new Response<PDMSCollectionReportDto>(data, true, "Record found")
                 : new Response<PDMSCollectionReportDto>(data, false, "Record not found");
+        }
+
+        private static CollectionReportDetails ToCollectionReportDetails(CollectionReport collectionReportDto)
+        {
+            return new CollectionReportDetails
+            {
+                PayerName = collectionReportDto.PayerName,
+                PayerUtin = collectionReportDto.PayerUtin,
+                PaymentRefNumber = collectionReportDto.PaymentRefNumber,
+                AgencyCode = collectionReportDto.AgencyCode,
+                AgencyName = collectionReportDto.AgencyName,
+                RevenueCode = collectionReportDto.RevenueCode,
+                RevenueName = collectionReportDto.RevenueName,
+                Amount = collectionReportDto.Amount,
+                BankName = collectionReportDto.BankName,
+                ChannelOfPayment = collectionReportDto.ChannelCode,
+                IcmaReceipt = collectionReportDto.ReceiptNo,
+                PayerAddress = collectionReportDto.PayerAddress,
+                PaymentDate = collectionReportDto.PaymentDate,
+                BranchName = collectionReportDto.BranchName,
+                PostedBy = collectionReportDto.PostedBy,
+                CreatedDate = collectionReportDto.CreatedDate
+            };
         }
 
         /// <summary>

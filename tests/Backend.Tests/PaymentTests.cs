@@ -70,14 +70,14 @@ namespace Backend.Tests
         [Fact]
         public async Task GetAllPaymentsForPdms_lists_the_undownloaded_payments_of_the_last_days_or_all_with_the_backlog()
         {
-            var old = Payment("OLD", 10m, when: DateTime.Today.AddDays(-3).AddHours(23));
+            var old = Payment("OLD", 10m, when: DateTime.Today.AddDays(-2).AddHours(23));
             var downloaded = Payment("DONE", 10m);
             downloaded.IsDownloadedToPDMS = true;
             var reversed = Payment("REV", 10m);
             reversed.IsReversed = true;
             var other = Payment("OTHER", 10m);
             other.MerchantCode = "MRC999";
-            _host.Seed(Payment("NOW", 10m), Payment("TWO", 10m, when: DateTime.Today.AddDays(-2).AddHours(1)), old, downloaded, reversed, other);
+            _host.Seed(Payment("NOW", 10m), Payment("TWO", 10m, when: DateTime.Today.AddDays(-1).AddHours(1)), old, downloaded, reversed, other);
 
             var recent = (await _host.Send("GetAllPaymentsForPdmsQuery", new { IncludeBackLog = false })).GetProperty("data");
             var backlog = (await _host.Send("GetAllPaymentsForPdmsQuery", new { IncludeBackLog = true })).GetProperty("data");

@@ -38,6 +38,10 @@ namespace Backend.Tests
                 builder.UseSetting("ConnectionStrings:DefaultConnection", $"Data Source={_folder}/application.db");
                 builder.UseSetting("ConnectionStrings:RevenueConnection", $"Data Source={_folder}/revenue.db");
                 builder.UseSetting("ConnectionStrings:LogsConnection", $"Data Source={_folder}/logs.db");
+                foreach (var job in typeof(ServiceScheduler).GetMethods().Select(method => method.Name).Distinct())
+                {
+                    builder.UseSetting("JobSchedules:" + job, Hangfire.Cron.Never());
+                }
                 foreach (var (setting, prefix) in new[] { ("VISServiceUrl", "/vis"), ("VisServiceBaseUrl", "/vis-jobs"), ("AutoRegServiceBaseUrl", "/autoreg"), ("AssessmentRepositoryServiceBaseUrl", "/assessment"), ("PayValueServiceBaseUrl", "/payvalue"), ("PaymentNormalizationBaseUrl", "/normalization"), ("RemitaServiceUrl", "/remita") })
                 {
                     builder.UseSetting("AppSettings:" + setting, outside + prefix);
