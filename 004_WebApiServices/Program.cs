@@ -7,6 +7,7 @@ using Application.Interfaces;
 using Application.Mappings;
 using Hangfire;
 using Hangfire.Common;
+using Hangfire.States;
 using Infrastructure.Persistence.Contexts;
 using Infrastructure.Persistence.Repositories;
 using Infrastructure.Shared.ApiNegotiator;
@@ -56,13 +57,19 @@ app.MapPost("/api/{requestName}", async (string requestName, HttpRequest httpReq
 });
 
 // Every public job of ServiceScheduler without parameters recurs; the two that take a
-// transaction reference run on demand (BackgroundJob.Enqueue).
+// transaction reference are enqueued on demand by POST /jobs/{jobName}/{transactionRefNo}.
 app.UseHangfireDashboard("/hangfire");
 var recurringJobs = app.Services.GetRequiredService<IRecurringJobManager>();
 foreach (var job in typeof(ServiceScheduler).GetMethods().Where(method => method.DeclaringType == typeof(ServiceScheduler) && method.GetParameters().Length == 0))
 {
     recurringJobs.AddOrUpdate(job.Name, new Job(typeof(ServiceScheduler), job), app.Configuration[$"JobSchedules:{job.Name}"] ?? Cron.Hourly());
 }
+
+app.MapPost("/jobs/{jobName}/{transactionRefNo}", (string jobName, string transactionRefNo, IBackgroundJobClient jobs) =>
+{
+    var job = typeof(ServiceScheduler).GetMethods().FirstOrDefault(method => method.DeclaringType == typeof(ServiceScheduler) && method.Name == jobName && method.GetParameters().Select(parameter => parameter.ParameterType).SequenceEqual(new[] { typeof(string) }));
+    return job == null ? Results.NotFound() : Results.Ok(jobs.Create(new Job(typeof(ServiceScheduler), job, transactionRefNo), new EnqueuedState()));
+});
 
 app.Run();
 

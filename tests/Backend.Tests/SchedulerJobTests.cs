@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Application;
@@ -59,6 +61,18 @@ namespace Backend.Tests
             throw new TimeoutException($"Hangfire job {jobId} did not succeed: {connection.GetStateData(jobId)?.Name} {connection.GetStateData(jobId)?.Reason}");
         }
 
+        /// <summary>
+        /// Starts a job that takes a reference as the program does (POST /jobs/{job}/{reference})
+        /// and waits for its MessageClass.
+        /// </summary>
+        private async Task<MessageClass> RunThroughRoute(string job, string reference)
+        {
+            var reply = await _host.Client.PostAsync($"/jobs/{job}/{Uri.EscapeDataString(reference)}", null);
+            reply.EnsureSuccessStatusCode();
+            var jobId = await reply.Content.ReadFromJsonAsync<string>();
+            return await RunInHangfire(_ => jobId);
+        }
+
         [Theory]
         [InlineData(nameof(ServiceScheduler.PushAutoRegRoadWorthinessToVIS), "Push of AutoReg road worthiness transactions to VIS done (run 1")]
         [InlineData(nameof(ServiceScheduler.PushAutoRegRoadWorthinessBackLogToVIS), "Push of AutoReg road worthiness backlog to VIS done (run 1")]
@@ -90,15 +104,18 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task PushSingleAutoRegRoadWorthinessToVIS_pushes_a_reference_once()
+        public async Task PushSingleAutoRegRoadWorthinessToVIS_started_by_its_route_pushes_a_reference_once()
         {
-            var first = await _host.Scheduler.PushSingleAutoRegRoadWorthinessToVIS("T9");
-            var repeat = await _host.Scheduler.PushSingleAutoRegRoadWorthinessToVIS("T9");
-            var empty = await _host.Scheduler.PushSingleAutoRegRoadWorthinessToVIS("");
+            var job = nameof(ServiceScheduler.PushSingleAutoRegRoadWorthinessToVIS);
+            var first = await RunThroughRoute(job, "T9");
+            var repeat = await RunThroughRoute(job, "T9");
+            var blank = await RunThroughRoute(job, " ");
+            var parameterless = await _host.Client.PostAsync($"/jobs/{nameof(ServiceScheduler.PushData)}/T9", null);
 
             Assert.Equal((1, "Transaction T9 pushed to VIS"), (first.StatusId, first.StatusMessage));
             Assert.Equal((-1, "Service Return this message - Transaction already Posted"), (repeat.StatusId, repeat.StatusMessage));
-            Assert.Equal(-1, empty.StatusId);
+            Assert.Equal(-1, blank.StatusId);
+            Assert.Equal(HttpStatusCode.NotFound, parameterless.StatusCode);
         }
 
         [Fact]
@@ -155,12 +172,12 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task PushSingleAutoReg_enqueued_in_Hangfire_pushes_only_that_reference()
+        public async Task PushSingleAutoReg_started_by_its_route_pushes_only_that_reference()
         {
             _host.Seed(Road("S1", 3), Road("S2", 3));
 
-            var result = await RunInHangfire(services => services.GetRequiredService<IBackgroundJobClient>().Enqueue<ServiceScheduler>(job => job.PushSingleAutoReg(" S1 ")));
-            var repeat = await _host.Scheduler.PushSingleAutoReg("S1");
+            var result = await RunThroughRoute(nameof(ServiceScheduler.PushSingleAutoReg), " S1 ");
+            var repeat = await RunThroughRoute(nameof(ServiceScheduler.PushSingleAutoReg), "S1");
 
             Assert.Equal((1, "Transaction S1 Posted Successfully"), (result.StatusId, result.StatusMessage));
             AssertSent(RoadRow("S1"), "Transaction S1 Posted Successfully");
