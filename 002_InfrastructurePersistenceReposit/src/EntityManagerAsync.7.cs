@@ -636,16 +636,16 @@ namespace Infrastructure.Persistence.Repositories
 
             var theResult = await
           _context.CollectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && x.IsPushedToPayersLedger == false
-          && (x.PayerUtin != string.Empty || x.PayerUtin != null)).Distinct().Take(100).OrderByDescending(x => x.CreatedDate).ToListAsync(cancellationToken)
+          && (x.PayerUtin != string.Empty && x.PayerUtin != null)).Distinct().Take(100).OrderByDescending(x => x.CreatedDate).ToListAsync(cancellationToken)
                       .ConfigureAwait(false);
 
             var collectionReportsDto = new List<CollectionReportDto>(theResult.Count);
             if (theResult.Any())
             {
-                // Rows with an empty or whitespace-only PayerUtin are dropped in memory before
-                // mapping, so the list can hold fewer items than were read.
+                // Rows with a whitespace-only PayerUtin pass the query and are dropped in memory
+                // before mapping, so the list can hold fewer items than were read.
                 collectionReportsDto.AddRange(
-                theResult.Where(x => !string.IsNullOrEmpty(x.PayerUtin) || !string.IsNullOrWhiteSpace(x.PayerUtin))
+                theResult.Where(x => !string.IsNullOrEmpty(x.PayerUtin) && !string.IsNullOrWhiteSpace(x.PayerUtin))
                     .Select(collectionReportDto => new CollectionReportDto()
                     {
                         AgencyCode = collectionReportDto.AgencyCode,

@@ -92,7 +92,8 @@ namespace Backend.Tests
         {
             var pushed = Payment("PUSHED", 10m, "U3");
             pushed.IsPushedToPayersLedger = true;
-            _host.Seed(Payment("R1", 10m, "U1", DateTime.Now.AddDays(-1)), Payment("R2", 10m, "U2"), Payment("NOUTIN", 10m), pushed);
+            _host.Seed(Enumerable.Range(0, 101).Select(i => (object)Payment("NOUTIN" + i, 10m, when: DateTime.Now.AddDays(-2))).ToArray());
+            _host.Seed(Payment("R1", 10m, "U1", DateTime.Now.AddDays(-1)), Payment("R2", 10m, "U2"), Payment("BLANK", 10m, "   "), pushed);
 
             var reply = await _host.Send("GetAllPaymentsPendingPayersLedgerPushQuery", new { });
 
