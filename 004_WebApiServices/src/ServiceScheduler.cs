@@ -507,10 +507,21 @@ namespace WebApi.Services
             try
             {
 
+                // Revenue codes listed in RoadTaxesRevenues are left out of this push. If
+                // that table is empty, nothing is excluded.
+                var roadTaxesRevenue = await _context.RoadTaxesRevenues
+                     .Distinct()
+                     .OrderByDescending(x => x.RevenueCode)
+                     .Select(y => y.RevenueCode)
+                     .ToListAsync().ConfigureAwait(false);
+
                 // This mirrors the unclassified query with the opposite revenue-code test, so a
-                // row is picked by one job or the other, never both.
+                // row is picked by one job or the other, never both. Road-tax codes and zero
+                // amounts are left out here, so the 100 rows taken are rows this job sends.
                 var paymentRecordsWithAssessmentNo = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
                 && x.RevenueCode != _appSettings.UnclassifiedRevenueCode
+                && !roadTaxesRevenue.Contains(x.RevenueCode)
+                && x.Amount != 0
                 && x.AssessmentNo != null
                 && x.PaymentDate >= pdmsStartDate
                 ).Distinct()
@@ -527,19 +538,8 @@ namespace WebApi.Services
 
                         // Exclude payments with road taxes revenue codes....
                         var anotherPayments = new List<CollectionReport>();
-                        // Revenue codes listed in RoadTaxesRevenues are left out of this push. If
-                        // that table is empty, nothing is excluded.
-                        var roadTaxesRevenue = await _context.RoadTaxesRevenues
-                             .Distinct()
-                             .OrderByDescending(x => x.RevenueCode)
-                             .Select(y => y.RevenueCode)
-                             .ToListAsync().ConfigureAwait(false);
-
                         if (roadTaxesRevenue.Count > 0)
                         {
-                            // The exclusion runs in memory on the batch already taken. Excluded
-                            // rows still use up part of the 100-row batch and are never marked
-                            // here.
                             anotherPayments = PaymentRecordWithAssessmentNo.Where(t => !roadTaxesRevenue.Contains(t.RevenueCode)).ToList();
                         }
                         else
@@ -548,8 +548,6 @@ namespace WebApi.Services
                         }
                         foreach (var item in anotherPayments)
                         {
-                            // Zero-amount payments are skipped and never marked, so they are
-                            // selected again on every run.
                             if (item.Amount != default(decimal))
                             {
                                 // Assessment Repository Normalization End-Point ...
@@ -689,6 +687,7 @@ namespace WebApi.Services
                 var pdmsStartDate = Convert.ToDateTime(dateTime.ToString("yyyy MM dd", DateTimeFormatInfo.InvariantInfo));
                 var paymentRecordsWithoutAssessmentNo = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
                 && x.RevenueCode == _appSettings.UnclassifiedRevenueCode
+                && !x.IsPushedToPlatformOwner
                 && x.AssessmentNo != null
                 && x.PaymentDate >= pdmsStartDate
                 ).Distinct()

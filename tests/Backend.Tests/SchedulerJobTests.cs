@@ -205,8 +205,10 @@ namespace Backend.Tests
         [Fact]
         public async Task PushPaymentDetailsToRepository_posts_classified_payments_except_road_taxes_and_zero_amounts()
         {
-            _host.Seed(new RoadTaxesRevenue { RevenueCode = "ROAD" }, Payment("C1", "REV1", "B1", 1), Payment("C2", "ROAD", "B2", 2), Payment("C3", "REV1", "B3", 3, 0),
+            _host.Seed(new RoadTaxesRevenue { RevenueCode = "ROAD" }, Payment("C1", "REV1", "B1", 200), Payment("C2", "ROAD", "B2", 2), Payment("C3", "REV1", "B3", 3, 0),
                 Payment("C4", "UNCLASSIFIED", "A4", 4), Payment("C5", "REV1", " ", 5));
+            // Newer skipped rows, 100 of each kind, must not fill the batch ahead of C1.
+            _host.Seed(Enumerable.Range(1, 100).SelectMany(i => new[] { Payment($"R{i}", "ROAD", "B", i), Payment($"Z{i}", "REV1", "B", i, 0) }).ToArray());
 
             var result = await _host.Scheduler.PushPaymentDetailsToRepository();
 
@@ -231,17 +233,19 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task PushPaymentDetailsToPlatformOwner_reports_a_flag_it_could_not_save_and_the_code_it_could_not_read()
+        public async Task PushPaymentDetailsToPlatformOwner_does_not_send_a_flagged_payment_and_reports_the_code_it_could_not_read()
         {
             var flagged = Payment("Q1", "UNCLASSIFIED", "A1", 1, platform: "PAYVALUE");
             flagged.IsPushedToPlatformOwner = true;
             _host.Seed(flagged);
 
-            var unsaved = await _host.Scheduler.PushPaymentDetailsToPlatformOwner();
+            var skipped = await _host.Scheduler.PushPaymentDetailsToPlatformOwner();
             _host.Seed(Payment("Q2", "UNCLASSIFIED", "A2", 2, platform: "payvalue"));
             var invalid = await _host.Scheduler.PushPaymentDetailsToPlatformOwner();
 
-            Assert.Equal((-1, "Unable to update record in collections table successfully For :- Q1"), (unsaved.StatusId, unsaved.StatusMessage));
+            Assert.Equal(1, skipped.StatusId);
+            Assert.StartsWith("No Valid Payment Ref. No. Found", skipped.StatusMessage);
+            Assert.Empty(await Received("PayValue"));
             Assert.Equal((-1, "Invalid platform code - payvalue"), (invalid.StatusId, invalid.StatusMessage));
         }
     }
