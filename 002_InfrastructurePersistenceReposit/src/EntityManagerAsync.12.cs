@@ -188,10 +188,9 @@ namespace Infrastructure.Persistence.Repositories
                 var sql = "";
                 var collection = new List<CollectionSearchResponseDto>();
                 // The range is widened to whole days. Any time on the start day becomes 00:00:00,
-                // and any time on the end day becomes 23:59:00. Payments stamped after 23:59:00 on
-                // the end day fall outside the range.
+                // and any time on the end day becomes 23:59:59.997, the end of that day.
                 string startDatestring = input.StartDate.ToString("yyyy-MM-dd") + " 00:00:00";
-                string endDatestring = input.EndDate.ToString("yyyy-MM-dd") + " 23:59:00";
+                string endDatestring = input.EndDate.ToString("yyyy-MM-dd") + " 23:59:59.997";
                 // Parsing uses the current culture. The "yyyy-MM-dd HH:mm:ss" text is read back
                 // into the same day on common cultures.
                 DateTime startdate = DateTime.Parse(startDatestring);
@@ -513,10 +512,10 @@ namespace Infrastructure.Persistence.Repositories
                 }
 
                 // Both bounds are widened to whole days, from 00:00:00 on the start day to
-                // 23:59:00 on the end day. They are passed as strings, so the database converts
+                // 23:59:59.997 on the end day. They are passed as strings, so the database converts
                 // them.
                 var startDateString = startDate.ToString("yyyy-MM-dd") + " 00:00:00";
-                var endDateString = endDate.ToString("yyyy-MM-dd") + " 23:59:00";
+                var endDateString = endDate.ToString("yyyy-MM-dd") + " 23:59:59.997";
 
                 var sql = "EXEC [dbo].[GetPaymentDetailsFromFinance] @StartDate, @EndDate";
 

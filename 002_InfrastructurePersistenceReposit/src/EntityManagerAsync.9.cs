@@ -46,10 +46,8 @@ namespace Infrastructure.Persistence.Repositories
 
             List<CollectionReport> collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, parameters, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
             List<CollectionReport> collectionReportsSplitted = await Task.FromResult(_dapper.GetAll<CollectionReport>(querySplitted, parameters, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
-            // Union removes only rows equal by the type's equality; if CollectionReport does not
-            // override Equals, these are reference comparisons and a payment found by both queries
-            // is kept twice.
-            List<CollectionReport> combinedCollectionReport = collectionReports.Union(collectionReportsSplitted).ToList();
+            // A payment found by both queries is kept once, matched by its PaymentRefNumber.
+            List<CollectionReport> combinedCollectionReport = collectionReports.UnionBy(collectionReportsSplitted, x => x.PaymentRefNumber).ToList();
 
             if (!combinedCollectionReport.Any())
             {
@@ -221,9 +219,8 @@ namespace Infrastructure.Persistence.Repositories
             var tomorrow = DateTime.Today.AddDays(1).AddTicks(1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
             var totalCountQuery = "SELECT COUNT(*) FROM dbo.RoadTaxesTransactionDetails";
-            // SQL TOP 500 caps the rows before the in-memory filter, so in the non-backlog path,
-            // matching rows beyond the first 500 unsent rows are not seen.
-            var query = $"SELECT TOP 500* FROM dbo.RoadTaxesTransactionDetails WHERE IsDownloadedToPDMS = '{0}'";
+            // SQL TOP 500 takes the 500 newest unsent rows before the in-memory filter.
+            var query = $"SELECT TOP 500* FROM dbo.RoadTaxesTransactionDetails WHERE IsDownloadedToPDMS = '{0}' ORDER BY CreationTime DESC";
             var response = new Response<PDMSRoadTaxesDetailsReport>();
             var responseWrapper = new PDMSRoadTaxesDetailsReport();
             long? recordTotalCount = 0;

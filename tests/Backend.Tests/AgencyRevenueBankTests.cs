@@ -171,14 +171,18 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task GetAllRevenueByAgencyIdForPayments_mode_4_without_online_exceptions_finds_nothing()
+        public async Task GetAllRevenueByAgencyIdForPayments_fails_for_mode_4_without_online_exceptions_and_for_an_agency_without_revenues()
         {
             SeedAgencies(withException: false);
 
             var reply = await _host.Send("GetAllRevenueByAgencyIdForPaymentsQuery", new { AgencyId = 1, Mode = 4 });
+            var none = await _host.Send("GetAllRevenueByAgencyIdForPaymentsQuery", new { AgencyId = 77, Mode = 1 });
 
+            Assert.False(reply.GetProperty("succeeded").GetBoolean());
             Assert.Equal("Revenue is yet to be set up for the is mode 4. Record not found for Agency Id : 1", reply.GetProperty("message").GetString());
             Assert.Equal(0, reply.GetProperty("data").GetArrayLength());
+            Assert.False(none.GetProperty("succeeded").GetBoolean());
+            Assert.Equal("Record not found for Agency Id : 77", none.GetProperty("message").GetString());
         }
 
         [Fact]

@@ -114,24 +114,30 @@ namespace Backend.Tests
         [Fact]
         public async Task GetPaymentDetailsByPayerId_lists_the_payers_payments_and_split_shares()
         {
-            _host.Seed(Payment("R1", 500m, "U1"), Payment("R2", 300m, "U2"),
-                new CollectionSplittedReport { MerchantCode = "MRC001", PaymentRefNumber = "S1", ParentPaymentRefNumber = "P9", PayerUtin = "U1", PayerName = "Share", Amount = 20m, IcmaReceipt = "IC-S1", PaymentDate = DateTime.Now, CreatedDate = DateTime.Now });
+            var shareInReport = Payment("S2", 20m, "U1");
+            shareInReport.IsSplitted = true;
+            _host.Seed(Payment("R1", 500m, "U1"), Payment("R2", 300m, "U2"), shareInReport,
+                new CollectionSplittedReport { MerchantCode = "MRC001", PaymentRefNumber = "S1", ParentPaymentRefNumber = "P9", PayerUtin = "U1", PayerName = "Share", Amount = 20m, IcmaReceipt = "IC-S1", PaymentDate = DateTime.Now, CreatedDate = DateTime.Now },
+                new CollectionSplittedReport { MerchantCode = "MRC001", PaymentRefNumber = "S2", ParentPaymentRefNumber = "R1", PayerUtin = "U1", PayerName = "Share", Amount = 20m, IcmaReceipt = "IC-S2", PaymentDate = DateTime.Now, CreatedDate = DateTime.Now, SentToCollectionReport = true });
 
-            var details = (await _host.Send("GetPaymentDetailsByPayerIdQuery", new { PayerUtin = "U1" })).GetProperty("data").GetProperty("collectionReportDetails");
+            var data = (await _host.Send("GetPaymentDetailsByPayerIdQuery", new { PayerUtin = "U1" })).GetProperty("data");
+            var details = data.GetProperty("collectionReportDetails");
 
-            Assert.Equal(new[] { "R1:Payer R1:IC-R1", "S1:Share:IC-S1" }, details.EnumerateArray()
+            Assert.Equal(3, data.GetProperty("totalCount").GetInt64());
+            Assert.Equal(new[] { "R1:Payer R1:IC-R1", "S2:Payer S2:IC-S2", "S1:Share:IC-S1" }, details.EnumerateArray()
                 .Select(x => $"{x.GetProperty("paymentRefNumber")}:{x.GetProperty("payerName")}:{x.GetProperty("receiptNo")}").ToArray());
         }
 
         [Fact]
         public async Task GetPaymentDetails_lists_the_payments_dated_in_the_window()
         {
-            _host.Seed(Payment("R1", 10m, when: DateTime.Today.AddDays(-5)), Payment("R2", 10m, when: DateTime.Today.AddDays(-1).AddHours(9)), Payment("R3", 10m, when: DateTime.Today.AddHours(8)));
+            _host.Seed(Payment("R1", 10m, when: DateTime.Today.AddDays(-5)), Payment("R2", 10m, when: DateTime.Today.AddDays(-1).AddHours(9)), Payment("R3", 10m, when: DateTime.Today.AddHours(8)),
+                Payment("R4", 10m, when: DateTime.Today.AddDays(1).AddSeconds(-30)), Payment("R5", 10m, when: DateTime.Today.AddDays(1)));
 
             var reply = await _host.Send("GetPaymentDetailsQuery", new { StartDate = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), EndDate = DateTime.Today.ToString("yyyy-MM-dd") });
 
             Assert.True(reply.GetProperty("succeeded").GetBoolean());
-            Assert.Equal(new[] { "R2", "R3" }, References(reply.GetProperty("data")));
+            Assert.Equal(new[] { "R2", "R3", "R4" }, References(reply.GetProperty("data")));
         }
 
         [Fact]
@@ -195,11 +201,12 @@ namespace Backend.Tests
             _host.Seed(new RevenueHead { RevenueHeadCode = "H1", RevenueHeadName = "Rates" }, new RevenueHead { RevenueHeadCode = "H2", RevenueHeadName = "Fees" },
                 new RevenueSubHead { RevenueSubHeadCodeCode = "S1", RevenueSubHeadName = "Shops" }, new VWCollectionTypesWithRevenue { CollectionTypeCode = "T1", CollectionTypeName = "Online" },
                 Paid("C1", "H1", "Completed", DateTime.Today.AddHours(9)), Paid("C2", "H1", "COMPLETED", DateTime.Today.AddDays(-1).AddHours(9)), Paid("C3", "H2", "Completed", DateTime.Today),
-                Paid("C4", "H1", "Pending", DateTime.Today), Paid("C5", "H1", "Completed", DateTime.Today.AddDays(-3)));
+                Paid("C4", "H1", "Pending", DateTime.Today), Paid("C5", "H1", "Completed", DateTime.Today.AddDays(-3)),
+                Paid("C6", "H1", "Completed", DateTime.Today.AddDays(1).AddSeconds(-30)), Paid("C7", "H1", "Completed", DateTime.Today.AddDays(1)));
 
             var reply = await _host.Send("GetCollectionSearchQuery", new { StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today, CollectionTypeRevenueCode = "T1", RevenueHeadCode = "H1", RevenueSubHeadCode = "S1" });
 
-            Assert.Equal(new[] { "C2:Rates:Shops:Online", "C1:Rates:Shops:Online" }, reply.GetProperty("data").EnumerateArray()
+            Assert.Equal(new[] { "C2:Rates:Shops:Online", "C1:Rates:Shops:Online", "C6:Rates:Shops:Online" }, reply.GetProperty("data").EnumerateArray()
                 .Select(x => $"{x.GetProperty("paymentReference")}:{x.GetProperty("revenueHeadName")}:{x.GetProperty("revenueSubHeadName")}:{x.GetProperty("collectionTypeName")}").ToArray());
         }
 

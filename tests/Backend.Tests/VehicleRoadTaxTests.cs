@@ -153,6 +153,8 @@ namespace Backend.Tests
         [Fact]
         public async Task GetAllRoadTaxesDetailsForPdms_gives_the_lines_of_yesterday_and_today()
         {
+            // 500 older unsent lines, saved first, must not keep today's lines out of the 500 read.
+            _host.Seed(Enumerable.Range(1, 500).Select(i => new RoadTaxesTransactionDetails { TransactionRefNo = $"OLD{i}", ProductCode = "LIC", Amount = 5000, CreationTime = Today.AddDays(-10) }).ToArray());
             _host.Seed(
                 new RoadTaxesTransactionDetails { TransactionRefNo = "T1", ProductCode = "LIC", Amount = 5000, CreationTime = Today.AddMinutes(1) },
                 new RoadTaxesTransactionDetails { TransactionRefNo = "T2", ProductCode = "PLT", Amount = 2500, CreationTime = Today.AddDays(-1).AddHours(1) },
@@ -162,7 +164,7 @@ namespace Backend.Tests
             var reply = await _host.Send("DownloadAllRoadTaxesDetailsPdmsQuery", new { IncludeBackLog = false });
 
             Assert.True(reply.GetProperty("succeeded").GetBoolean());
-            Assert.Equal(4, reply.GetProperty("data").GetProperty("totalCount").GetInt64());
+            Assert.Equal(504, reply.GetProperty("data").GetProperty("totalCount").GetInt64());
             Assert.Equal(new[] { "T1", "T2" }, reply.GetProperty("data").GetProperty("roadTaxesTransactionDetails").EnumerateArray().Select(e => e.GetProperty("transactionRefNo").GetString()));
         }
 

@@ -22,10 +22,8 @@ namespace Application.Handlers.QueryHandlers
 
         public async Task<Response<List<CollectionRevenueDto>>> Handle(GetAllRevenueByAgencyIdForPaymentsQuery request, CancellationToken cancellationToken)
         {
-            // Success is always reported as true, even when the entity manager fails; its data and
-            // message pass through, so callers must check the message or the data.
             var query = await _entityManager.GetAllRevenueByAgencyIdForPaymentsAsync(request, cancellationToken);
-            return new Response<List<CollectionRevenueDto>>(query.Data, true, query.Message);
+            return new Response<List<CollectionRevenueDto>>(query.Data, query.Succeeded, query.Message);
         }
     }
 }
