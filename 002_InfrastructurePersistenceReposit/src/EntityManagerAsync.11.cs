@@ -91,7 +91,7 @@ namespace Infrastructure.Persistence.Repositories
                     response.Succeeded = false;
                 }
 
-                else if (await _context.CollectionRevenues.AnyAsync(x => string.Equals(x.RevenueCode, request.RevenueCode)))
+                else if (!string.IsNullOrEmpty(request.RevenueCode) && await _context.CollectionRevenues.AnyAsync(x => string.Equals(x.RevenueCode, request.RevenueCode)))
                 {
                     response.Message = "This Revenue code already exist, please try another one";
                     response.Succeeded = false;

@@ -453,10 +453,9 @@ namespace Infrastructure.Persistence.Repositories
                         PlateNumber = item.PlateNumber
                     };
 
-                    // The duplicate check only sees rows already saved. Rows added earlier in this
-                    // loop are not saved yet, so two items with the same Reference in one request
-                    // both pass and both get added.
-                    if (await ((ApplicationDbContext)_context).FRSCVehicleOwnership.AnyAsync(v => v.Reference == item.Reference, cancellationToken).ConfigureAwait(false))
+                    // The duplicate check sees rows already saved and rows added earlier in this
+                    // loop, so a Reference is taken once per request.
+                    if (_context.FRSCVehicleOwnership.Local.Any(v => v.Reference == item.Reference) || await ((ApplicationDbContext)_context).FRSCVehicleOwnership.AnyAsync(v => v.Reference == item.Reference, cancellationToken).ConfigureAwait(false))
                     {
                         issue.StatusMessage = "Record already exists.";
                         issue.Status = false;

@@ -335,12 +335,11 @@ namespace Infrastructure.Persistence.Repositories
                 // writes the audit copy, so the two writes are not in one transaction. If
                 // SaveChangeAsync throws, the record is already changed and no audit row exists.
                 result = await Task.FromResult(_dapper.Execute<int>(sql, p, commandType: CommandType.Text, _appSettings.DefaultConnection));
-                // SaveChangeAsync runs even when the UPDATE touched zero rows, so an audit copy is
-                // stored even when the method reports failure.
-                await _context.SaveChangeAsync(cancellationToken);
 
+                // The audit copy is stored only when the UPDATE changed a row.
                 if (result > 0)
                 {
+                    await _context.SaveChangeAsync(cancellationToken);
                     _response.Succeeded = true;
                     _response.Message = "Transaction Successful.";
                     return _response;

@@ -51,14 +51,19 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task ModifyPaymentDetails_refuses_an_unknown_revenue_and_keeps_no_copy()
+        public async Task ModifyPaymentDetails_keeps_no_copy_for_an_unknown_revenue_or_a_payment_it_may_not_change()
         {
-            SeedLookups(Payment("R1", 500m));
+            var assessed = Payment("R2", 500m);
+            assessed.AssessmentNo = "AS-1";
+            SeedLookups(Payment("R1", 500m), assessed);
 
             var reply = await _host.Send("ModifyPaymentDetailsCommand", new { PaymentRefNumber = "R1", PayerName = "Bola", RevenueCode = "RV9" });
+            var unchanged = await _host.Send("ModifyPaymentDetailsCommand", new { PaymentRefNumber = "R2", PayerName = "Bola", RevenueCode = "RV1" });
 
             Assert.Equal("Transaction Unsuccessful. - Unknown Revenue Details RV9", reply.GetProperty("message").GetString());
-            Assert.Equal(("Payer R1", 0), (_host.Db.CollectionReports.Single().PayerName, _host.Db.CollectionReportModifications.Count()));
+            Assert.Equal("Transaction Unsuccessful.", unchanged.GetProperty("message").GetString());
+            Assert.Equal(("Payer R1", "Payer R2", 0), (_host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R1").PayerName,
+                _host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R2").PayerName, _host.Db.CollectionReportModifications.Count()));
         }
 
         [Fact]

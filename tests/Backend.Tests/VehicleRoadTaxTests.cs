@@ -37,11 +37,12 @@ namespace Backend.Tests
                     new { Reference = "V1", PlateNumber = "P-V1", CustomerName = "Owner V1", Amount = 5000 },
                     new { Reference = "V4", PlateNumber = "", CustomerName = "Chi", Amount = 5000 },
                     new { Reference = "V5", PlateNumber = "DEF-56", CustomerName = "Dayo", Amount = 0 },
+                    new { Reference = "V2", PlateNumber = "GHI-78", CustomerName = "Efe", Amount = 5000 },
                 },
             });
 
             Assert.True(reply.GetProperty("succeeded").GetBoolean());
-            Assert.Equal(new[] { "Record received successfully.", "Record received successfully.", "Record already exists.", "Mandatory fields are missing.", "Mandatory fields are missing." },
+            Assert.Equal(new[] { "Record received successfully.", "Record received successfully.", "Record already exists.", "Mandatory fields are missing.", "Mandatory fields are missing.", "Record already exists." },
                 reply.GetProperty("data").EnumerateArray().Select(e => e.GetProperty("statusMessage").GetString()));
             Assert.Equal(new[] { "V1", "V2", "V3" }, _host.Db.FRSCVehicleOwnership.Select(v => v.Reference).OrderBy(r => r).ToArray());
         }
