@@ -452,11 +452,15 @@ namespace Infrastructure.Persistence.Repositories
             {
                 var payRef = colPayment.PaymentRefNumber;
                 // SingleOrDefault throws when two reports share the reference, and returns null
-                // when none matches, so the next line then throws. The whole batch fails either
-                // way, because SaveChangesAsync has not run yet.
+                // when none matches, which gives 0. The whole batch fails either way, because
+                // SaveChangesAsync has not run yet.
                 var colReport = _context.CollectionReports
                     .Where(a => a.PaymentRefNumber == payRef)
                     .SingleOrDefault();
+                if (colReport == null)
+                {
+                    return 0;
+                }
                 colReport.NormalisedBy = colPayment.NormalisedBy;
                 colReport.NormalisedDate = DateTime.Now;
                 // Both PayerID and PayerUtin get the payer UTIN, so either column meets the

@@ -144,9 +144,12 @@ namespace Infrastructure.Persistence.Repositories
                                     //if the revenue code was not in the number format
                                     //from the last code, take the first code less than the last RevenueId
                                     currentRevenueCode = await _context.CollectionRevenues.OrderByDescending(x => x.RevenueId).Select(x => new { x.RevenueCode, x.RevenueId }).Where(x => x.RevenueId < previousId).FirstOrDefaultAsync();
-                                    // If no earlier row exists, FirstOrDefaultAsync returns null
-                                    // and this line throws, and the catch turns it into the
-                                    // generic failure response.
+                                    // If no earlier row exists, the counter stays at zero, so
+                                    // the new code is "1".
+                                    if (currentRevenueCode == null)
+                                    {
+                                        break;
+                                    }
                                     previousId = currentRevenueCode.RevenueId;
                                     revenueCode = currentRevenueCode.RevenueCode;
                                 }

@@ -98,11 +98,8 @@ namespace Infrastructure.Persistence.Repositories
                         returnedOnlinePaymentDetails.MerchantCode = result.merchantId;
                         returnedOnlinePaymentDetails.PaymentMethod = result.paymentMethod;
                         returnedOnlinePaymentDetails.RetrievalReference = result.retrievalReferenceNumber;
-                        // A missing settlementDate becomes an empty string, and DateTime.Parse
-                        // rejects that with a FormatException. So a gateway result without a
-                        // settlement date makes the whole call throw instead of returning a
-                        // response.
-                        returnedOnlinePaymentDetails.SettlementDate = DateTime.Parse(result.settlementDate ?? "");
+                        // A missing settlementDate, as on a pending result, leaves the default date.
+                        returnedOnlinePaymentDetails.SettlementDate = string.IsNullOrEmpty(result.settlementDate) ? default : DateTime.Parse(result.settlementDate);
                         // A missing merchant payment reference is stored as an empty string.
                         returnedOnlinePaymentDetails.PaymentReference = result.merchantPaymentReference ?? "";
                         returnedOnlinePaymentDetails.RRR = result.rrr;
@@ -535,8 +532,7 @@ namespace Infrastructure.Persistence.Repositories
             catch (Exception ex)
             {
                 response.Succeeded = false;
-                // The message joins the exception text and its stack trace with a single space.
-                response.Message = ex.Message + " " + ex.StackTrace;
+                response.Message = "An error occurred while fetching the payment details";
                 return response;
             }
         }

@@ -53,7 +53,7 @@ namespace Infrastructure.Persistence.Repositories
                         strBankBranchAccountNumber = "",
                         strRevenueName = ""
                     },
-                    commandType: CommandType.StoredProcedure).ToList();
+                    commandType: CommandType.Text).ToList();
             }
 
             return listResult;

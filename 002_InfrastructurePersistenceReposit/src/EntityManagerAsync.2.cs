@@ -24,10 +24,9 @@ namespace Infrastructure.Persistence.Repositories
     {
         #region Merchant Validation
         /// <summary>
-        /// Records a validation failure only when merchantCode is null or whitespace. Otherwise
-        /// nothing is saved. In both of those cases the response ends with Status true and the
-        /// DBCommitSuccess code, because the block after the if always overwrites the earlier
-        /// fields.
+        /// Records a validation failure when merchantCode is null or whitespace or a failure message
+        /// is given, and returns the failure fields. Otherwise nothing is saved and the response
+        /// ends with Status true and the DBCommitSuccess code.
         /// </summary>
         public async Task<object> InsertMerchantValidationErrors(string merchantCode, string msg = null)
         {
@@ -40,16 +39,14 @@ namespace Infrastructure.Persistence.Repositories
                 PostedTransactionError transactionError = new PostedTransactionError();
 
                 //check for error
-                if (string.IsNullOrWhiteSpace(merchantCode))
+                if (string.IsNullOrWhiteSpace(merchantCode) || !string.IsNullOrEmpty(msg))
                 {
                     transactionError.ExceptionMessage = msg + " :: Merchant / Platform validation failed";
                     transactionError.PostDetails = false;
                     transactionError.PostedDate = DateTime.Now;
                     transactionError.MerchantCode = merchantCode;
 
-                    // Only StatusCode is taken from DBCommitFailed here. The success block below
-                    // replaces it, along with ErrorCodeEnum and StatusMessage, once the save
-                    // returns.
+                    // Only StatusCode is taken from DBCommitFailed here.
                     errorDetail = CollectionErrorCodes.GetErrorCode(ErrorCodeEnum.DBCommitFailed);
                     response.ErrorCodeEnum = ErrorCodeEnum.InvalidPlatform;
                     response.StatusMessage = msg + " :: Merchant / Platform validation failed";
@@ -58,6 +55,7 @@ namespace Infrastructure.Persistence.Repositories
                     _context.PostedTransactionError.Add(transactionError);
 
                     await _context.SaveChangesAsync();
+                    return response;
                 }
 
                 errorDetail = CollectionErrorCodes.GetErrorCode(ErrorCodeEnum.DBCommitSuccess);
@@ -78,9 +76,9 @@ namespace Infrastructure.Persistence.Repositories
 
 
         /// <summary>
-        /// A non-empty but unknown or inactive code is still passed to
-        /// InsertMerchantValidationErrors. That call skips the insert because the code is not
-        /// blank, and it returns the success status code, which is copied into this response.
+        /// An unknown or inactive code is passed to InsertMerchantValidationErrors with the
+        /// InvalidMerchant message, which records it; its failure status code is copied into this
+        /// response.
         /// </summary>
         private async Task<object> ValidateAndActivateMerchant(string merchantCode)
         {

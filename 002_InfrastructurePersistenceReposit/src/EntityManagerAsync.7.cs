@@ -136,7 +136,7 @@ namespace Infrastructure.Persistence.Repositories
                 var merchantReversed = new String(_appSettings.MerchantCode.Reverse().ToArray());
                 // A blank platform code is replaced with "DRATETRA". That value is stored on the
                 // record and also shortened into the generated reference.
-                var platFormCode = string.IsNullOrWhiteSpace(collectionDetails.PlatformCode) ? "DRATETRA" : collectionDetails.PlatformCode;
+                var platFormCode = string.IsNullOrWhiteSpace(collectionDetails?.PlatformCode) ? "DRATETRA" : collectionDetails.PlatformCode;
 
                 // Full validation and record building run only when the caller supplies no
                 // ready-made DTO.
@@ -354,7 +354,7 @@ namespace Infrastructure.Persistence.Repositories
                     if (result > 0)
                     {
 
-                        if (!string.IsNullOrWhiteSpace(payerId))
+                        if (!string.IsNullOrWhiteSpace(transParameter.PayerUtin))
                         {
                             await ProcessNormalizedPayment(transParameter, cancellationToken);
                             if (!string.IsNullOrWhiteSpace(_appSettings.PAYERevenueCode) && (transParameter.RevenueCode.Equals(_appSettings.PAYERevenueCode, StringComparison.InvariantCultureIgnoreCase)))

@@ -412,18 +412,18 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<Response<PaymentsPulledDto>> GetPaymentsForExternalParty1Async(GetPaymentsForExternalPartyQuery request, CancellationToken cancellationToken)
         {
-            // The window widens by a day on each side. A start of the 5th and an end of the 7th
-            // give 4th <= PaymentDate < 9th, because the added second is lost when the date is
-            // formatted.
+            // The window starts a day early and runs through the end date. A start of the 5th and
+            // an end of the 7th give 4th <= PaymentDate < 8th, because the added second is lost
+            // when the date is formatted.
             var yesterdayDate = Convert.ToDateTime(request.StartDate).AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
             var tomorrowDate = Convert.ToDateTime(request.EndDate).AddDays(1).AddTicks(10000000);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
             //Get Feed
-            var query = $"SELECT TOP 500 PayerName, PaymentRefNumber, AgencyCode, AgencyName, " +
+            var query = $"SELECT TOP 500 PayerName, PayerUtin, PaymentRefNumber, AgencyCode, AgencyName, " +
                 $"RevenueCode, RevenueName, Amount, BankName, BranchName, ReceiptNo, PayerAddress, " +
-                $"PaymentDate, PostedBy " +
+                $"PaymentDate, PostedBy, ChannelCode " +
                 $"FROM Collection.CollectionReport " +
                 $"WHERE PaymentDate >= '{yesterday}' " +
                 $"AND PaymentDate < '{tomorrow}' " +

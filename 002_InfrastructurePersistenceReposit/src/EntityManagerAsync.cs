@@ -314,7 +314,7 @@ namespace Infrastructure.Persistence.Repositories
                         WHERE
                             PaymentRefNumber = @PaymentRefNumber
                             AND AssessmentNo IS NULL
-                            AND (PayerID IS NULL OR PayerUtin IS NULL)";
+                            AND (PayerID IS NULL AND PayerUtin IS NULL)";
 
                 var p = new DynamicParameters();
                 p.AddDynamicParams(new
@@ -416,11 +416,10 @@ namespace Infrastructure.Persistence.Repositories
             var sql = @"
                         SELECT 
                             CASE WHEN normal.PaymentRefNumber IS NOT NULL THEN 1 ELSE 0 END AS IsNormalised,
-                            normal.* AS CollectionReportNormalisation,
-                            a.* AS CollectionReport,
                             CP.ProviderName AS ProviderName,
                             ch.ChannelName AS ChannelName,
-                            p.PaymentMethodName AS PaymentMethodName
+                            p.PaymentMethodName AS PaymentMethodName,
+                            a.*
                         FROM 
                             CollectionReports AS a
                         JOIN 
@@ -444,7 +443,9 @@ namespace Infrastructure.Persistence.Repositories
             using (var connection = new SqlConnection(_configuration.GetConnectionString(_appSettings.DefaultConnection)))
 
             {
-                var combinedResult = connection.Query<CollectionReportNormalInternalDto>(sql,
+                // The CollectionReport columns start at its Id, where Dapper splits each row.
+                var combinedResult = connection.Query<CollectionReportNormalInternalDto, CollectionReport, CollectionReportNormalInternalDto>(sql,
+                        (row, report) => { row.CollectionReport = report; return row; },
                         new
                         {
                             payerName = input.PayerName,

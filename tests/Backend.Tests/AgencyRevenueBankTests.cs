@@ -254,15 +254,15 @@ namespace Backend.Tests
         {
             _host.Seed(new CollectionAgency { AgencyId = 2, AgencyCode = "A2", AgencyName = "Alpha Agency", IsActive = true });
 
+            await _host.Send("CreateRevenueCommand", new { AgencyCode = "A2", RevenueName = "Lettered", Mode = "MANUAL", RevenueCode = "ABC" });
             var first = await _host.Send("CreateRevenueCommand", new { AgencyCode = "A2", RevenueName = "First", Mode = "AUTO_GENERATE" });
             // A revenue without a code, as MoveRecordToRoadTaxesTbl makes them.
             _host.Seed(new CollectionRevenue { RevenueName = "Licence", AgencyId = 2 });
-            await _host.Send("CreateRevenueCommand", new { AgencyCode = "A2", RevenueName = "Lettered", Mode = "MANUAL", RevenueCode = "ABC" });
             var next = await _host.Send("CreateRevenueCommand", new { AgencyCode = "A2", RevenueName = "Next", Mode = "AUTO_GENERATE" });
 
             Assert.Equal("1", first.GetProperty("message").GetString());
             Assert.Equal("2", next.GetProperty("message").GetString());
-            Assert.Equal("1,,ABC,2", string.Join(",", _host.Db.CollectionRevenues.OrderBy(x => x.RevenueId).Select(x => x.RevenueCode)));
+            Assert.Equal("ABC,1,,2", string.Join(",", _host.Db.CollectionRevenues.OrderBy(x => x.RevenueId).Select(x => x.RevenueCode)));
         }
 
         [Theory]

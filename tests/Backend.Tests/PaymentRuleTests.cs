@@ -55,15 +55,18 @@ namespace Backend.Tests
         {
             var assessed = Payment("R2", 500m);
             assessed.AssessmentNo = "AS-1";
-            SeedLookups(Payment("R1", 500m), assessed);
+            var linked = Payment("R3", 500m);
+            linked.PayerID = "P1";
+            SeedLookups(Payment("R1", 500m), assessed, linked);
 
             var reply = await _host.Send("ModifyPaymentDetailsCommand", new { PaymentRefNumber = "R1", PayerName = "Bola", RevenueCode = "RV9" });
             var unchanged = await _host.Send("ModifyPaymentDetailsCommand", new { PaymentRefNumber = "R2", PayerName = "Bola", RevenueCode = "RV1" });
+            var linkedReply = await _host.Send("ModifyPaymentDetailsCommand", new { PaymentRefNumber = "R3", PayerName = "Bola", RevenueCode = "RV1" });
 
             Assert.Equal("Transaction Unsuccessful. - Unknown Revenue Details RV9", reply.GetProperty("message").GetString());
-            Assert.Equal("Transaction Unsuccessful.", unchanged.GetProperty("message").GetString());
-            Assert.Equal(("Payer R1", "Payer R2", 0), (_host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R1").PayerName,
-                _host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R2").PayerName, _host.Db.CollectionReportModifications.Count()));
+            Assert.Equal(("Transaction Unsuccessful.", "Transaction Unsuccessful."), (unchanged.GetProperty("message").GetString(), linkedReply.GetProperty("message").GetString()));
+            Assert.Equal(("Payer R1", "Payer R2", "Payer R3", 0), (_host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R1").PayerName,
+                _host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R2").PayerName, _host.Db.CollectionReports.Single(x => x.PaymentRefNumber == "R3").PayerName, _host.Db.CollectionReportModifications.Count()));
         }
 
         [Fact]
