@@ -208,6 +208,7 @@ namespace Backend.Tests
             Assert.Equal("200,400,100,PAYE", List(reply, "revenueCode"));
             Assert.False(reply.GetProperty("data")[1].GetProperty("billValidationRequired").GetBoolean());
             Fails(await _host.Send("GetAllRevenuePaymentsDetailsQuery", new { SecretKey = " " }), "The request does not contain any valid Secret Key. Kindly check and try again.");
+            Fails(await _host.Send("GetAllRevenuePaymentsDetailsQuery", new { }), "The request does not contain any valid Secret Key. Kindly check and try again.");
         }
 
         [Fact]

@@ -205,9 +205,11 @@ namespace Backend.Tests
                 Paid("C6", "H1", "Completed", DateTime.Today.AddDays(1).AddSeconds(-30)), Paid("C7", "H1", "Completed", DateTime.Today.AddDays(1)));
 
             var reply = await _host.Send("GetCollectionSearchQuery", new { StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today, CollectionTypeRevenueCode = "T1", RevenueHeadCode = "H1", RevenueSubHeadCode = "S1" });
+            var none = await _host.Send("GetCollectionSearchQuery", new { StartDate = DateTime.Today.AddDays(-1), EndDate = DateTime.Today, CollectionTypeRevenueCode = "T1", RevenueHeadCode = "H9", RevenueSubHeadCode = "S1" });
 
             Assert.Equal(new[] { "C2:Rates:Shops:Online", "C1:Rates:Shops:Online", "C6:Rates:Shops:Online" }, reply.GetProperty("data").EnumerateArray()
                 .Select(x => $"{x.GetProperty("paymentReference")}:{x.GetProperty("revenueHeadName")}:{x.GetProperty("revenueSubHeadName")}:{x.GetProperty("collectionTypeName")}").ToArray());
+            Assert.Equal((false, "Record not found."), (none.GetProperty("succeeded").GetBoolean(), none.GetProperty("message").GetString()));
         }
 
         [Fact]

@@ -29,9 +29,8 @@ namespace Application.Handlers.QueryHandlers
         public async Task<Response<List<CollectionRevenueAgenciesDto>>> Handle(GetAllRevenuePaymentsDetailsQuery request, CancellationToken cancellationToken)
         {
 
-            // Trim is called on the key first, so a null SecretKey throws rather than returning
-            // this failure response. A key made only of spaces is treated as missing.
-            if (string.IsNullOrEmpty(request.SecretKey.Trim()))
+            // A missing key, or one made only of spaces, gets this failure response.
+            if (string.IsNullOrEmpty(request.SecretKey?.Trim()))
             {
                 return new Response<List<CollectionRevenueAgenciesDto>>(null, false, "The request does not contain any valid Secret Key. Kindly check and try again.");
             }

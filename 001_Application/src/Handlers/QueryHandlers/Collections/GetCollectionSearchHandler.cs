@@ -11,7 +11,8 @@ using MediatR;
 namespace Application.Handlers.QueryHandlers.Collections
 {
     /// <summary>
-    /// Handler for collection search results. It always reports success.
+    /// Handler for collection search results. A search that finds nothing reports the manager's
+    /// failure and message.
     /// </summary>
     public class GetCollectionSearchHandler : IHandlerWrapper<GetCollectionSearchQuery, List<CollectionSearchResponseDto>>
     {
@@ -26,9 +27,7 @@ namespace Application.Handlers.QueryHandlers.Collections
         public async Task<Response<List<CollectionSearchResponseDto>>> Handle(GetCollectionSearchQuery request, CancellationToken cancellationToken)
         {
             var response = await _entityManager.GetCollectionSearch(request);
-            // Success is hard-coded to true, so the manager's failure flag and message never reach
-            // the caller. An empty or null list still reads as successful.
-            return new Response<List<CollectionSearchResponseDto>>(response.Data,true, "Successful.");
+            return new Response<List<CollectionSearchResponseDto>>(response.Data, response.Succeeded, response.Succeeded ? "Successful." : response.Message);
         }
 
        
