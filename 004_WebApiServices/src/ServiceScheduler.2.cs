@@ -142,8 +142,8 @@ namespace WebApi.Services
                             pushTransactionsToVIS = returnValue;
 
                             // The match is exact and case-sensitive. A reply worded any other way
-                            // leaves the rows unsent and does not change the returned status, so
-                            // the result still shows the previous item's outcome.
+                            // leaves the rows unsent and sets a Failed status with the reply's
+                            // message.
                             if (!response.status && response.message == "Transaction already Posted")
                             {
                                 var pushDate = DateTime.Now;
@@ -157,6 +157,11 @@ namespace WebApi.Services
                                     await _context.SaveChangeAsync();
                                 }
                                 Log.Information($"RequestBody {requestBody} | ResponseBody - {returnee.StatusMessage}");
+                            }
+                            else
+                            {
+                                returnee.StatusId = Status.Failed.ToInt();
+                                returnee.StatusMessage = response.message;
                             }
                         }
                     }

@@ -148,8 +148,8 @@ namespace WebApi.Services
                     {
                         notification = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                         // Only this exact message from the service counts as delivered. Any other
-                        // rejection leaves the rows unsent and the status unchanged, so they are
-                        // retried.
+                        // rejection leaves the rows unsent, so they are retried, and sets a Failed
+                        // status with the service's message.
                         if (!data.status && data.message == "Transaction already Posted")
                         {
                             var SentToVISOn = DateTime.Now;
@@ -164,11 +164,14 @@ namespace WebApi.Services
                             }
                             Log.Information($"RequestBody {request}" + " | ResponseBody - " + notifications.StatusMessage);
                         }
+                        else
+                        {
+                            notifications.StatusId = (int)StatusType.Failed;
+                            notifications.StatusMessage = data.message;
+                        }
                     }
                 }
 
-                // If every reply was a rejection other than "already Posted", the status is still
-                // the initial one.
                 return notifications;
             }
             catch (Exception item)

@@ -166,6 +166,11 @@ namespace WebApi.Services
                             Log.Information($"RequestBody {xRequestBody} | ResponseBody - {_returnResult.StatusMessage}");
 
                         }
+                        else
+                        {
+                            _returnResult.StatusId = -1;
+                            _returnResult.StatusMessage = VISResponse.message;
+                        }
                     }
                 }
             }
@@ -181,7 +186,7 @@ namespace WebApi.Services
             };
 
             // When the service replies with a failure other than a duplicate, no rows are marked,
-            // and the result is returned without a status being set here.
+            // and the result carries -1 with the service's message.
             return _returnResult;
 
         }

@@ -187,6 +187,20 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task VIS_pushes_report_a_rejection_with_its_message_and_mark_nothing()
+        {
+            Services.GetRequiredService<IConfiguration>()["AppSettings:VISBearer"] = "wrong-bearer";
+            _host.Seed(Road("R1"));
+
+            var single = await _host.Scheduler.PushSingleAutoReg("R1");
+            var today = await _host.Scheduler.PushData();
+            var backlog = await _host.Scheduler.PushAutoRegRoadWorthinessBackLogRecordToVISOnlyOneTime();
+
+            Assert.All(new[] { single, today, backlog }, result => Assert.Equal((-1, "Unauthorized"), (result.StatusId, result.StatusMessage)));
+            Assert.False(RoadRow("R1").IsSentToVIS);
+        }
+
+        [Fact]
         public async Task PushUnSpecifyAgencyPaymentDetailsToRepository_posts_only_unclassified_payments_with_an_assessment_number()
         {
             var old = Payment("U5", "UNCLASSIFIED", "A5", 0);
