@@ -385,12 +385,12 @@ namespace WebApi.Services
             try
             {
 
-                // Only rows with isRepositoryUpdate false or null are picked, so a row stays
-                // eligible until a later step marks it. Each run takes at most the 100 newest by
-                // PaymentDate, and older rows wait for later runs.
+                // Only rows with isRepositoryUpdate false or null and an assessment number are
+                // picked, so a row stays eligible until a later step marks it. Each run takes at
+                // most the 100 newest by PaymentDate, and older rows wait for later runs.
                 var paymentRecordsForUnspecifyAgency = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
                 && x.RevenueCode == _appSettings.UnclassifiedRevenueCode
-                && x.AssessmentNo != null
+                && x.AssessmentNo != null && x.AssessmentNo.Trim() != ""
                 && x.PaymentDate >= pdmsStartDate
                 ).Distinct()
                    .OrderByDescending(x => x.PaymentDate)
@@ -516,13 +516,14 @@ namespace WebApi.Services
                      .ToListAsync().ConfigureAwait(false);
 
                 // This mirrors the unclassified query with the opposite revenue-code test, so a
-                // row is picked by one job or the other, never both. Road-tax codes and zero
-                // amounts are left out here, so the 100 rows taken are rows this job sends.
+                // row is picked by one job or the other, never both. Road-tax codes, zero amounts
+                // and blank assessment numbers are left out here, so the 100 rows taken are rows
+                // this job sends.
                 var paymentRecordsWithAssessmentNo = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
                 && x.RevenueCode != _appSettings.UnclassifiedRevenueCode
                 && !roadTaxesRevenue.Contains(x.RevenueCode)
                 && x.Amount != 0
-                && x.AssessmentNo != null
+                && x.AssessmentNo != null && x.AssessmentNo.Trim() != ""
                 && x.PaymentDate >= pdmsStartDate
                 ).Distinct()
                    .OrderByDescending(x => x.PaymentDate)

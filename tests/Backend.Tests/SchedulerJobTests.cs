@@ -206,6 +206,8 @@ namespace Backend.Tests
             var old = Payment("U5", "UNCLASSIFIED", "A5", 0);
             old.PaymentDate = new DateTime(2019, 12, 31);
             _host.Seed(Payment("U1", "UNCLASSIFIED", "A1", 1), Payment("U2", "UNCLASSIFIED", "  ", 2), Payment("U3", "UNCLASSIFIED", "", 3), Payment("U4", "REV1", "B4", 4), old);
+            // Newer payments without a number, 100 of them, must not fill the batch ahead of U1.
+            _host.Seed(Enumerable.Range(1, 100).Select(i => Payment($"N{i}", "UNCLASSIFIED", " ", 0)).ToArray());
 
             var result = await _host.Scheduler.PushUnSpecifyAgencyPaymentDetailsToRepository();
 
@@ -222,7 +224,7 @@ namespace Backend.Tests
             _host.Seed(new RoadTaxesRevenue { RevenueCode = "ROAD" }, Payment("C1", "REV1", "B1", 200), Payment("C2", "ROAD", "B2", 2), Payment("C3", "REV1", "B3", 3, 0),
                 Payment("C4", "UNCLASSIFIED", "A4", 4), Payment("C5", "REV1", " ", 5));
             // Newer skipped rows, 100 of each kind, must not fill the batch ahead of C1.
-            _host.Seed(Enumerable.Range(1, 100).SelectMany(i => new[] { Payment($"R{i}", "ROAD", "B", i), Payment($"Z{i}", "REV1", "B", i, 0) }).ToArray());
+            _host.Seed(Enumerable.Range(1, 100).SelectMany(i => new[] { Payment($"R{i}", "ROAD", "B", i), Payment($"Z{i}", "REV1", "B", i, 0), Payment($"N{i}", "REV1", " ", i) }).ToArray());
 
             var result = await _host.Scheduler.PushPaymentDetailsToRepository();
 
