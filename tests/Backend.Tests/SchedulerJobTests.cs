@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -152,6 +153,17 @@ namespace Backend.Tests
             Assert.False(RoadRow("D4").IsSentToVIS);
             Assert.Equal(new[] { "D1", "D2" }, await Received("VisPosted"));
             Assert.StartsWith("No AutoReg RoadWorthiness Record(s) to push", again.StatusMessage);
+        }
+
+        [Fact]
+        public async Task PushData_leaves_no_connection_open_to_the_outside_service()
+        {
+            _host.Seed(Road("D1"), Road("D2"));
+            var port = new Uri(_host.OutsideServices.Urls.First()).Port;
+
+            await _host.Scheduler.PushData();
+
+            Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace Infrastructure.Shared.ApiNegotiator
         {
             try
             {
-                var httpClient = CreateHttpClient(authToken,headers);
+                using var httpClient = CreateHttpClient(authToken,headers);
                 string jsonResult = string.Empty;
                 var response = await httpClient.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
@@ -63,7 +63,7 @@ namespace Infrastructure.Shared.ApiNegotiator
         {
             try
             {
-                var httpClient = CreateHttpClient(authToken,headers);
+                using var httpClient = CreateHttpClient(authToken,headers);
                 var content = new StringContent(JsonConvert.SerializeObject(data));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 string jsonResult = string.Empty;
@@ -110,7 +110,7 @@ namespace Infrastructure.Shared.ApiNegotiator
         {
             try
             {
-                var httpClient = CreateHttpClient(authToken,headers);
+                using var httpClient = CreateHttpClient(authToken,headers);
                 var content = new StringContent(JsonConvert.SerializeObject(data));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 string jsonResult = string.Empty;
@@ -153,7 +153,7 @@ namespace Infrastructure.Shared.ApiNegotiator
         {
             try
             {
-                var httpClient = CreateHttpClient(authToken, headers);
+                using var httpClient = CreateHttpClient(authToken, headers);
                 var content = new StringContent(JsonConvert.SerializeObject(data));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 string jsonResult = string.Empty;
@@ -192,7 +192,7 @@ namespace Infrastructure.Shared.ApiNegotiator
         /// </summary>
         public async Task DeleteAsync(string uri, string authToken = "", Dictionary<string, string>? headers = null)
         {
-            var httpClient = CreateHttpClient(authToken,headers);
+            using var httpClient = CreateHttpClient(authToken,headers);
             await httpClient.DeleteAsync(uri);
         }
 

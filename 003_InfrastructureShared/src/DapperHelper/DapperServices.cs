@@ -269,9 +269,9 @@ namespace Infrastructure.Shared.DapperHelper
             return Result;
         }
         /// <summary>
-        /// Returns 1 only when all four bulk operations succeed; T is not used.
+        /// Inserts the rows into T's table in one transaction; returns 1 once it is committed.
         /// </summary>
-        public int BulkInsert<T>(DynamicParameters parms, string? connecString = null)
+        public int BulkInsert<T>(IEnumerable<T> parms, string? connecString = null)
         {
             var Result = 0;
             using (IDbConnection Db = GetDbconnection(connecString))
@@ -281,12 +281,7 @@ namespace Infrastructure.Shared.DapperHelper
                 IDbTransaction transaction = Db.BeginTransaction();
                 try
                 {
-                    // These calls are not given the transaction, so they are not covered by the
-                    // commit or rollback below.
-                    Db.BulkInsert<DynamicParameters>(parms);
-                    Db.BulkUpdate<DynamicParameters>(parms);
-                    Db.BulkDelete<DynamicParameters>(parms);
-                    Db.BulkMerge<DynamicParameters>(parms);
+                    transaction.BulkInsert(parms);
                     Result = 1;
                     transaction.Commit();
                 }

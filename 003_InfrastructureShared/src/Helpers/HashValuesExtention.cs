@@ -12,7 +12,7 @@ namespace Infrastructure.Shared.Helpers
         /// </summary>
         public static string CreateSHA512(this string strData)
         {
-            return SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes(strData))
+            return SHA512.HashData(Encoding.UTF8.GetBytes(strData))
                              .Aggregate("", (current, x) => current + $"{x:x2}");
         }
     }
