@@ -269,7 +269,8 @@ namespace Infrastructure.Shared.DapperHelper
             return Result;
         }
         /// <summary>
-        /// Inserts the rows into T's table in one transaction; returns 1 once it is committed.
+        /// Runs the four bulk operations on T's table in one transaction; returns 1 once it is
+        /// committed.
         /// </summary>
         public int BulkInsert<T>(IEnumerable<T> parms, string? connecString = null)
         {
@@ -282,6 +283,9 @@ namespace Infrastructure.Shared.DapperHelper
                 try
                 {
                     transaction.BulkInsert(parms);
+                    transaction.BulkUpdate(parms);
+                    transaction.BulkDelete(parms);
+                    transaction.BulkMerge(parms);
                     Result = 1;
                     transaction.Commit();
                 }
