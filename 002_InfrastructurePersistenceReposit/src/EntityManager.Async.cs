@@ -81,6 +81,12 @@ namespace Infrastructure.Persistence.Repositories
                                 }
 
                                 var  item = await _context.CollectionAgencys.OrderByDescending(x => x.AgencyId).Select(x => new { x.AgencyCode, x.AgencyId }).Where(x => x.AgencyId < previousId).FirstOrDefaultAsync();
+                                // When no earlier code is numeric, the walk stops here and the
+                                // new code is "0", as for an empty table.
+                                if (item == null)
+                                {
+                                    break;
+                                }
                                 previousId = item.AgencyId;
                                 code = item.AgencyCode;
                             }

@@ -31,9 +31,15 @@ namespace Infrastructure.Persistence.Repositories
                     var existingRevenue = await _context.CollectionRevenues.FirstOrDefaultAsync(x => x.RevenueCode == request.RevenueCode);
                     if (existingRevenue != null)
                     {
-                        // This lookup is not null-checked, so an unknown destination agency makes
-                        // the next line throw, and the catch reports a generic error.
+                        // An unknown destination agency is refused with the same message as the
+                        // create path below, and the revenue stays where it is.
                         var newAgency = await _context.CollectionAgencys.FirstOrDefaultAsync(a => a.AgencyCode == request.DestinationAgencyCode);
+                        if (newAgency is null)
+                        {
+                            response.Message = $"This Destination Agency Code '{request.DestinationAgencyCode}' does not exist";
+                            response.Succeeded = false;
+                            return response;
+                        }
                         existingRevenue.AgencyId = newAgency.AgencyId;
                         _context.CollectionRevenues.Update(existingRevenue);
                         await _context.SaveChangeAsync();

@@ -96,7 +96,7 @@ namespace Infrastructure.Persistence.Repositories
                     else
                     {
                         //Get Assessment Number From Details
-                        var distinctCustomerIdFromColectionReportDetail = collectionReportDetail.Where(x => !String.IsNullOrEmpty(x.AssessmentNo) || !String.IsNullOrWhiteSpace(x.AssessmentNo)).Select(x => new CollectionRoadTaxesReportsDto { PaymentRefNumber = x.PaymentRefNumber, AssessmentNo = x.AssessmentNo, Amount = x.Amount, PayerName = x.PayerName, PayerAddress = x.PayerAddress, RevenueCode = x.RevenueCode, RevenueName = x.RevenueName, AgencyCode = x.AgencyCode, AgencyName = x.AgencyName, PaymentDate = x.PaymentDate }).ToList();
+                        var distinctCustomerIdFromColectionReportDetail = collectionReportDetail.Where(x => !String.IsNullOrEmpty(x.AssessmentNo) && !String.IsNullOrWhiteSpace(x.AssessmentNo)).Select(x => new CollectionRoadTaxesReportsDto { PaymentRefNumber = x.PaymentRefNumber, AssessmentNo = x.AssessmentNo, Amount = x.Amount, PayerName = x.PayerName, PayerAddress = x.PayerAddress, RevenueCode = x.RevenueCode, RevenueName = x.RevenueName, AgencyCode = x.AgencyCode, AgencyName = x.AgencyName, PaymentDate = x.PaymentDate }).ToList();
 
                         if (distinctCustomerIdFromColectionReportDetail.Any())
                         {
@@ -114,11 +114,11 @@ namespace Infrastructure.Persistence.Repositories
                             string url = $"{_appSettings.AutoRegServiceBaseUrl}{AppConstants.AutoRegInvoiceMethod}/{assRefNo.Trim()}/{_appSettings.AutoRegStateCode}";
 
                             //GET REQUEST TO AUTOREG CUSTOMER VERIFICATION SERVICE
-                            HttpClient client = new HttpClient();
+                            using HttpClient client = new HttpClient();
                             client.DefaultRequestHeaders.Accept.Clear();
                             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                             client.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded; charset=utf-8");
-                            var result = await client.GetAsync(url);
+                            using var result = await client.GetAsync(url);
 
                             // This default instance is always replaced before use on the paths
                             // that save a record.
@@ -354,11 +354,11 @@ namespace Infrastructure.Persistence.Repositories
                                 //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
                                 var amount = Convert.ToDecimal(assDetailsWithoutAssessmentNoDefault.Amount);
                                 // Formats the collection report amount, not the AutoReg amount,
-                                // with two decimals, then drops the comma group separators. Under
-                                // a culture that groups with commas, 12345.6 becomes "12,345.60"
-                                // and then "12345.60". The hash and the Total field must carry
-                                // this same string.
-                                var total = string.Concat(amount.ToString("N2").ToString().Split(new char[] { ',', ',' }));
+                                // with two decimals in invariant format, then drops the comma
+                                // group separators, so 12345.6 becomes "12,345.60" and then
+                                // "12345.60" whatever the server culture. The hash and the Total
+                                // field must carry this same string.
+                                var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
 
                                 //CREATE HASH
                                 var hash = $"{assDetailsWithoutAssessmentNoDefault.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
@@ -414,12 +414,12 @@ namespace Infrastructure.Persistence.Repositories
                                     response.Message = $"Transaction Successful For Transaction Ref. No. {roadTaxesPaymentNotification.Customer_id} But AutoReg Payment Notification Service Message is :- {notifyAutoReg.message}";
 
                                     //UPDATE DB WITH NOTIFICATION MESSAGE
-                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id).Distinct().ToListAsync();
+                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
 
 
                                     // Customer_id holds the assessment number, which was saved as
-                                    // the record's TransactionRefNo, so this finds the row added
-                                    // above.
+                                    // the record's TransactionRefNo. With the payment reference,
+                                    // this finds the row added above.
                                     var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
 
                                     updateStatus1.NotifyAutoReg = false;
@@ -438,9 +438,9 @@ namespace Infrastructure.Persistence.Repositories
                                 {
 
                                     // A status code of "0" is the accepted notification. The
-                                    // record found by the assessment number gets NotifyAutoReg
-                                    // true and AutoReg's message.
-                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id).Distinct().ToListAsync();
+                                    // record found by the assessment number and payment reference
+                                    // gets NotifyAutoReg true and AutoReg's message.
+                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
 
 
                                     var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
@@ -473,6 +473,9 @@ namespace Infrastructure.Persistence.Repositories
 
                                 }
 
+                                // Any other status code leaves the notify fields unchanged, and the
+                                // saved transaction is reported as it stands.
+                                return response;
 
 
                             }
@@ -653,9 +656,8 @@ namespace Infrastructure.Persistence.Repositories
                                     //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
                                     var amount = Convert.ToDecimal(assDetailsWithoutAssessmentNoDefault.Amount);
                                     // Same formatting as the verified branch. For example, 12345.6
-                                    // is sent as "12345.60" under a culture that groups with
-                                    // commas.
-                                    var total = string.Concat(amount.ToString("N2").ToString().Split(new char[] { ',', ',' }));
+                                    // is sent as "12345.60" whatever the server culture.
+                                    var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
 
                                     //CREATE HASH
                                     var hash = $"{assDetailsWithoutAssessmentNoDefault.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
@@ -708,7 +710,7 @@ namespace Infrastructure.Persistence.Repositories
                                         response.Message = $"Transaction Successful For Transaction Ref. No. {roadTaxesPaymentNotification.Customer_id} But AutoReg Payment Notification Service Message is :- {notifyAutoReg.message}";
 
                                         //UPDATE DB WITH NOTIFICATION MESSAGE
-                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id).Distinct().ToListAsync();
+                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
 
 
                                         var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
@@ -730,8 +732,8 @@ namespace Infrastructure.Persistence.Repositories
 
                                         // Status "0" marks the record as notified. The row is
                                         // found by the assessment number saved as
-                                        // TransactionRefNo.
-                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id).Distinct().ToListAsync();
+                                        // TransactionRefNo and by the payment reference.
+                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
 
 
                                         var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
@@ -762,6 +764,9 @@ namespace Infrastructure.Persistence.Repositories
 
                                     }
 
+                                    // Any other status code leaves the notify fields unchanged, and
+                                    // the saved transaction is reported as it stands.
+                                    return response;
 
 
 

@@ -66,9 +66,8 @@ namespace Infrastructure.Persistence.Repositories
                             return message;
                         }
                         IQueryable<PaymentSplittedDetails> p1 = request.PaymentSplittedDetail.AsQueryable();
-                        // A null SplitedAmount compares false with <= 0 and so passes this check.
-                        // It is stored as 0 below.
-                        if (p1.Where(p => p.SplitedAmount <= 0).OrderBy(p => p.PayerName).ToList().Any())
+                        // A missing SplitedAmount counts as 0, so it is refused here too.
+                        if (p1.Where(p => (p.SplitedAmount ?? 0) <= 0).OrderBy(p => p.PayerName).ToList().Any())
                         {
                             message.StatusId = -1;
                             message.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}. ";

@@ -324,7 +324,7 @@ namespace Infrastructure.Persistence.Repositories
                         default:
                             {
                                 message.StatusMessage = $"Unknown Source Id :- {code}";
-                                message.StatusId = 1;
+                                message.StatusId = -1;
                                 break;
                             }
 
@@ -332,7 +332,7 @@ namespace Infrastructure.Persistence.Repositories
                 }
                 else
                 {
-                    message.StatusMessage = $"Invalid Collection Provider code - {code}";
+                    message.StatusMessage = $"Invalid Collection Provider code - {request.CollectionReportDetails.ColProviderCode}";
                     message.StatusId = -1;
                 }
 

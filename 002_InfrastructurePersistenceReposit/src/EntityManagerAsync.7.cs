@@ -307,8 +307,8 @@ namespace Infrastructure.Persistence.Repositories
                     {
                         return new MessageClass()
                         {
-                            StatusId = ResponseMessage.Success,
-                            StatusMessage = $"Record inserted into collections table successfully",
+                            StatusId = ResponseMessage.Failure,
+                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + formedPaymentRef.Trim(),
                         };
                     }
 
@@ -636,7 +636,7 @@ namespace Infrastructure.Persistence.Repositories
 
             var theResult = await
           _context.CollectionReports.Where(x => x.MerchantCode == _appSettings.MerchantCode && x.IsPushedToPayersLedger == false
-          && (x.PayerUtin != string.Empty && x.PayerUtin != null)).Distinct().Take(100).OrderByDescending(x => x.CreatedDate).ToListAsync(cancellationToken)
+          && (x.PayerUtin != string.Empty && x.PayerUtin != null)).Distinct().OrderByDescending(x => x.CreatedDate).Take(100).ToListAsync(cancellationToken)
                       .ConfigureAwait(false);
 
             var collectionReportsDto = new List<CollectionReportDto>(theResult.Count);

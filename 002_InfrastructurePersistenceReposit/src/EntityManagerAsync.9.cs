@@ -125,9 +125,9 @@ namespace Infrastructure.Persistence.Repositories
             }
             else
             {
-                // Take(500) runs before the ordering, so the 500 rows kept are whichever come
-                // first from the query, and only those are then sorted by IssueDate.
-                roadTaxesDetailsList = records.Distinct().Where(x => x.DateCreated >= Convert.ToDateTime(yesterday) && x.DateCreated < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).Take(500).OrderByDescending(x => x.IssueDate).ToList();
+                // Within the date window, the 500 with the latest IssueDate are kept, as with
+                // backlog.
+                roadTaxesDetailsList = records.Distinct().Where(x => x.DateCreated >= Convert.ToDateTime(yesterday) && x.DateCreated < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).OrderByDescending(x => x.IssueDate).Take(500).ToList();
             }
             List<PDMSRoadTaxesDto> response2 = new(records.Count);
 

@@ -29,7 +29,7 @@ namespace Infrastructure.Persistence.Repositories
         }
         public virtual async Task<TEntity> GetByIdAsync(long id, CancellationToken cancellationToken)
         {
-            return await _dbContext.Set<TEntity>().FindAsync(id);
+            return await _dbContext.Set<TEntity>().FindAsync(new object[] { id }, cancellationToken);
         }
         public async Task<IReadOnlyList<TEntity>> GetPagedReponseAsync(int pageNumber, int pageSize, CancellationToken cancellationToken)
         {
@@ -40,13 +40,13 @@ namespace Infrastructure.Persistence.Repositories
               .Skip((pageNumber - 1) * pageSize)
               .Take(pageSize)
               .AsNoTracking()
-              .ToListAsync( default);
+              .ToListAsync(cancellationToken);
         }
 
         public async Task<TEntity> AddAsync(TEntity entity, CancellationToken cancellationToken)
         {
             await _dbContext.Set<TEntity>().AddAsync(entity, cancellationToken);
-            await _dbContext.SaveChangesAsync(default);
+            await _dbContext.SaveChangesAsync(cancellationToken);
             return entity;
         }
 
@@ -55,12 +55,12 @@ namespace Infrastructure.Persistence.Repositories
             // Marking the entity Modified attaches it if it is detached and flags every property,
             // so the whole row is written.
             _dbContext.Entry(entity).State = EntityState.Modified;
-            await _dbContext.SaveChangesAsync(default);
+            await _dbContext.SaveChangesAsync(cancellationToken);
         }
         public async Task DeleteAsync(TEntity entity, CancellationToken cancellationToken)
         {
             _dbContext.Set<TEntity>().Remove(entity);
-            await _dbContext.SaveChangesAsync(default);
+            await _dbContext.SaveChangesAsync(cancellationToken);
         }
         public void Update(TEntity entity, CancellationToken cancellationToken)
         {
@@ -73,7 +73,7 @@ namespace Infrastructure.Persistence.Repositories
         public async Task<IReadOnlyList<TEntity>> GetAllAsync(CancellationToken cancellationToken)
         {
             // Loads the entire table into tracked entities.
-            return await _dbContext.Set<TEntity>().ToListAsync();
+            return await _dbContext.Set<TEntity>().ToListAsync(cancellationToken);
         }
 
     }
