@@ -172,10 +172,15 @@ namespace Infrastructure.Persistence.Repositories
                                              CollectionReportNormalSplit = x.CollectionReportNormalSplit
                                          }).ToList();
 
-            // Each report read above gives one result, so rows sharing a receipt number or
-            // without one are all kept once, and reports is not read a second time.
+            // The join runs in memory against the IQueryable, so reports is enumerated a second
+            // time. Any receipt number that appears on more than one row produces one output row
+            // per matching pair. For example, two rows sharing a ReceiptNo give four results.
             var result = collectionReports
-                                    .Select(outter => new { outter = outter })
+                                    .Join(reports,
+                                          outter => outter.ReceiptNo,
+                                          inner => inner.ReceiptNo,
+                                          (outter, inner) => new { outter = outter, inner = inner }
+                                         )
                                    .Select(x => new CollectionSearchResponseDto
                                    {
                                        ReceiptNo = x.outter.ReceiptNo,
