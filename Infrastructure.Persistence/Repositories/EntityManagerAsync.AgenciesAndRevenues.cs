@@ -229,7 +229,7 @@ namespace Infrastructure.Persistence.Repositories
             if (!string.IsNullOrEmpty(request.Purpose) && (request.Purpose == purposeDenotion.ToLowerInvariant().Trim())
                 && !string.IsNullOrEmpty(request.RevenueCode))
             {
-                var resultAhCheck = (from o in revenueResult
+                var revenueAgencies = (from o in revenueResult
                                      join t in agencyResult on o.AgencyId equals t.AgencyId
                                      select new { o, t })
                                      .Where(a => a.o.RevenueCode == request.RevenueCode)
@@ -246,10 +246,10 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (paymentProviderAgencyExceptionList.Any())
                 {
-                    resultAhCheck = resultAhCheck.Where(t => !paymentProviderAgencyExceptionList.Contains(t.AgencyCode));
+                    revenueAgencies = revenueAgencies.Where(t => !paymentProviderAgencyExceptionList.Contains(t.AgencyCode));
                 }
 
-                var result = resultAhCheck.Select(g => new CollectionRevenueAgenciesDto
+                var result = revenueAgencies.Select(g => new CollectionRevenueAgenciesDto
                 {
                     AgencyCode = g.AgencyCode,
                     AgencyName = g.AgencyName,
@@ -271,7 +271,7 @@ namespace Infrastructure.Persistence.Repositories
             // empty the message shows an empty code.
             if (!string.IsNullOrEmpty(request.Purpose) && (request.Purpose == purposeDenotion.ToLowerInvariant().Trim()))
             {
-                var resultAhCheck = (from o in revenueResult
+                var revenueAgencies = (from o in revenueResult
                                      join t in agencyResult on o.AgencyId equals t.AgencyId
                                      select new CollectionRevenueAgenciesDto
                                      {
@@ -286,10 +286,10 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (paymentProviderAgencyExceptionList.Any())
                 {
-                    resultAhCheck = resultAhCheck.Where(t => !paymentProviderAgencyExceptionList.Contains(t.AgencyCode));
+                    revenueAgencies = revenueAgencies.Where(t => !paymentProviderAgencyExceptionList.Contains(t.AgencyCode));
                 }
 
-                var result = resultAhCheck.Select(g => new CollectionRevenueAgenciesDto
+                var result = revenueAgencies.Select(g => new CollectionRevenueAgenciesDto
                 {
                     AgencyCode = g.AgencyCode,
                     AgencyName = g.AgencyName,

@@ -30,64 +30,64 @@ namespace Infrastructure.Persistence.Repositories
         public async Task<Response<List<FRSCVehicleOwnership>>> ViewAllFRSCVehicleOwnershipDetails(ViewAllFRSCVehicleOwnershipQuery request, CancellationToken cancellationToken)
         {
             List<FRSCVehicleOwnership> emptyData = new List<FRSCVehicleOwnership>();
-            Response<List<FRSCVehicleOwnership>> bc = new Response<List<FRSCVehicleOwnership>>();
+            Response<List<FRSCVehicleOwnership>> response = new Response<List<FRSCVehicleOwnership>>();
             List<FRSCVehicleOwnership> result;
             // StartDate and EndDate are turned into text and parsed back with the current culture,
             // so their string form must parse as a date.
-            var yesterday = Convert.ToDateTime(request.StartDate.ToString());
+            var startDate = Convert.ToDateTime(request.StartDate.ToString());
             // An end at midnight of day E gives a bound at the start of E+1, so all of E is
             // included. An end that carries a time of day moves this bound by that time.
-            var tomorrow = Convert.ToDateTime(request.EndDate.ToString()).AddDays(1);
+            var endDateExclusive = Convert.ToDateTime(request.EndDate.ToString()).AddDays(1);
 
-            result = await _context.FRSCVehicleOwnership.Where(x => x.ReceivedOn >= yesterday && x.ReceivedOn < tomorrow).OrderBy(x => x.ReceivedOn)
+            result = await _context.FRSCVehicleOwnership.Where(x => x.ReceivedOn >= startDate && x.ReceivedOn < endDateExclusive).OrderBy(x => x.ReceivedOn)
                .ToListAsync(cancellationToken).ConfigureAwait(false);
 
             // An empty match returns Succeeded false with an empty list, not null.
             if (!result.Any())
             {
-                bc.Succeeded = false;
-                bc.Message = "Record not found.";
-                bc.Data = emptyData;
-                return bc;
+                response.Succeeded = false;
+                response.Message = "Record not found.";
+                response.Data = emptyData;
+                return response;
             }
 
-            bc.Succeeded = true;
-            bc.Message = "Transaction Successful.";
-            bc.Data = result;
-            return bc;
+            response.Succeeded = true;
+            response.Message = "Transaction Successful.";
+            response.Data = result;
+            return response;
         }
 
         public async Task<Response<List<CollectionBankDto>>> GetAllIGRBanks(GetAllIGRBanksQuery request, CancellationToken cancellationToken)
         {
 
             List<CollectionBankDto> emptyData = new List<CollectionBankDto>();
-            Response<List<CollectionBankDto>> bc = new Response<List<CollectionBankDto>>();
+            Response<List<CollectionBankDto>> response = new Response<List<CollectionBankDto>>();
             List<CollectionBankDto> result;
 
             // Internal banks are excluded. The internal-use variant below keeps them. Sorting is
             // by BankName after projection.
             result = await _context.CollectionBanks
                .AsNoTracking()
-               .Where(song => song.IsActive == true && song.isInternal == false)
-               .Select(song =>
+               .Where(bank => bank.IsActive == true && bank.isInternal == false)
+               .Select(bank =>
                    new CollectionBankDto
                    {
-                       BankCode = song.BankCode,
-                       BankName = song.BankName
+                       BankCode = bank.BankCode,
+                       BankName = bank.BankName
                    })
                .OrderBy(x => x.BankName).ToListAsync(cancellationToken).ConfigureAwait(false);
 
             if (!result.Any())
             {
-                bc.Succeeded = false;
-                bc.Message = "Record not found.";
-                bc.Data = emptyData;
-                return bc;
+                response.Succeeded = false;
+                response.Message = "Record not found.";
+                response.Data = emptyData;
+                return response;
             }
-            bc.Succeeded = true;
-            bc.Message = "Transaction Successful.";
-            bc.Data = result;
-            return bc;
+            response.Succeeded = true;
+            response.Message = "Transaction Successful.";
+            response.Data = result;
+            return response;
         }
 
 
@@ -97,31 +97,31 @@ namespace Infrastructure.Persistence.Repositories
 
             List<CollectionBankDto> result;
             List<CollectionBankDto> emptyData = new List<CollectionBankDto>();
-            Response<List<CollectionBankDto>> bc = new Response<List<CollectionBankDto>>();
+            Response<List<CollectionBankDto>> response = new Response<List<CollectionBankDto>>();
 
             // Same as GetAllIGRBanks, except that internal banks are included.
             result = await _context.CollectionBanks
                 .AsNoTracking()
-                .Where(song => song.IsActive == true)
-                .Select(song =>
+                .Where(bank => bank.IsActive == true)
+                .Select(bank =>
                     new CollectionBankDto
                     {
-                        BankCode = song.BankCode,
-                        BankName = song.BankName
+                        BankCode = bank.BankCode,
+                        BankName = bank.BankName
                     })
                 .OrderBy(x => x.BankName).ToListAsync(cancellationToken).ConfigureAwait(false);
 
             if (!result.Any())
             {
-                bc.Succeeded = false;
-                bc.Message = "Record not found.";
-                bc.Data = emptyData;
-                return bc;
+                response.Succeeded = false;
+                response.Message = "Record not found.";
+                response.Data = emptyData;
+                return response;
             }
-            bc.Succeeded = true;
-            bc.Message = "Transaction Successful.";
-            bc.Data = result;
-            return bc;
+            response.Succeeded = true;
+            response.Message = "Transaction Successful.";
+            response.Data = result;
+            return response;
         }
 
 
@@ -131,7 +131,7 @@ namespace Infrastructure.Persistence.Repositories
             List<CollectionRevenue> revenueResult = new List<CollectionRevenue>();
             List<CollectionAgency> agencyResult = new List<CollectionAgency>();
             List<AgenciesRevenueDto> resultsData = new List<AgenciesRevenueDto>();
-            Response<List<AgenciesRevenueDto>> bc = new Response<List<AgenciesRevenueDto>>();
+            Response<List<AgenciesRevenueDto>> response = new Response<List<AgenciesRevenueDto>>();
 
             // Revenues must be active and not internal. Agencies must belong to the configured
             // MerchantCode and not be internal, with no IsActive check.
@@ -154,16 +154,16 @@ namespace Infrastructure.Persistence.Repositories
             // already loaded, not the database.
             if (!results.Any())
             {
-                bc.Succeeded = false;
-                bc.Message = "Record not found.";
-                bc.Data = resultsData;
-                return bc;
+                response.Succeeded = false;
+                response.Message = "Record not found.";
+                response.Data = resultsData;
+                return response;
             }
             resultsData = results.OrderBy(x => x.AgencyName).ToList();
-            bc.Succeeded = true;
-            bc.Message = "Transaction Successful.";
-            bc.Data = resultsData;
-            return bc;
+            response.Succeeded = true;
+            response.Message = "Transaction Successful.";
+            response.Data = resultsData;
+            return response;
         }
 
         public async Task<Response<List<CollectionBankBranchDto>>> GetAllIGRBanksBranch(GetAllIGRBanksBranchQuery request, CancellationToken cancellationToken)
@@ -171,27 +171,27 @@ namespace Infrastructure.Persistence.Repositories
 
 
             List<CollectionBankBranchDto> emptyData = new List<CollectionBankBranchDto>();
-            Response<List<CollectionBankBranchDto>> bc = new Response<List<CollectionBankBranchDto>>();
+            Response<List<CollectionBankBranchDto>> response = new Response<List<CollectionBankBranchDto>>();
             List<CollectionBankBranch> result;
 
             result = await _context.CollectionBankBranchs
                 .AsNoTracking()
-                .Where(song => song.IsActive == true && song.BankCode == request.BankCode)
+                .Where(branch => branch.IsActive == true && branch.BankCode == request.BankCode)
                 .OrderBy(x => x.BranchName).ToListAsync(cancellationToken).ConfigureAwait(false);
 
             if (!result.Any())
             {
-                bc.Succeeded = false;
-                bc.Message = $"Record not found for Bank Code : {request.BankCode}";
-                bc.Data = emptyData;
-                return bc;
+                response.Succeeded = false;
+                response.Message = $"Record not found for Bank Code : {request.BankCode}";
+                response.Data = emptyData;
+                return response;
             }
             // Mapping runs only when at least one branch was found.
             var data = _mapper.Map<List<CollectionBankBranchDto>>(result);
-            bc.Succeeded = true;
-            bc.Message = $"Transaction Successful for Bank Code : {request.BankCode}";
-            bc.Data = data;
-            return bc;
+            response.Succeeded = true;
+            response.Message = $"Transaction Successful for Bank Code : {request.BankCode}";
+            response.Data = data;
+            return response;
         }
 
         public async Task<MessageClass> ProcessAssNormOrCreditNote(AssNormOrCreditNoteCommand request, CancellationToken cancellationToken)
@@ -353,7 +353,7 @@ namespace Infrastructure.Persistence.Repositories
         public async Task<Response<CollectionReportUpdateResponse>> UpdateAllPaymentsDownloaded(DownloadAllPaymentsUpdateCommand request, CancellationToken cancellationToken)
         {
             // With an empty request list the loop never runs and Data stays unset.
-            Response<CollectionReportUpdateResponse> bc = new Response<CollectionReportUpdateResponse>();
+            Response<CollectionReportUpdateResponse> response = new Response<CollectionReportUpdateResponse>();
             CollectionReportUpdate collectionUpdate = new CollectionReportUpdate();
             List<CollectionReportUpdate> collectionUpdateList = new List<CollectionReportUpdate>();
             CollectionReportUpdateResponse resp = new CollectionReportUpdateResponse();
@@ -372,8 +372,8 @@ namespace Infrastructure.Persistence.Repositories
 
                     if (!collections.Any())
                     {
-                        bc.Succeeded = false;
-                        bc.Message = "One or more Payment Reference No. Not Found.";
+                        response.Succeeded = false;
+                        response.Message = "One or more Payment Reference No. Not Found.";
                         collectionUpdate.StatusMessage = $"Payment Reference No. Not Found {item.PaymentRefNumber}";
                         collectionUpdate.StatusId = -1;
                         collectionUpdate.ReferenceNumber = item.PaymentRefNumber;
@@ -381,7 +381,7 @@ namespace Infrastructure.Persistence.Repositories
                         // resp is rebuilt on every pass, but it always wraps the same growing
                         // list.
                         resp = new CollectionReportUpdateResponse { CollectionReportUpdate = collectionUpdateList };
-                        bc.Data = resp;
+                        response.Data = resp;
 
                     }
                     else
@@ -396,26 +396,26 @@ namespace Infrastructure.Persistence.Repositories
                                 {
                                     if (collectionUpdateList.All(x => x.StatusId == 1))
                                     {
-                                        bc.Succeeded = true;
-                                        bc.Message = "Record updated successfully.";
+                                        response.Succeeded = true;
+                                        response.Message = "Record updated successfully.";
                                     }
                                     collectionUpdate.StatusMessage = "Record updated successfully.";
                                     collectionUpdate.StatusId = 1;
                                     collectionUpdate.ReferenceNumber = item.PaymentRefNumber;
                                     collectionUpdateList.Add(collectionUpdate);
                                     resp = new CollectionReportUpdateResponse { CollectionReportUpdate = collectionUpdateList };
-                                    bc.Data = resp;
+                                    response.Data = resp;
                                 }
                                 else
                                 {
-                                    bc.Succeeded = false;
-                                    bc.Message = "Unable to update record.";
+                                    response.Succeeded = false;
+                                    response.Message = "Unable to update record.";
                                     collectionUpdate.StatusMessage = $"Unable to update record. {item.PaymentRefNumber}";
                                     collectionUpdate.StatusId = -1;
                                     collectionUpdate.ReferenceNumber = item.PaymentRefNumber;
                                     collectionUpdateList.Add(collectionUpdate);
                                     resp = new CollectionReportUpdateResponse { CollectionReportUpdate = collectionUpdateList };
-                                    bc.Data = resp;
+                                    response.Data = resp;
                                 }
                             }
                         }
@@ -427,12 +427,12 @@ namespace Infrastructure.Persistence.Repositories
             {
                 // Data keeps whatever outcomes were gathered before the exception.
                 string outputmessage = $"{ex.Output()}";
-                bc.Succeeded = false;
-                bc.Message = outputmessage;
-                return bc;
+                response.Succeeded = false;
+                response.Message = outputmessage;
+                return response;
             }
 
-            return bc;
+            return response;
 
         }
 

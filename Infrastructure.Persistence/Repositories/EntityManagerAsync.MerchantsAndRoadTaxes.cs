@@ -377,7 +377,7 @@ namespace Infrastructure.Persistence.Repositories
             }
 
 
-            var data1 = await _context.CollectionAgencys
+            var agencies = await _context.CollectionAgencys
                                       .Where(x => x.MerchantCode == request.MerchantCode
                                                   && x.isInternal == false)
                                       .ToListAsync(cancellationToken)
@@ -385,7 +385,7 @@ namespace Infrastructure.Persistence.Repositories
 
             // An empty match is reported as Succeeded false with an empty list, never a null Data.
             // The same applies in the BillPurpose branch.
-            if (!data1.Any())
+            if (!agencies.Any())
             {
 
                 response.Succeeded = false;
@@ -397,7 +397,7 @@ namespace Infrastructure.Persistence.Repositories
             }
 
 
-            data = _mapper.Map<List<CollectionAgencyDto>>(data1);
+            data = _mapper.Map<List<CollectionAgencyDto>>(agencies);
             response.Succeeded = true;
             response.Message = "Transaction Successful for Merchant Code : " + request.MerchantCode;
             response.Data = data;

@@ -129,11 +129,11 @@ namespace Infrastructure.Persistence.Repositories
                 // backlog.
                 roadTaxesDetailsList = records.Distinct().Where(x => x.DateCreated >= Convert.ToDateTime(yesterday) && x.DateCreated < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).OrderByDescending(x => x.IssueDate).Take(500).ToList();
             }
-            List<PDMSRoadTaxesDto> response2 = new(records.Count);
+            List<PDMSRoadTaxesDto> roadTaxesDtos = new(records.Count);
 
             if (roadTaxesDetailsList.Any())
             {
-                response2.AddRange(roadTaxesDetailsList.Select(record => new PDMSRoadTaxesDto
+                roadTaxesDtos.AddRange(roadTaxesDetailsList.Select(record => new PDMSRoadTaxesDto
                 {
                     PaymentRefNumber = record.PaymentRefNumber,
                     Amount = record.Amount,
@@ -162,27 +162,27 @@ namespace Infrastructure.Persistence.Repositories
                     TransDate = record.TransDate
                 }));
 
-                var query2 = "";
+                var transactionDetailsQuery = "";
 
                 if (request.IncludeBackLog)
                 {
-                    query2 = $"SELECT * FROM dbo.RoadTaxesTransactionDetails WHERE IsDownloadedToPDMS = '{0}'";
+                    transactionDetailsQuery = $"SELECT * FROM dbo.RoadTaxesTransactionDetails WHERE IsDownloadedToPDMS = '{0}'";
                 }
                 else
                 {
                     // Transaction lines are selected by their own CreationTime window, not joined
                     // to the chosen licence records, so they may belong to records not in
                     // roadTaxesDetailsList.
-                    query2 = $"SELECT * FROM dbo.RoadTaxesTransactionDetails WHERE CreationTime >= '{yesterday}' AND CreationTime < '{tomorrow}' AND IsDownloadedToPDMS = '{0}'";
+                    transactionDetailsQuery = $"SELECT * FROM dbo.RoadTaxesTransactionDetails WHERE CreationTime >= '{yesterday}' AND CreationTime < '{tomorrow}' AND IsDownloadedToPDMS = '{0}'";
                 }
-                List<Domain.Entities.RoadTaxesTransactionDetails> roadTaxesRecords = await Task.FromResult(_dapper.GetAll<Domain.Entities.RoadTaxesTransactionDetails>(query2, null, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
-                List<RoadTaxesTransactionsDetailDto> response3 = new(roadTaxesRecords.Count);
+                List<Domain.Entities.RoadTaxesTransactionDetails> transactionDetails = await Task.FromResult(_dapper.GetAll<Domain.Entities.RoadTaxesTransactionDetails>(transactionDetailsQuery, null, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
+                List<RoadTaxesTransactionsDetailDto> transactionDetailDtos = new(transactionDetails.Count);
 
-                if (roadTaxesRecords.Any())
+                if (transactionDetails.Any())
                 {
                     // At most 100 transaction lines are returned, taken in the order the query
                     // yields them.
-                    response3.AddRange(roadTaxesRecords.Take(100).Select(record => new RoadTaxesTransactionsDetailDto
+                    transactionDetailDtos.AddRange(transactionDetails.Take(100).Select(record => new RoadTaxesTransactionsDetailDto
                     {
                         ProductCode = record.ProductCode,
                         ProductName = record.ProductName,
@@ -193,7 +193,7 @@ namespace Infrastructure.Persistence.Repositories
                     }));
                 }
 
-                responseWrapper = new PDMSRoadTaxesReport { TotalCount = recordTotalCount, roadTaxesDetails = response2, roadTaxesTransactionDetails = response3 };
+                responseWrapper = new PDMSRoadTaxesReport { TotalCount = recordTotalCount, roadTaxesDetails = roadTaxesDtos, roadTaxesTransactionDetails = transactionDetailDtos };
                 response.Succeeded = true;
                 response.Message = "Record found";
                 response.Data = responseWrapper;
@@ -227,8 +227,8 @@ namespace Infrastructure.Persistence.Repositories
 
             var recordCount = await Task.FromResult(_dapper.QuerySingle<int>(totalCountQuery, null, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
 
-            List<Domain.Entities.RoadTaxesTransactionDetails> roadTaxesRecords = await Task.FromResult(_dapper.GetAll<Domain.Entities.RoadTaxesTransactionDetails>(query, null, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
-            if (!roadTaxesRecords.Any())
+            List<Domain.Entities.RoadTaxesTransactionDetails> transactionDetails = await Task.FromResult(_dapper.GetAll<Domain.Entities.RoadTaxesTransactionDetails>(query, null, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
+            if (!transactionDetails.Any())
             {
                 responseWrapper = new PDMSRoadTaxesDetailsReport { TotalCount = recordTotalCount, roadTaxesTransactionDetails = null };
                 response.Succeeded = false;
@@ -241,19 +241,19 @@ namespace Infrastructure.Persistence.Repositories
             List<Domain.Entities.RoadTaxesTransactionDetails> roadTaxesDetailsList = new();
             if (request.IncludeBackLog)
             {
-                roadTaxesDetailsList = roadTaxesRecords.Distinct().OrderByDescending(x => x.CreationTime).Take(500).ToList();
+                roadTaxesDetailsList = transactionDetails.Distinct().OrderByDescending(x => x.CreationTime).Take(500).ToList();
             }
             else
             {
                 // Unlike the backlog branch, this one has no Take, but it can still hold at most
                 // the 500 rows the query returned.
-                roadTaxesDetailsList = roadTaxesRecords.Distinct().Where(x => x.CreationTime >= Convert.ToDateTime(yesterday) && x.CreationTime < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).OrderByDescending(x => x.CreationTime).ToList();
+                roadTaxesDetailsList = transactionDetails.Distinct().Where(x => x.CreationTime >= Convert.ToDateTime(yesterday) && x.CreationTime < Convert.ToDateTime(tomorrow) && x.IsDownloadedToPDMS == false).OrderByDescending(x => x.CreationTime).ToList();
             }
-            List<RoadTaxesTransactionsDetailDto> response2 = new(roadTaxesRecords.Count);
+            List<RoadTaxesTransactionsDetailDto> transactionDetailDtos = new(transactionDetails.Count);
 
             if (roadTaxesDetailsList.Any())
             {
-                response2.AddRange(roadTaxesDetailsList.Select(record => new RoadTaxesTransactionsDetailDto
+                transactionDetailDtos.AddRange(roadTaxesDetailsList.Select(record => new RoadTaxesTransactionsDetailDto
                 {
                     ProductCode = record.ProductCode,
                     ProductName = record.ProductName,
@@ -263,7 +263,7 @@ namespace Infrastructure.Persistence.Repositories
                     CreationTime = record.CreationTime
                 }));
 
-                responseWrapper = new PDMSRoadTaxesDetailsReport { TotalCount = recordTotalCount, roadTaxesTransactionDetails = response2 };
+                responseWrapper = new PDMSRoadTaxesDetailsReport { TotalCount = recordTotalCount, roadTaxesTransactionDetails = transactionDetailDtos };
                 response.Succeeded = true;
                 response.Message = "Record found";
                 response.Data = responseWrapper;

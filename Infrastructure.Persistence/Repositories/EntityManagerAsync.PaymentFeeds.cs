@@ -46,7 +46,7 @@ namespace Infrastructure.Persistence.Repositories
 
 
             //Get Count
-            var paymentsCount = $"SELECT COUNT(*) " +
+            var countQuery = $"SELECT COUNT(*) " +
                 $"FROM Collection.CollectionReport " +
                 $"WHERE MerchantCode = '{_appSettings.MerchantCode}' " +
                 $"AND IsReversed = '0'";
@@ -59,7 +59,7 @@ namespace Infrastructure.Persistence.Repositories
             // The count covers every unreversed row for the merchant, downloaded or not.
             // TotalCount can therefore be larger than the number of rows returned, which is at
             // most 500.
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(countQuery, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             
 
 
@@ -203,7 +203,7 @@ namespace Infrastructure.Persistence.Repositories
 
 
             //Get Count
-            var paymentsCount = "SELECT COUNT(*) " +
+            var countQuery = "SELECT COUNT(*) " +
                 "FROM Collection.FRSCVehicleOwnership";
 
             var value = new Response<FRSCVehicleOwnershipDto>();
@@ -213,7 +213,7 @@ namespace Infrastructure.Persistence.Repositories
 
             // This counts every row in the table, including ones already downloaded, so TotalCount
             // is not the number of rows waiting.
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(countQuery, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
 
 
             var collectionReports = await Task.FromResult(_dapper.GetAll<FRSCVehicleOwnership>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
@@ -314,7 +314,7 @@ namespace Infrastructure.Persistence.Repositories
             string endDate1 = endDate.ToString("yyyy-MM-dd HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo);
 
             //Get Count
-            var paymentsCount = $"SELECT COUNT(*) " +
+            var countQuery = $"SELECT COUNT(*) " +
                 $"FROM Collection.CollectionReport " +
                 $"WHERE MerchantCode = '{_appSettings.MerchantCode}' " +
                 $"AND IsReversed = '0'";
@@ -332,7 +332,7 @@ namespace Infrastructure.Persistence.Repositories
             var value = new Response<PaymentsPulledDto>();
             var payments = new PaymentsPulledDto();
             long? paymentTotalCount = 0;
-            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(paymentsCount, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
+            int collectionReportsCount = await Task.FromResult(_dapper.QuerySingle<int>(countQuery, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             var collectionReports = await Task.FromResult(_dapper.GetAll<CollectionReport>(query, null, commandType: CommandType.Text, connecString: _appSettings.DefaultConnection)).ConfigureAwait(false);
             // This returns early only when the window is empty and the merchant has rows. When the
             // merchant has none at all, the code falls through to the check further down, which
@@ -351,12 +351,8 @@ namespace Infrastructure.Persistence.Repositories
             }
             // The SQL has no ORDER BY, so which 500 rows come back is up to the server. Sorting
             // here only orders that set.
-            var collectionReportDetails1 = collectionReports.Distinct().
+            var collectionReportDetails = collectionReports.Distinct().
                                 Take(500).OrderByDescending(x => x.PaymentDate).ToList();
-
-
-
-            var collectionReportDetails = collectionReportDetails1;
 
 
             var collectionReportDetailsDto = new List<CollectionReportPulled>(collectionReportDetails.Count);
@@ -457,7 +453,7 @@ namespace Infrastructure.Persistence.Repositories
             // At most 100 rows are kept, taken before sorting from the unordered SQL result.
             // Already-pulled rows are removed after the cut, so fewer than 100 can be returned
             // even when more are waiting.
-            var collectionReportDetails1 = collectionReports.Distinct().
+            var topReports = collectionReports.Distinct().
                                 Take(100).OrderByDescending(x => x.PaymentDate).ToList();
 
 
@@ -465,7 +461,7 @@ namespace Infrastructure.Persistence.Repositories
             // Contains runs on a list once for each row, so the work grows with rows times pulled
             // references. The query is deferred and runs again on each Any, ToList or Select
             // below.
-            var collectionReportDetails = collectionReportDetails1.Where(t => !transactionsPulledDetails.Contains(t.PaymentRefNumber)); //Get from the CollectionReport
+            var collectionReportDetails = topReports.Where(t => !transactionsPulledDetails.Contains(t.PaymentRefNumber)); //Get from the CollectionReport
 
 
             var collectionReportDetailsDto = new List<CollectionReportPulled>(collectionReportDetails.ToList().Count);

@@ -199,11 +199,11 @@ namespace Infrastructure.Persistence.Repositories
                     {
                         // Drops the last two characters of the platform code, so "DRATETRA" becomes
                         // "EVLET". Codes of two characters or fewer give an empty string.
-                        var platFormCodeReversed = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
+                        var shortPlatformCode = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
                         // Format is bank code|reversed merchant + shortened
                         // platform|dd-MM-yyyy|receipt digits|ddMMyyyyhhmmss. For example, bank 011
                         // on 05-03-2024 gives "011|21CBAEVLET|05-03-2024|<digits>|05032024...".
-                        formedPaymentRef = $"{collectionDetails.BankCode}|{merchantReversed}{platFormCodeReversed}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
+                        formedPaymentRef = $"{collectionDetails.BankCode}|{merchantReversed}{shortPlatformCode}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
                     }
                     else
                     {
@@ -212,13 +212,13 @@ namespace Infrastructure.Persistence.Repositories
 
                     // The match is exact, so a reference that differs only by spaces or letter
                     // case passes this check.
-                    var doesPaymentRefExist = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
-                    if (doesPaymentRefExist != null)
+                    var existingPaymentRef = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
+                    if (existingPaymentRef != null)
                     {
                         return new MessageClass()
                         {
                             StatusId = ResponseMessage.Failure,
-                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + doesPaymentRefExist,
+                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + existingPaymentRef,
                         };
                     }
 
@@ -482,9 +482,9 @@ namespace Infrastructure.Persistence.Repositories
                         // A null PlatFormName throws here, and the caller receives a Failure
                         // message. A name of two characters or fewer leaves nothing in the
                         // reference.
-                        var platFormCodeReversed = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
+                        var shortPlatformCode = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
 
-                        formedPaymentRef = $"{sentData.BankCode}|{merchantReversed}{platFormCodeReversed}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
+                        formedPaymentRef = $"{sentData.BankCode}|{merchantReversed}{shortPlatformCode}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
                     }
                     else
                     {
@@ -493,13 +493,13 @@ namespace Infrastructure.Persistence.Repositories
 
                     // Exact-match duplicate check. A reference already in the ledger rejects the
                     // whole entry.
-                    var doesPaymentRefExist = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
-                    if (doesPaymentRefExist != null)
+                    var existingPaymentRef = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
+                    if (existingPaymentRef != null)
                     {
                         return new MessageClass()
                         {
                             StatusId = ResponseMessage.Failure,
-                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + doesPaymentRefExist,
+                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + existingPaymentRef,
                         };
                     }
 

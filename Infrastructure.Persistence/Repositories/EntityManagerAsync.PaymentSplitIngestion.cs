@@ -26,21 +26,21 @@ namespace Infrastructure.Persistence.Repositories
         {
             MessageClass message = new MessageClass();
 
-            List<CollectionReport> cr = new List<CollectionReport>();
+            List<CollectionReport> collectionReports = new List<CollectionReport>();
             try
             {
                 // The transaction is opened before the reads, so the duplicate check and the
                 // inserts happen inside it.
                 await _context.BeginTransactionAsync(cancellationToken);
-                cr = await _context.CollectionReports.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
-                if (cr.Any())
+                collectionReports = await _context.CollectionReports.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
+                if (collectionReports.Any())
                 {
                     // This sums every collection row with the reference, not just the first. With
                     // nullable amounts, Sum skips nulls, so a null Amount counts as 0.
-                    if (cr.Sum(x => x.Amount) != request.AmountPaid)
+                    if (collectionReports.Sum(x => x.Amount) != request.AmountPaid)
                     {
                         message.StatusId = -1;
-                        message.StatusMessage = $"Payment Amount {cr.Sum(x => x.Amount)} must be equal to the requested amount {request.AmountPaid} for Payment Reference No. Found {request.PaymentRefNumber}.";
+                        message.StatusMessage = $"Payment Amount {collectionReports.Sum(x => x.Amount)} must be equal to the requested amount {request.AmountPaid} for Payment Reference No. Found {request.PaymentRefNumber}.";
                         return message;
                     }
                     else
@@ -58,16 +58,16 @@ namespace Infrastructure.Persistence.Repositories
                         // reference (see the record built below), so a repeat request for the same
                         // reference is found here and refused. Share rows carry their own
                         // references instead.
-                        var data1 = await _context.CollectionSplittedReport.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
-                        if (data1.Any())
+                        var existingSplits = await _context.CollectionSplittedReport.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
+                        if (existingSplits.Any())
                         {
                             message.StatusId = -1;
                             message.StatusMessage = $"Request previously received for Payment Reference No. {request.PaymentRefNumber}. ";
                             return message;
                         }
-                        IQueryable<PaymentSplittedDetails> p1 = request.PaymentSplittedDetail.AsQueryable();
+                        IQueryable<PaymentSplittedDetails> splitDetails = request.PaymentSplittedDetail.AsQueryable();
                         // A missing SplitedAmount counts as 0, so it is refused here too.
-                        if (p1.Where(p => (p.SplitedAmount ?? 0) <= 0).OrderBy(p => p.PayerName).ToList().Any())
+                        if (splitDetails.Where(p => (p.SplitedAmount ?? 0) <= 0).OrderBy(p => p.PayerName).ToList().Any())
                         {
                             message.StatusId = -1;
                             message.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}. ";
@@ -75,70 +75,70 @@ namespace Infrastructure.Persistence.Repositories
                         }
                         // Only the first row for the reference is copied and flagged, although the
                         // sums above covered all matching rows.
-                        var c1 = cr.FirstOrDefault();
+                        var originalReport = collectionReports.FirstOrDefault();
                         // The split runs only when the payment still has a positive balance.
                         // Otherwise it falls through to the balance message below.
-                        if (c1 != null && c1.PaymentBalance > 0)
+                        if (originalReport != null && originalReport.PaymentBalance > 0)
                         {
                             // This copies the original payment unchanged, stamped with who
                             // approved the split and when.
                             var splittedReport = new CollectionSplittedReportDto
                             {
-                                PayerName = c1.PayerName,
-                                Amount = c1.Amount ?? 0,
-                                PayerUtin = c1.PayerUtin,
-                                PayerID = c1.PayerUtin,
-                                PayerAddress = c1.PayerAddress,
-                                MerchantCode = c1?.MerchantCode,
-                                ColProviderCode = c1.ColProviderCode,
-                                ChannelCode = c1.ChannelCode,
-                                PaymentRefNumber = c1.PaymentRefNumber,
-                                PaymentDate = c1.PaymentDate,
-                                DepositSlipNumber = c1.DepositSlipNumber,
-                                TelephoneNumber = c1.TelephoneNumber,
-                                PaymentMethodCode = c1.PaymentMethodCode,
-                                PaymentValueStatusCode = c1.PaymentValueStatusCode,
-                                ValueStatus = c1.ValueStatus,
-                                ValueDate = c1.ValueDate,
+                                PayerName = originalReport.PayerName,
+                                Amount = originalReport.Amount ?? 0,
+                                PayerUtin = originalReport.PayerUtin,
+                                PayerID = originalReport.PayerUtin,
+                                PayerAddress = originalReport.PayerAddress,
+                                MerchantCode = originalReport?.MerchantCode,
+                                ColProviderCode = originalReport.ColProviderCode,
+                                ChannelCode = originalReport.ChannelCode,
+                                PaymentRefNumber = originalReport.PaymentRefNumber,
+                                PaymentDate = originalReport.PaymentDate,
+                                DepositSlipNumber = originalReport.DepositSlipNumber,
+                                TelephoneNumber = originalReport.TelephoneNumber,
+                                PaymentMethodCode = originalReport.PaymentMethodCode,
+                                PaymentValueStatusCode = originalReport.PaymentValueStatusCode,
+                                ValueStatus = originalReport.ValueStatus,
+                                ValueDate = originalReport.ValueDate,
 
-                                ReceiptNo = c1.ReceiptNo,
-                                ReceiptDate = c1.ReceiptDate,
-                                IcmaReceipt = c1.IcmaReceipt,
-                                IcmaReceiptDate = c1.IcmaReceiptDate,
+                                ReceiptNo = originalReport.ReceiptNo,
+                                ReceiptDate = originalReport.ReceiptDate,
+                                IcmaReceipt = originalReport.IcmaReceipt,
+                                IcmaReceiptDate = originalReport.IcmaReceiptDate,
 
-                                RevenueCode = c1.RevenueCode,
-                                RevenueName = c1.RevenueName,
-                                AgencyCode = c1.AgencyCode,
-                                AgencyName = c1.AgencyName,
-                                BankCode = c1.BankCode,
-                                BankName = c1.BankName,
-                                BranchCode = c1.BranchCode,
-                                BranchName = c1.BranchName,
-                                ChequeNumber = c1.ChequeNumber,
-                                ChequeBankCode = c1.ChequeBankCode,
-                                ChequeBankName = c1.ChequeBankName,
+                                RevenueCode = originalReport.RevenueCode,
+                                RevenueName = originalReport.RevenueName,
+                                AgencyCode = originalReport.AgencyCode,
+                                AgencyName = originalReport.AgencyName,
+                                BankCode = originalReport.BankCode,
+                                BankName = originalReport.BankName,
+                                BranchCode = originalReport.BranchCode,
+                                BranchName = originalReport.BranchName,
+                                ChequeNumber = originalReport.ChequeNumber,
+                                ChequeBankCode = originalReport.ChequeBankCode,
+                                ChequeBankName = originalReport.ChequeBankName,
 
-                                PostedBy = c1.PostedBy,
-                                CreatedDate = c1.CreatedDate,
-                                IsReversed = c1.IsReversed,
-                                ReversedDate = c1.ReversedDate,
-                                ReversalId = c1.ReversalId,
+                                PostedBy = originalReport.PostedBy,
+                                CreatedDate = originalReport.CreatedDate,
+                                IsReversed = originalReport.IsReversed,
+                                ReversedDate = originalReport.ReversedDate,
+                                ReversalId = originalReport.ReversalId,
 
                                 SplittedOn = request.ApprovedOn,
                                 SplittedBy = request.ApprovedBy,
-                                AssessmentNo = c1.AssessmentNo,
-                                ControlNumber = c1.ControlNumber,
+                                AssessmentNo = originalReport.AssessmentNo,
+                                ControlNumber = originalReport.ControlNumber,
 
-                                PaymentPeriod = c1.PaymentPeriod,
-                                PlatformCode = c1.PlatformCode,
-                                CurrencyCode = c1.CurrencyCode,
+                                PaymentPeriod = originalReport.PaymentPeriod,
+                                PlatformCode = originalReport.PlatformCode,
+                                CurrencyCode = originalReport.CurrencyCode,
                             };
-                            var mapped2 = _mapper.Map<CollectionSplittedReport>(splittedReport);
-                            _context.CollectionSplittedReport.Add(mapped2);
+                            var originalCopy = _mapper.Map<CollectionSplittedReport>(splittedReport);
+                            _context.CollectionSplittedReport.Add(originalCopy);
 
-                            // c1 came from a tracked query, so this flag is saved by the same
+                            // originalReport came from a tracked query, so this flag is saved by the same
                             // commit as the new rows.
-                            c1.IsSplitted = true;
+                            originalReport.IsSplitted = true;
                             foreach (var split in request.PaymentSplittedDetail)
                             {
                                 // Each share inherits the payment, bank and revenue details of the
@@ -146,58 +146,58 @@ namespace Infrastructure.Persistence.Repositories
                                 // numbers, and its receipts are dated at approval.
                                 // ParentPaymentRefNumber links the share back to the original
                                 // payment.
-                                var splittedReport1 = new CollectionSplittedReportDto
+                                var shareReport = new CollectionSplittedReportDto
                                 {
                                     PayerName = split.PayerName,
                                     Amount = split.SplitedAmount ?? 0,
                                     PayerUtin = SessionNullChecker.ObjectToString(split.PayerUtin),
                                     PayerID = SessionNullChecker.ObjectToString(split.PayerUtin),
                                     PayerAddress = SessionNullChecker.ObjectToString(split.PayerAddress),
-                                    MerchantCode = c1?.MerchantCode,
-                                    ColProviderCode = c1.ColProviderCode,
-                                    ChannelCode = c1.ChannelCode,
+                                    MerchantCode = originalReport?.MerchantCode,
+                                    ColProviderCode = originalReport.ColProviderCode,
+                                    ChannelCode = originalReport.ChannelCode,
                                     PaymentRefNumber = split.SplittedPaymentRefNumber,
-                                    ParentPaymentRefNumber = c1.PaymentRefNumber,
-                                    PaymentDate = c1.PaymentDate,
-                                    DepositSlipNumber = c1.DepositSlipNumber,
-                                    TelephoneNumber = c1.TelephoneNumber,
-                                    PaymentMethodCode = c1.PaymentMethodCode,
-                                    PaymentValueStatusCode = c1.PaymentValueStatusCode,
-                                    ValueStatus = c1.ValueStatus,
-                                    ValueDate = c1.ValueDate,
+                                    ParentPaymentRefNumber = originalReport.PaymentRefNumber,
+                                    PaymentDate = originalReport.PaymentDate,
+                                    DepositSlipNumber = originalReport.DepositSlipNumber,
+                                    TelephoneNumber = originalReport.TelephoneNumber,
+                                    PaymentMethodCode = originalReport.PaymentMethodCode,
+                                    PaymentValueStatusCode = originalReport.PaymentValueStatusCode,
+                                    ValueStatus = originalReport.ValueStatus,
+                                    ValueDate = originalReport.ValueDate,
 
                                     ReceiptNo = split.SplittedReceiptNo,
                                     ReceiptDate = request.ApprovedOn,
                                     IcmaReceipt = split.SplittedIcmaReceipt,
                                     IcmaReceiptDate = request.ApprovedOn,
 
-                                    RevenueCode = c1.RevenueCode,
-                                    RevenueName = c1.RevenueName,
-                                    AgencyCode = c1.AgencyCode,
-                                    AgencyName = c1.AgencyName,
-                                    BankCode = c1.BankCode,
-                                    BankName = c1.BankName,
-                                    BranchCode = c1.BranchCode,
-                                    BranchName = c1.BranchName,
-                                    ChequeNumber = c1.ChequeNumber,
-                                    ChequeBankCode = c1.ChequeBankCode,
-                                    ChequeBankName = c1.ChequeBankName,
+                                    RevenueCode = originalReport.RevenueCode,
+                                    RevenueName = originalReport.RevenueName,
+                                    AgencyCode = originalReport.AgencyCode,
+                                    AgencyName = originalReport.AgencyName,
+                                    BankCode = originalReport.BankCode,
+                                    BankName = originalReport.BankName,
+                                    BranchCode = originalReport.BranchCode,
+                                    BranchName = originalReport.BranchName,
+                                    ChequeNumber = originalReport.ChequeNumber,
+                                    ChequeBankCode = originalReport.ChequeBankCode,
+                                    ChequeBankName = originalReport.ChequeBankName,
 
-                                    PostedBy = c1.PostedBy,
-                                    CreatedDate = c1.CreatedDate,
-                                    IsReversed = c1.IsReversed,
-                                    ReversedDate = c1.ReversedDate,
-                                    ReversalId = c1.ReversalId,
+                                    PostedBy = originalReport.PostedBy,
+                                    CreatedDate = originalReport.CreatedDate,
+                                    IsReversed = originalReport.IsReversed,
+                                    ReversedDate = originalReport.ReversedDate,
+                                    ReversalId = originalReport.ReversalId,
 
                                     SplittedOn = request.ApprovedOn,
                                     SplittedBy = request.ApprovedBy,
 
-                                    PaymentPeriod = c1.PaymentPeriod,
-                                    PlatformCode = c1.PlatformCode,
-                                    CurrencyCode = c1.CurrencyCode,
+                                    PaymentPeriod = originalReport.PaymentPeriod,
+                                    PlatformCode = originalReport.PlatformCode,
+                                    CurrencyCode = originalReport.CurrencyCode,
                                 };
-                                var mapped1 = _mapper.Map<CollectionSplittedReport>(splittedReport1);
-                                await _context.CollectionSplittedReport.AddAsync(mapped1);
+                                var shareRow = _mapper.Map<CollectionSplittedReport>(shareReport);
+                                await _context.CollectionSplittedReport.AddAsync(shareRow);
                             }
 
                             // The original copy, every share and the IsSplitted flag are committed

@@ -28,10 +28,10 @@ namespace Infrastructure.Persistence.Repositories
         /// </summary>
         public async Task<MessageClass> PrintReceiptLocalAsync(PrintReceiptLocalCommand request, CancellationToken cancellationToken)
         {
-            var bc = new MessageClass();
+            var response = new MessageClass();
             var collectionReportsList = new List<CollectionReport>();
             var splittedCollectionReportsList = new List<CollectionSplittedReport>();
-            var tblmodel = new TblCollectionReportDto();
+            var destinationReportDto = new TblCollectionReportDto();
             try
             {
                 // In split mode the request's reference is looked up directly in the split table.
@@ -45,10 +45,10 @@ namespace Infrastructure.Persistence.Repositories
                         .ConfigureAwait(false);
                     if (!splittedCollectionReportsList.Any())
                     {
-                        bc.StatusId = -1;
-                        bc.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
+                        response.StatusId = -1;
+                        response.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
                                            " - Not Found in splitted table.";
-                        return bc;
+                        return response;
                     }
 
                     // The source collection report must also hold a row under the same reference.
@@ -61,10 +61,10 @@ namespace Infrastructure.Persistence.Repositories
 
                     if (!collectionReportsList.Any())
                     {
-                        bc.StatusId = -1;
-                        bc.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
+                        response.StatusId = -1;
+                        response.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
                                            " - Not Found in collection report table.";
-                        return bc;
+                        return response;
                     }
 
                     var splittedCollectionReportfirst = splittedCollectionReportsList.FirstOrDefault();
@@ -75,26 +75,26 @@ namespace Infrastructure.Persistence.Repositories
                         // The parent must already exist in the destination. Application id,
                         // status, town, cheque-bank list id, payment method, channel and provider
                         // can only be taken from it.
-                        var tblreportModel = await _valmefenRevenueContext.tblCollectionReports.Where(x => x.PaymentRefNumber == splittedCollectionReportfirst.ParentPaymentRefNumber).ToListAsync(cancellationToken)
+                        var destinationParents = await _valmefenRevenueContext.tblCollectionReports.Where(x => x.PaymentRefNumber == splittedCollectionReportfirst.ParentPaymentRefNumber).ToListAsync(cancellationToken)
                             .ConfigureAwait(false);
                         
-                        if (!tblreportModel.Any())
+                        if (!destinationParents.Any())
                         {
-                            bc.StatusId = -1;
-                            bc.StatusMessage = "Parent Payment record not found in destination database for " +
+                            response.StatusId = -1;
+                            response.StatusMessage = "Parent Payment record not found in destination database for " +
                                                splittedCollectionReportfirst.ParentPaymentRefNumber + ".";
-                            return bc;
+                            return response;
                         }
 
                         // Only the first row of each lookup is used. Any further rows with the
                         // same reference are ignored.
-                        var tbl = tblreportModel.First();
+                        var destinationParent = destinationParents.First();
 
                         // The new row draws on three sources: payer, amount, receipt and bank
                         // details from the split row; ids and normalisation data from the source
                         // report; and list-based fields from the destination parent. Download,
                         // approval and print fields start null, and AmountWords starts empty.
-                        tblmodel = new TblCollectionReportDto
+                        destinationReportDto = new TblCollectionReportDto
                         {
                             MerchantCode = _appSettings.MerchantCode,
 
@@ -126,7 +126,7 @@ namespace Infrastructure.Persistence.Repositories
                             NormalisedBy = collectionreportfirst.NormalisedBy,
                             DateNormalised = collectionreportfirst.NormalisedDate,
                             AssessmentNumber = collectionreportfirst.AssessmentNo,
-                            ApplicationID = tbl.ApplicationID,
+                            ApplicationID = destinationParent.ApplicationID,
                             DateUpdated = null,
                             
                             Amount = splittedCollectionReportfirst.Amount,
@@ -147,7 +147,7 @@ namespace Infrastructure.Persistence.Repositories
                             GeneratedBy = null,
                             ReceiptDownloadStatus = null,
                             AmountWords = "",
-                            Status = tbl.Status,
+                            Status = destinationParent.Status,
                             PostedBy = splittedCollectionReportfirst.PostedBy,
                             ChequeValueDate = splittedCollectionReportfirst.ValueDate,
                             ReceiptNo = splittedCollectionReportfirst.ReceiptNo,
@@ -167,24 +167,24 @@ namespace Infrastructure.Persistence.Repositories
                             BranchCode = splittedCollectionReportfirst.BranchCode,
                             BranchName = splittedCollectionReportfirst.BranchName,
                             StationCode = null,
-                            TownName = tbl.TownName,
-                            TownListID = tbl.TownListID,
-                            DateChequeReturned = tbl.DateChequeReturned,
+                            TownName = destinationParent.TownName,
+                            TownListID = destinationParent.TownListID,
+                            DateChequeReturned = destinationParent.DateChequeReturned,
                             ChequeBankCodeName = splittedCollectionReportfirst.ChequeBankName,
-                            ChequeBankCodeListID = tbl.ChequeBankCodeListID,
+                            ChequeBankCodeListID = destinationParent.ChequeBankCodeListID,
                             ChequeNumber = splittedCollectionReportfirst.ChequeNumber,
-                            PaymentMethod = tbl.PaymentMethod,
+                            PaymentMethod = destinationParent.PaymentMethod,
                             PaymentDate = splittedCollectionReportfirst.CreatedDate,
                             ChequeStatus = collectionreportfirst.ValueStatus,
-                            Channel = tbl.Channel,
-                            Provider = tbl.Provider
+                            Channel = destinationParent.Channel,
+                            Provider = destinationParent.Provider
                         };
-                        var tblmodelReportModel = _mapper.Map<tblCollectionReport>(tblmodel);
+                        var newDestinationReport = _mapper.Map<tblCollectionReport>(destinationReportDto);
 
                         // This always inserts and never checks the destination for an existing row
                         // with this reference. Running split mode twice for one reference adds a
                         // second row.
-                        await _valmefenRevenueContext.AddAsync(tblmodelReportModel, cancellationToken);
+                        await _valmefenRevenueContext.AddAsync(newDestinationReport, cancellationToken);
                         // A count of zero saved rows is reported as failure, not success.
                         if (await _valmefenRevenueContext.SaveChangeAsync(cancellationToken) > 0)
                         {
@@ -221,51 +221,51 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!collectionReportsList.Any())
                 {
-                    bc.StatusId = -1;
-                    bc.StatusMessage = "Payment record not found in source database for " +
+                    response.StatusId = -1;
+                    response.StatusMessage = "Payment record not found in source database for " +
                                        request.PaymentRefNumber + ".";
-                    return bc;
+                    return response;
                 }
 
-                var tblmodelModel = await _valmefenRevenueContext.tblCollectionReports
+                var destinationReports = await _valmefenRevenueContext.tblCollectionReports
                     .Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken)
                     .ConfigureAwait(false);
 
-                if (!tblmodelModel.Any())
+                if (!destinationReports.Any())
                 {
-                    bc.StatusId = -1;
-                    bc.StatusMessage = "Payment record not found in destination database for " +
+                    response.StatusId = -1;
+                    response.StatusMessage = "Payment record not found in destination database for " +
                                        request.PaymentRefNumber + ".";
-                    return bc;
+                    return response;
                 }
 
-                var modelFirstPaym = collectionReportsList.First();
-                var modelFirstTblmodelModel = tblmodelModel.First();
+                var sourceReport = collectionReportsList.First();
+                var destinationReport = destinationReports.First();
 
                 // Only payer, revenue, agency, bank, branch and channel fields are overwritten
                 // from the source. Amount, receipt and status fields in the destination are left
                 // as they were.
-                modelFirstTblmodelModel.PayerName = modelFirstPaym.PayerName;
-                modelFirstTblmodelModel.PayerID = modelFirstPaym.PayerID;
-                modelFirstTblmodelModel.PayerAddress = modelFirstPaym.PayerAddress;
-                modelFirstTblmodelModel.RevenueCode = modelFirstPaym.RevenueCode;
-                modelFirstTblmodelModel.RevenueId = modelFirstPaym.RevenueId;
-                modelFirstTblmodelModel.RevenueName = modelFirstPaym.RevenueName;
-                modelFirstTblmodelModel.AgencyCode = modelFirstPaym.AgencyCode;
-                modelFirstTblmodelModel.AgencyId = modelFirstPaym.AgencyId;
-                modelFirstTblmodelModel.AgencyName = modelFirstPaym.AgencyName;
-                modelFirstTblmodelModel.BankCode = modelFirstPaym.BankCode;
-                modelFirstTblmodelModel.BankName = modelFirstPaym.BankName;
-                modelFirstTblmodelModel.BranchCode = modelFirstPaym.BranchCode;
-                modelFirstTblmodelModel.BranchId = modelFirstPaym.BranchId;
-                modelFirstTblmodelModel.BranchName = modelFirstPaym.BranchName;
-                modelFirstTblmodelModel.ChannelCode = modelFirstPaym.ChannelCode;
+                destinationReport.PayerName = sourceReport.PayerName;
+                destinationReport.PayerID = sourceReport.PayerID;
+                destinationReport.PayerAddress = sourceReport.PayerAddress;
+                destinationReport.RevenueCode = sourceReport.RevenueCode;
+                destinationReport.RevenueId = sourceReport.RevenueId;
+                destinationReport.RevenueName = sourceReport.RevenueName;
+                destinationReport.AgencyCode = sourceReport.AgencyCode;
+                destinationReport.AgencyId = sourceReport.AgencyId;
+                destinationReport.AgencyName = sourceReport.AgencyName;
+                destinationReport.BankCode = sourceReport.BankCode;
+                destinationReport.BankName = sourceReport.BankName;
+                destinationReport.BranchCode = sourceReport.BranchCode;
+                destinationReport.BranchId = sourceReport.BranchId;
+                destinationReport.BranchName = sourceReport.BranchName;
+                destinationReport.ChannelCode = sourceReport.ChannelCode;
                 // The timestamp uses local server time, not UTC.
-                modelFirstTblmodelModel.DateUpdated = DateTime.Now;
+                destinationReport.DateUpdated = DateTime.Now;
                 // Both download statuses are reset to "Pending" so the updated record is picked up
                 // again for download.
-                modelFirstTblmodelModel.CentralDownload = "Pending";
-                modelFirstTblmodelModel.ReceiptDownloadStatus = "Pending";
+                destinationReport.CentralDownload = "Pending";
+                destinationReport.ReceiptDownloadStatus = "Pending";
 
 
                 if (await _valmefenRevenueContext.SaveChangeAsync(cancellationToken) > 0)
@@ -409,12 +409,12 @@ namespace Infrastructure.Persistence.Repositories
     /// </summary>
     private bool ValidateSplittedAmounts(PaymentSplittingCommand request, MessageClass response)
     {
-        var validSplitedAmountDetail = request.PaymentSplittedDetail
+        var invalidSplitDetails = request.PaymentSplittedDetail
             .Where(p => p.SplitedAmount <= 0)
             .OrderBy(p => p.PayerName)
             .ToList();
 
-        if (validSplitedAmountDetail.Any())
+        if (invalidSplitDetails.Any())
         {
             response.StatusId = -1;
             response.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}.";
@@ -584,9 +584,7 @@ namespace Infrastructure.Persistence.Repositories
 
             _context.CollectionReportNormalisations.Add(transParameter);
 
-            var x = await _context.SaveChangeAsync(cancellationToken);
-
-            if (x > 0)
+            if (await _context.SaveChangeAsync(cancellationToken) > 0)
                 return new MessageClass
                 {
                     StatusId = 1,

@@ -67,7 +67,7 @@ namespace Infrastructure.Persistence.Repositories
         public async Task<Response<VerifyReceiptsDetailsResponse>> VerifyReceiptsDetails(VerifyReceiptsDetailsQuery VerifyReceiptsDetailsRequest, CancellationToken cancellationToken) 
         {
             Response<VerifyReceiptsDetailsResponse> oResponse = new Response<VerifyReceiptsDetailsResponse>();
-            VerifyReceiptsDetailsResponse objHoraAccplusReportResponse = new VerifyReceiptsDetailsResponse();
+            VerifyReceiptsDetailsResponse verifyResponse = new VerifyReceiptsDetailsResponse();
 
             List<ReceiptsDetails> lstReceiptsDetails = new List<ReceiptsDetails>();
             ReceiptsDetails oReceiptsDetails = new ReceiptsDetails();
@@ -132,7 +132,7 @@ on a.PaymentMethodCode equals b.PaymentMethodCode
 
             // Only matching entries with Amount above zero are counted. For example, receipts of
             // 100 (match), 50 (recorded 60) and 30 (not found) give sent 3, valid 1 and total 100.
-            objHoraAccplusReportResponse = new VerifyReceiptsDetailsResponse()
+            verifyResponse = new VerifyReceiptsDetailsResponse()
             {
                 TotalReceiptSentCount = lstReceiptsDetails.Count,
                 TotalValidReceiptCount = lstReceiptsDetails.Where(x=> x.IsValid && x.Amount > 0).Count(),
@@ -141,7 +141,7 @@ on a.PaymentMethodCode equals b.PaymentMethodCode
             };
 
             oResponse.Succeeded = true;
-            oResponse.Data = objHoraAccplusReportResponse;
+            oResponse.Data = verifyResponse;
             return oResponse;
         }
     }

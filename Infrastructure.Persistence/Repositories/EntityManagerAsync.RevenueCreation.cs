@@ -53,18 +53,18 @@ namespace Infrastructure.Persistence.Repositories
                     else
                     {
                         //get agency code id
-                        var destinationAgencyId = await _context.CollectionAgencys.FirstOrDefaultAsync(a => a.AgencyCode == request.DestinationAgencyCode);
-                        if (destinationAgencyId is null)
+                        var destinationAgency = await _context.CollectionAgencys.FirstOrDefaultAsync(a => a.AgencyCode == request.DestinationAgencyCode);
+                        if (destinationAgency is null)
                         {
                             response.Message = $"This Destination Agency Code '{request.DestinationAgencyCode}' does not exist";
                             response.Succeeded = false;
                         }
                         else
                         {
-                            var destInstitutionBankAccount = new CollectionRevenue
+                            var newRevenue = new CollectionRevenue
                             {
                                 RevenueName = request.RevenueName,
-                                AgencyId = destinationAgencyId.AgencyId,
+                                AgencyId = destinationAgency.AgencyId,
                                 CreatedDate = DateTime.Now,
                                 IsActive = true,
                                 IsBIR = false,
@@ -73,12 +73,12 @@ namespace Infrastructure.Persistence.Repositories
                                 RevenueCode = request.RevenueCode
                             };
 
-                            await _context.CollectionRevenues.AddAsync(destInstitutionBankAccount);
+                            await _context.CollectionRevenues.AddAsync(newRevenue);
                             // SaveChangeAsync reporting zero affected rows is treated as a failed
                             // insert rather than an exception.
                             if (await _context.SaveChangeAsync() > 0)
                             {
-                                response.Message = destInstitutionBankAccount.RevenueCode;
+                                response.Message = newRevenue.RevenueCode;
                                 response.Succeeded = true;
                             }
                             else

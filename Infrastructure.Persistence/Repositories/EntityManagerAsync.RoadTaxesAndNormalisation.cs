@@ -40,7 +40,7 @@ namespace Infrastructure.Persistence.Repositories
 
         public async Task<MessageClass> ProcessRoadTaxesRecordCollectionsBefore(RoadTaxesRecordCollectionsCommand request, CancellationToken cancellationToken)
         {
-            var bc = new MessageClass();
+            var messageClass = new MessageClass();
             var roadTaxesDto = new RoadTaxesDto();
             var jsonentry = string.Empty;
             try
@@ -50,10 +50,10 @@ namespace Infrastructure.Persistence.Repositories
                 // same time can both pass.
                 if (_context.RoadTaxesRecords.Any(r => r.TransactionRefNo == request.TransactionRefNo))
                 {
-                    bc.StatusId = -1;
-                    bc.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
+                    messageClass.StatusId = -1;
+                    messageClass.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
                     jsonentry = JsonConvert.SerializeObject(request);
-                    return bc;
+                    return messageClass;
                 }
                 var IsSentToVIS = false;
                 var SentToVISOn = (DateTime?)null;
@@ -118,14 +118,14 @@ namespace Infrastructure.Persistence.Repositories
                     NotifyAutoRegMsg = NotifyAutoRegMsg
                 };
                 // The execution strategy wraps the transaction so the database provider may retry
-                // the whole block. bc is reassigned inside it, so a retry overwrites the earlier
+                // the whole block. messageClass is reassigned inside it, so a retry overwrites the earlier
                 // result.
                 await _context.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
                 {
                     await using var transaction = await _context.Database.BeginTransactionAsync();
                     {
-                        var temp = _mapper.Map<RoadTaxesRecord>(roadTaxesDto);
-                        _context.RoadTaxesRecords.Add(temp);
+                        var roadTaxesRecord = _mapper.Map<RoadTaxesRecord>(roadTaxesDto);
+                        _context.RoadTaxesRecords.Add(roadTaxesRecord);
                         jsonentry = JsonConvert.SerializeObject(roadTaxesDto);
                         // Each detail carries the parent TransactionRefNo, which is how line items
                         // link to the record. A null TransactionDetail throws here, and the catch
@@ -148,13 +148,13 @@ namespace Infrastructure.Persistence.Repositories
                         var result = (await _context.SaveChangeAsync());
                         if (result > 0)
                         {
-                            bc.StatusId = 1;
-                            bc.StatusMessage = "Transaction Successful.";
+                            messageClass.StatusId = 1;
+                            messageClass.StatusMessage = "Transaction Successful.";
                         }
                         else
                         {
-                            bc.StatusId = -1;
-                            bc.StatusMessage = "Transaction Unsuccessful";
+                            messageClass.StatusId = -1;
+                            messageClass.StatusMessage = "Transaction Unsuccessful";
                         }
                         // The commit runs even when nothing was saved, so the status message is
                         // the only sign of failure.
@@ -167,15 +167,15 @@ namespace Infrastructure.Persistence.Repositories
                 // Any exception, including a retry that gives up, is returned as StatusId -1 with
                 // the formatted message rather than rethrown.
                 var msg = e.Output();
-                bc.StatusId = -1;
-                bc.StatusMessage = msg;
-                return bc;
+                messageClass.StatusId = -1;
+                messageClass.StatusMessage = msg;
+                return messageClass;
             }
-            return bc;
+            return messageClass;
         }
         public async Task<MessageClass> ProcessRoadTaxesRecordCollections(RoadTaxesRecordCollectionsCommand request, CancellationToken cancellationToken)
         {
-            var bc = new MessageClass();
+            var messageClass = new MessageClass();
             RoadTaxesDto roadTaxesDto = new RoadTaxesDto();
             var jsonentry = string.Empty;
 
@@ -183,10 +183,10 @@ namespace Infrastructure.Persistence.Repositories
             {
                 if (_context.RoadTaxesRecords.Any(r => r.TransactionRefNo == request.TransactionRefNo))
                 {
-                    bc.StatusId = -1;
-                    bc.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
+                    messageClass.StatusId = -1;
+                    messageClass.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
                     jsonentry = JsonConvert.SerializeObject(request);
-                    return bc;
+                    return messageClass;
                 }
                 var IsSentToVIS = false;
                 var SentToVISOn = (DateTime?)null;
@@ -246,8 +246,8 @@ namespace Infrastructure.Persistence.Repositories
                 };
                 // Unlike the transactional variant, this one relies on a single SaveChangeAsync to
                 // write the record and its details together.
-                var temp = _mapper.Map<RoadTaxesRecord>(roadTaxesDto);
-                _context.RoadTaxesRecords.Add(temp);
+                var roadTaxesRecord = _mapper.Map<RoadTaxesRecord>(roadTaxesDto);
+                _context.RoadTaxesRecords.Add(roadTaxesRecord);
                 jsonentry = JsonConvert.SerializeObject(roadTaxesDto);
                 foreach (var detail in request.TransactionDetail)
                 {
@@ -267,21 +267,21 @@ namespace Infrastructure.Persistence.Repositories
                 var result = (await _context.SaveChangeAsync());
                 if (result > 0)
                 {
-                    bc.StatusId = 1;
-                    bc.StatusMessage = "Transaction Successful.";
-                    return bc;
+                    messageClass.StatusId = 1;
+                    messageClass.StatusMessage = "Transaction Successful.";
+                    return messageClass;
                 }
-                bc.StatusId = -1;
-                bc.StatusMessage = "Transaction Unsuccessful";
+                messageClass.StatusId = -1;
+                messageClass.StatusMessage = "Transaction Unsuccessful";
             } 
             catch (Exception e)
             {
                 var msg = e.Output();
-                bc.StatusId = -1;
-                bc.StatusMessage = msg;
-                return bc;
+                messageClass.StatusId = -1;
+                messageClass.StatusMessage = msg;
+                return messageClass;
             }
-            return bc;
+            return messageClass;
         }
 
         public static string GetDigitRandomNumbers()
@@ -294,7 +294,7 @@ namespace Infrastructure.Persistence.Repositories
 
         public async Task<MessageClass> DeletePreviousLogsAsync()
         {
-            var bc = new MessageClass();
+            var messageClass = new MessageClass();
             try
             {
                 // The cutoff is 25 days before local server time. For example, a run at 10:00 on
@@ -306,15 +306,15 @@ namespace Infrastructure.Persistence.Repositories
                 // to convert it to compare it with TimeStamp.
                 var destinationDatestring = destinationDate.ToString(dateFormat1, CultureInfo.InvariantCulture);
 
-                string idQuery = @"DELETE FROM Logs.PaymentCollectionsService WHERE TimeStamp <= @TimeStamp";
+                string deleteQuery = @"DELETE FROM Logs.PaymentCollectionsService WHERE TimeStamp <= @TimeStamp";
                 var parameters = new DynamicParameters();
                 parameters.Add("TimeStamp", destinationDatestring);
                 // The Dapper call runs synchronously. Task.FromResult only wraps the row count
                 // that comes back.
-                var res = await Task.FromResult(_dapper.Execute<int>(idQuery ?? "", parameters, commandType: CommandType.Text, _appSettings.DMPSLOGEVENTSConnection));
-                bc.StatusMessage = "Record deleted successfully";
-                bc.StatusId = 1;
-                var json = JsonConvert.SerializeObject(bc);
+                var res = await Task.FromResult(_dapper.Execute<int>(deleteQuery ?? "", parameters, commandType: CommandType.Text, _appSettings.DMPSLOGEVENTSConnection));
+                messageClass.StatusMessage = "Record deleted successfully";
+                messageClass.StatusId = 1;
+                var json = JsonConvert.SerializeObject(messageClass);
 
             }
             catch (Exception e)
@@ -323,7 +323,7 @@ namespace Infrastructure.Persistence.Repositories
                 // its default and no message.
                 var msg = e.Output();
             }
-            return bc;
+            return messageClass;
         }
 
         public async Task<Response<string>> ProcessPaymentNormalisation(ProcessPaymentNormalisationCommand input)
@@ -347,22 +347,22 @@ namespace Infrastructure.Persistence.Repositories
                 return response;
             }
 
-            var payments = input.CollectionNormaliseItems.Select(x => x.PaymentRefNumber).ToList();
+            var paymentRefNumbers = input.CollectionNormaliseItems.Select(x => x.PaymentRefNumber).ToList();
 
             // A reference counts as already linked if either the normalisation history or the
             // collection report shows a completed link. Both lookups use the same reference list.
-            var resp1Data = CheckPaymentNormalisationStatus(payments);
+            var normalisedPayments = CheckPaymentNormalisationStatus(paymentRefNumbers);
 
-            var resp2Data = CheckCollectionReportStatus(payments);
+            var normalisedReports = CheckCollectionReportStatus(paymentRefNumbers);
 
-            if (resp1Data.Any() || resp2Data.Any())
+            if (normalisedPayments.Any() || normalisedReports.Any())
             {
                 response.Succeeded = false;
                 // Only one source is listed in the message. If the history has any hits, report
                 // hits are left out even when they exist too.
-                response.Message = string.Join(" And ", resp1Data.Any()
-                    ? resp1Data.Select(x => $"{x.PaymentRefNumber} already normalised to {x.PayerUtin} by {x.NormalisedBy} on {x.NormalisedDate:dd/MM/yyyy hh:mm t}")
-                     : resp2Data.Select(x => $"{x.PaymentRefNumber} already normalised to {x.PayerUtin} by {x.NormalisedBy} on {x.NormalisedDate:dd/MM/yyyy hh:mm t}"));
+                response.Message = string.Join(" And ", normalisedPayments.Any()
+                    ? normalisedPayments.Select(x => $"{x.PaymentRefNumber} already normalised to {x.PayerUtin} by {x.NormalisedBy} on {x.NormalisedDate:dd/MM/yyyy hh:mm t}")
+                     : normalisedReports.Select(x => $"{x.PaymentRefNumber} already normalised to {x.PayerUtin} by {x.NormalisedBy} on {x.NormalisedDate:dd/MM/yyyy hh:mm t}"));
 
                 return response;
             }
@@ -393,12 +393,12 @@ namespace Infrastructure.Persistence.Repositories
             return response;
         }
 
-        private List<CollectionReportNormalisation> CheckPaymentNormalisationStatus(List<string> paymentList)
+        private List<CollectionReportNormalisation> CheckPaymentNormalisationStatus(List<string> paymentRefNumbers)
         {
             // A history row counts as a completed link only when NormalisedBy, PayerUtin and
             // NormalisedDate are all set. Rows with any of them missing do not block a new link.
             var resp1 = _context.CollectionReportNormalisations
-                .Where(x => paymentList.Contains(x.PaymentRefNumber)
+                .Where(x => paymentRefNumbers.Contains(x.PaymentRefNumber)
                             &&
                             x.NormalisedBy != null
                             &&
@@ -409,12 +409,12 @@ namespace Infrastructure.Persistence.Repositories
             return resp1.ToList();
         }
 
-        private List<CollectionReport> CheckCollectionReportStatus(List<string> paymentList)
+        private List<CollectionReport> CheckCollectionReportStatus(List<string> paymentRefNumbers)
         {
             // On collection reports, either PayerUtin or PayerID is enough to count as linked,
             // together with NormalisedBy and NormalisedDate.
             var resp = _context.CollectionReports
-                .Where(x => paymentList.Contains(x.PaymentRefNumber)
+                .Where(x => paymentRefNumbers.Contains(x.PaymentRefNumber)
                             &&
                             x.NormalisedBy != null
                             &&

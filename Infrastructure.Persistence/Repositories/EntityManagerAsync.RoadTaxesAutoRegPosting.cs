@@ -37,7 +37,7 @@ namespace Infrastructure.Persistence.Repositories
             try
             {
                 //VERIFY IF PAYMENT REF NUMBER ALREADY EXIST
-                var isRecordAlreadyExist = await _context.RoadTaxesRecords
+                var existingRecords = await _context.RoadTaxesRecords
                       .Where(a => a.TransactionRefNo == customerId.Trim()
                       || a.PaymentRefNumber == customerId.Trim())
                       .Select(a => new
@@ -47,12 +47,12 @@ namespace Infrastructure.Persistence.Repositories
                       .ToListAsync();
 
                 //IF RECORD EXIST RETURN (RECORD ALREADY EXIST)
-                if (isRecordAlreadyExist.Any())
+                if (existingRecords.Any())
                 {
                     // The list is ordered by IssueDate descending, so both references come from
                     // the most recent matching record.
-                    var paymentRefNumber = isRecordAlreadyExist.FirstOrDefault().PaymentRefNumber;
-                    var transactionRefNo = isRecordAlreadyExist.FirstOrDefault().TransactionRefNo;
+                    var paymentRefNumber = existingRecords.FirstOrDefault().PaymentRefNumber;
+                    var transactionRefNo = existingRecords.FirstOrDefault().TransactionRefNo;
                     return new Response<string>
                     {
                         Succeeded = false,
@@ -96,17 +96,17 @@ namespace Infrastructure.Persistence.Repositories
                     else
                     {
                         //Get Assessment Number From Details
-                        var distinctCustomerIdFromColectionReportDetail = collectionReportDetail.Where(x => !String.IsNullOrEmpty(x.AssessmentNo) && !String.IsNullOrWhiteSpace(x.AssessmentNo)).Select(x => new CollectionRoadTaxesReportsDto { PaymentRefNumber = x.PaymentRefNumber, AssessmentNo = x.AssessmentNo, Amount = x.Amount, PayerName = x.PayerName, PayerAddress = x.PayerAddress, RevenueCode = x.RevenueCode, RevenueName = x.RevenueName, AgencyCode = x.AgencyCode, AgencyName = x.AgencyName, PaymentDate = x.PaymentDate }).ToList();
+                        var reportsWithAssessmentNo = collectionReportDetail.Where(x => !String.IsNullOrEmpty(x.AssessmentNo) && !String.IsNullOrWhiteSpace(x.AssessmentNo)).Select(x => new CollectionRoadTaxesReportsDto { PaymentRefNumber = x.PaymentRefNumber, AssessmentNo = x.AssessmentNo, Amount = x.Amount, PayerName = x.PayerName, PayerAddress = x.PayerAddress, RevenueCode = x.RevenueCode, RevenueName = x.RevenueName, AgencyCode = x.AgencyCode, AgencyName = x.AgencyName, PaymentDate = x.PaymentDate }).ToList();
 
-                        if (distinctCustomerIdFromColectionReportDetail.Any())
+                        if (reportsWithAssessmentNo.Any())
                         {
                             //Get Assessment Details With Assessment No Default
-                            var assDetailsWithoutAssessmentNoDefault = distinctCustomerIdFromColectionReportDetail.FirstOrDefault();
+                            var reportWithAssessmentNo = reportsWithAssessmentNo.FirstOrDefault();
 
                             // The first report with an assessment number drives the AutoReg lookup
                             // and supplies the payer, revenue and agency fields. No ordering is
                             // applied, so with several rows the choice follows query order.
-                            var assRefNo = assDetailsWithoutAssessmentNoDefault.AssessmentNo;
+                            var assRefNo = reportWithAssessmentNo.AssessmentNo;
 
                             // Builds base URL, invoice method, then "/" + trimmed assessment
                             // number + "/" + state code. The assessment number is trimmed here but
@@ -138,7 +138,7 @@ namespace Infrastructure.Persistence.Repositories
                                     return new Response<string>()
                                     {
                                         Succeeded = false,
-                                        Message = $"{responseMsg.StatusMessage} For Transaction Ref. No. : {customerId} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                        Message = $"{responseMsg.StatusMessage} For Transaction Ref. No. : {customerId} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                     };
 
                                 }
@@ -147,7 +147,7 @@ namespace Infrastructure.Persistence.Repositories
                                     return new Response<string>()
                                     {
                                         Succeeded = false,
-                                        Message = $"No Message Returns From AutoReg Validation Service For Transaction Ref. No. : {customerId} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                        Message = $"No Message Returns From AutoReg Validation Service For Transaction Ref. No. : {customerId} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                     };
                                 }
 
@@ -168,7 +168,7 @@ namespace Infrastructure.Persistence.Repositories
                                 return new Response<string>
                                 {
                                     Succeeded = false,
-                                    Message = $"AutoReg Validation Service Returns No Record For Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                    Message = $"AutoReg Validation Service Returns No Record For Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                 };
 
                             }
@@ -185,7 +185,7 @@ namespace Infrastructure.Persistence.Repositories
                                     return new Response<string>()
                                     {
                                         Succeeded = false,
-                                        Message = $"Amount must be greater than zero for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                        Message = $"Amount must be greater than zero for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                     };
                                 }
 
@@ -200,7 +200,7 @@ namespace Infrastructure.Persistence.Repositories
                                     return new Response<string>()
                                     {
                                         Succeeded = false,
-                                        Message = $"Inconsistence Transaction Details Count for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}",
+                                        Message = $"Inconsistence Transaction Details Count for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}",
                                     };
 
                                 }
@@ -230,16 +230,16 @@ namespace Infrastructure.Persistence.Repositories
                                 //MAP KEY CUSTOMERS DETAILS TO RECORD DTO
                                 paymentDetailsFromAutoReg = new RoadTaxesDto
                                 {
-                                    Name = string.IsNullOrEmpty(json.customerVerification.PayerName) ? null : assDetailsWithoutAssessmentNoDefault.PayerName,
+                                    Name = string.IsNullOrEmpty(json.customerVerification.PayerName) ? null : reportWithAssessmentNo.PayerName,
                                     Phone = json.customerVerification.PayerPhoneNo,
-                                    PayerAddress = assDetailsWithoutAssessmentNoDefault.PayerAddress,
-                                    PaymentRefNumber = assDetailsWithoutAssessmentNoDefault.PaymentRefNumber,
-                                    TransactionRefNo = assDetailsWithoutAssessmentNoDefault.AssessmentNo,
+                                    PayerAddress = reportWithAssessmentNo.PayerAddress,
+                                    PaymentRefNumber = reportWithAssessmentNo.PaymentRefNumber,
+                                    TransactionRefNo = reportWithAssessmentNo.AssessmentNo,
                                     Amount = Convert.ToDecimal(json.customerVerification.Amount),
-                                    RevenueCode = assDetailsWithoutAssessmentNoDefault.RevenueCode,
-                                    RevenueName = assDetailsWithoutAssessmentNoDefault.RevenueName,
-                                    AgencyCode = assDetailsWithoutAssessmentNoDefault.AgencyCode,
-                                    AgencyName = assDetailsWithoutAssessmentNoDefault.AgencyName,
+                                    RevenueCode = reportWithAssessmentNo.RevenueCode,
+                                    RevenueName = reportWithAssessmentNo.RevenueName,
+                                    AgencyCode = reportWithAssessmentNo.AgencyCode,
+                                    AgencyName = reportWithAssessmentNo.AgencyName,
                                     DateCreated = DateTime.Now,
                                     TransactionTypeCode = null,
                                     TransactionTypeName = null,
@@ -262,19 +262,19 @@ namespace Infrastructure.Persistence.Repositories
 
 
                                 //CHECK IF RECORD ALREADY EXIST
-                                var isRecordExist = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == assRefNo).Distinct().ToListAsync();
+                                var storedRecords = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == assRefNo).Distinct().ToListAsync();
 
                                 // True when a stored record for this assessment number already
                                 // carries the same payment reference, so a hit means the pair is
                                 // already saved. The same assessment number with a different
                                 // payment reference does not match here and is saved again below.
-                                var recordDoesnotExist = isRecordExist.Any(x => paymentDetailsFromAutoReg.PaymentRefNumber == x.PaymentRefNumber);
+                                var recordAlreadyExists = storedRecords.Any(x => paymentDetailsFromAutoReg.PaymentRefNumber == x.PaymentRefNumber);
 
 
-                                if (recordDoesnotExist)
+                                if (recordAlreadyExists)
                                 {
-                                    var paymentRefNumber = isRecordExist.FirstOrDefault().PaymentRefNumber;
-                                    var transactionRefNo = isRecordExist.FirstOrDefault().TransactionRefNo;
+                                    var paymentRefNumber = storedRecords.FirstOrDefault().PaymentRefNumber;
+                                    var transactionRefNo = storedRecords.FirstOrDefault().TransactionRefNo;
                                     return new Response<string>
                                     {
                                         Succeeded = false,
@@ -283,7 +283,7 @@ namespace Infrastructure.Persistence.Repositories
                                 }
 
                                 //IF CUSTOMER IS NOT IN ROADTAXESRECORD TABLE
-                                if (!recordDoesnotExist)
+                                if (!recordAlreadyExists)
                                 {
 
                                     //MAPP ROADTAXES DTO DATA TO ROADTAXESRECORD
@@ -317,7 +317,7 @@ namespace Infrastructure.Persistence.Repositories
 
 
                                     //UPDATE COLLECTION REPORT SANTO ROADTAXES TBL STATUS BY PAYMENT REF NUMBER
-                                    var updateStatus = await _context.CollectionReports.Where(x => x.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).ToListAsync();
+                                    var matchingReports = await _context.CollectionReports.Where(x => x.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).ToListAsync();
 
                                     // Only the first collection report with this payment reference
                                     // is flagged, even when several rows share it. This single
@@ -326,21 +326,21 @@ namespace Infrastructure.Persistence.Repositories
                                     // matches, nothing is saved here, response.Message stays
                                     // unset, and the staged rows wait for a later SaveChangeAsync
                                     // on this context.
-                                    if (updateStatus.Any())
+                                    if (matchingReports.Any())
                                     {
 
                                         // The sent flag and the notify timestamps use UTC.
                                         // DateCreated and CreationTime on the new rows use local
                                         // time.
-                                        updateStatus.FirstOrDefault().SentToRoadTaxesTbl = true;
-                                        updateStatus.FirstOrDefault().SentToRoadTaxesTblOn = DateTime.UtcNow;
+                                        matchingReports.FirstOrDefault().SentToRoadTaxesTbl = true;
+                                        matchingReports.FirstOrDefault().SentToRoadTaxesTblOn = DateTime.UtcNow;
 
                                         //SAVE CHANGES
                                         await _context.SaveChangeAsync();
 
                                         //TRANSACTION WAS SUCCESSFUL
                                         response.Succeeded = true;
-                                        response.Message = $"Transaction Successfully Save in Road Taxes Database for Transaction Id : {assDetailsWithoutAssessmentNoDefault.AssessmentNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}";
+                                        response.Message = $"Transaction Successfully Save in Road Taxes Database for Transaction Id : {reportWithAssessmentNo.AssessmentNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}";
 
                                     }
 
@@ -352,7 +352,7 @@ namespace Infrastructure.Persistence.Repositories
                                 //CALL AUTOREG PAYMENT NOTIFICATION ENDPOINT
 
                                 //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
-                                var amount = Convert.ToDecimal(assDetailsWithoutAssessmentNoDefault.Amount);
+                                var amount = Convert.ToDecimal(reportWithAssessmentNo.Amount);
                                 // Formats the collection report amount, not the AutoReg amount,
                                 // with two decimals in invariant format, then drops the comma
                                 // group separators, so 12345.6 becomes "12,345.60" and then
@@ -361,14 +361,14 @@ namespace Infrastructure.Persistence.Repositories
                                 var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
 
                                 //CREATE HASH
-                                var hash = $"{assDetailsWithoutAssessmentNoDefault.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
+                                var hash = $"{reportWithAssessmentNo.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
 
                                 string hashJson = JsonConvert.SerializeObject(hash); //NEWTONSOFT
 
                                 // The payment date is sent as a four-digit year, then two-digit
                                 // month and day, in invariant format, so the server culture cannot
                                 // change it.
-                                var paymentDate = assDetailsWithoutAssessmentNoDefault.PaymentDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
+                                var paymentDate = reportWithAssessmentNo.PaymentDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
                                 //FORM REQUEST TO AUTOREG PAYMENT NOTIFICATION
                                 RoadTaxesPaymentNotification roadTaxesPaymentNotification = new RoadTaxesPaymentNotification
@@ -376,7 +376,7 @@ namespace Infrastructure.Persistence.Repositories
                                     Total = total,
                                     Date = paymentDate,
                                     Source = _appSettings.AutoRegSourceName,
-                                    Customer_id = assDetailsWithoutAssessmentNoDefault.AssessmentNo,
+                                    Customer_id = reportWithAssessmentNo.AssessmentNo,
                                     PassKey = _appSettings.AutoRegPasskey,
                                     Hash = hash,
                                     ServicesDetails = null,
@@ -414,17 +414,17 @@ namespace Infrastructure.Persistence.Repositories
                                     response.Message = $"Transaction Successful For Transaction Ref. No. {roadTaxesPaymentNotification.Customer_id} But AutoReg Payment Notification Service Message is :- {notifyAutoReg.message}";
 
                                     //UPDATE DB WITH NOTIFICATION MESSAGE
-                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
+                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).Distinct().ToListAsync();
 
 
                                     // Customer_id holds the assessment number, which was saved as
                                     // the record's TransactionRefNo. With the payment reference,
                                     // this finds the row added above.
-                                    var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
+                                    var savedRecord = record.Distinct().ToList().FirstOrDefault();
 
-                                    updateStatus1.NotifyAutoReg = false;
-                                    updateStatus1.NotifyAutoRegOn = DateTime.UtcNow;
-                                    updateStatus1.NotifyAutoRegMsg = notifyAutoReg.message;
+                                    savedRecord.NotifyAutoReg = false;
+                                    savedRecord.NotifyAutoRegOn = DateTime.UtcNow;
+                                    savedRecord.NotifyAutoRegMsg = notifyAutoReg.message;
 
                                     //SAVE CHANGES
                                     await _context.SaveChangeAsync();
@@ -440,13 +440,13 @@ namespace Infrastructure.Persistence.Repositories
                                     // A status code of "0" is the accepted notification. The
                                     // record found by the assessment number and payment reference
                                     // gets NotifyAutoReg true and AutoReg's message.
-                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
+                                    var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).Distinct().ToListAsync();
 
 
-                                    var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
-                                    updateStatus1.NotifyAutoReg = true;
-                                    updateStatus1.NotifyAutoRegOn = DateTime.UtcNow;
-                                    updateStatus1.NotifyAutoRegMsg = notifyAutoReg.message;
+                                    var savedRecord = record.Distinct().ToList().FirstOrDefault();
+                                    savedRecord.NotifyAutoReg = true;
+                                    savedRecord.NotifyAutoRegOn = DateTime.UtcNow;
+                                    savedRecord.NotifyAutoRegMsg = notifyAutoReg.message;
 
                                     //SAVE CHANGES
                                     if (await _context.SaveChangeAsync() > 0)
@@ -499,7 +499,7 @@ namespace Infrastructure.Persistence.Repositories
                                         return new Response<string>()
                                         {
                                             Succeeded = false,
-                                            Message = $"Amount must be greater than zero for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                            Message = $"Amount must be greater than zero for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                         };
                                     }
 
@@ -513,7 +513,7 @@ namespace Infrastructure.Persistence.Repositories
                                         return new Response<string>()
                                         {
                                             Succeeded = false,
-                                            Message = $"Inconsistence Transaction Details Count for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}",
+                                            Message = $"Inconsistence Transaction Details Count for Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}",
                                         };
 
                                     }
@@ -543,16 +543,16 @@ namespace Infrastructure.Persistence.Repositories
                                     //MAP KEY CUSTOMERS DETAILS TO RECORD DTO
                                     paymentDetailsFromAutoReg = new RoadTaxesDto
                                     {
-                                        Name = string.IsNullOrEmpty(json.customerVerification.PayerName) ? null : assDetailsWithoutAssessmentNoDefault.PayerName,
+                                        Name = string.IsNullOrEmpty(json.customerVerification.PayerName) ? null : reportWithAssessmentNo.PayerName,
                                         Phone = json.customerVerification.PayerPhoneNo,
-                                        PayerAddress = assDetailsWithoutAssessmentNoDefault.PayerAddress,
-                                        PaymentRefNumber = assDetailsWithoutAssessmentNoDefault.PaymentRefNumber,
-                                        TransactionRefNo = assDetailsWithoutAssessmentNoDefault.AssessmentNo,
+                                        PayerAddress = reportWithAssessmentNo.PayerAddress,
+                                        PaymentRefNumber = reportWithAssessmentNo.PaymentRefNumber,
+                                        TransactionRefNo = reportWithAssessmentNo.AssessmentNo,
                                         Amount = Convert.ToDecimal(json.customerVerification.Amount),
-                                        RevenueCode = assDetailsWithoutAssessmentNoDefault.RevenueCode,
-                                        RevenueName = assDetailsWithoutAssessmentNoDefault.RevenueName,
-                                        AgencyCode = assDetailsWithoutAssessmentNoDefault.AgencyCode,
-                                        AgencyName = assDetailsWithoutAssessmentNoDefault.AgencyName,
+                                        RevenueCode = reportWithAssessmentNo.RevenueCode,
+                                        RevenueName = reportWithAssessmentNo.RevenueName,
+                                        AgencyCode = reportWithAssessmentNo.AgencyCode,
+                                        AgencyName = reportWithAssessmentNo.AgencyName,
                                         DateCreated = DateTime.Now,
                                         TransactionTypeCode = null,
                                         TransactionTypeName = null,
@@ -575,18 +575,18 @@ namespace Infrastructure.Persistence.Repositories
 
 
                                     //CHECK IF RECORD ALREADY EXIST
-                                    var isRecordExist = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == assRefNo).Distinct().ToListAsync();
+                                    var storedRecords = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == assRefNo).Distinct().ToListAsync();
 
                                     // Same rule as the verified branch: a hit means this
                                     // assessment number and payment reference pair is already
                                     // stored.
-                                    var recordDoesnotExist = isRecordExist.Any(x => paymentDetailsFromAutoReg.PaymentRefNumber == x.PaymentRefNumber);
+                                    var recordAlreadyExists = storedRecords.Any(x => paymentDetailsFromAutoReg.PaymentRefNumber == x.PaymentRefNumber);
 
 
-                                    if (recordDoesnotExist)
+                                    if (recordAlreadyExists)
                                     {
-                                        var paymentRefNumber = isRecordExist.FirstOrDefault().PaymentRefNumber;
-                                        var transactionRefNo = isRecordExist.FirstOrDefault().TransactionRefNo;
+                                        var paymentRefNumber = storedRecords.FirstOrDefault().PaymentRefNumber;
+                                        var transactionRefNo = storedRecords.FirstOrDefault().TransactionRefNo;
                                         return new Response<string>
                                         {
                                             Succeeded = false,
@@ -595,7 +595,7 @@ namespace Infrastructure.Persistence.Repositories
                                     }
 
                                     //IF CUSTOMER IS NOT IN ROADTAXESRECORD TABLE
-                                    if (!recordDoesnotExist)
+                                    if (!recordAlreadyExists)
                                     {
 
                                         //MAPP ROADTAXES DTO DATA TO ROADTAXESRECORD
@@ -626,23 +626,23 @@ namespace Infrastructure.Persistence.Repositories
 
 
                                         //UPDATE COLLECTION REPORT SANTO ROADTAXES TBL STATUS BY PAYMENT REF NUMBER
-                                        var updateStatus = await _context.CollectionReports.Where(x => x.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).ToListAsync();
+                                        var matchingReports = await _context.CollectionReports.Where(x => x.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).ToListAsync();
 
                                         // Only the first matching collection report is flagged.
                                         // The save here also writes the staged record and
                                         // transaction lines.
-                                        if (updateStatus.Any())
+                                        if (matchingReports.Any())
                                         {
 
-                                            updateStatus.FirstOrDefault().SentToRoadTaxesTbl = true;
-                                            updateStatus.FirstOrDefault().SentToRoadTaxesTblOn = DateTime.UtcNow;
+                                            matchingReports.FirstOrDefault().SentToRoadTaxesTbl = true;
+                                            matchingReports.FirstOrDefault().SentToRoadTaxesTblOn = DateTime.UtcNow;
 
                                             //SAVE CHANGES
                                             await _context.SaveChangeAsync();
 
                                             //TRANSACTION WAS SUCCESSFUL
                                             response.Succeeded = true;
-                                            response.Message = $"Transaction Successfully Save in Road Taxes Database for Transaction Id : {assDetailsWithoutAssessmentNoDefault.AssessmentNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}";
+                                            response.Message = $"Transaction Successfully Save in Road Taxes Database for Transaction Id : {reportWithAssessmentNo.AssessmentNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}";
 
                                         }
 
@@ -654,19 +654,19 @@ namespace Infrastructure.Persistence.Repositories
                                     //CALL AUTOREG PAYMENT NOTIFICATION ENDPOINT
 
                                     //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
-                                    var amount = Convert.ToDecimal(assDetailsWithoutAssessmentNoDefault.Amount);
+                                    var amount = Convert.ToDecimal(reportWithAssessmentNo.Amount);
                                     // Same formatting as the verified branch. For example, 12345.6
                                     // is sent as "12345.60" whatever the server culture.
                                     var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
 
                                     //CREATE HASH
-                                    var hash = $"{assDetailsWithoutAssessmentNoDefault.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
+                                    var hash = $"{reportWithAssessmentNo.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
 
                                     string hashJson = JsonConvert.SerializeObject(hash); //NEWTONSOFT
 
                                     // Invariant year-month-day format, the same as the verified
                                     // branch.
-                                    var paymentDate = assDetailsWithoutAssessmentNoDefault.PaymentDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
+                                    var paymentDate = reportWithAssessmentNo.PaymentDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
                                     //FORM REQUEST TO AUTOREG PAYMENT NOTIFICATION
                                     RoadTaxesPaymentNotification roadTaxesPaymentNotification = new RoadTaxesPaymentNotification
@@ -674,7 +674,7 @@ namespace Infrastructure.Persistence.Repositories
                                         Total = total,
                                         Date = paymentDate,
                                         Source = _appSettings.AutoRegSourceName,
-                                        Customer_id = assDetailsWithoutAssessmentNoDefault.AssessmentNo,
+                                        Customer_id = reportWithAssessmentNo.AssessmentNo,
                                         PassKey = _appSettings.AutoRegPasskey,
                                         Hash = hash,
                                         ServicesDetails = null,
@@ -710,14 +710,14 @@ namespace Infrastructure.Persistence.Repositories
                                         response.Message = $"Transaction Successful For Transaction Ref. No. {roadTaxesPaymentNotification.Customer_id} But AutoReg Payment Notification Service Message is :- {notifyAutoReg.message}";
 
                                         //UPDATE DB WITH NOTIFICATION MESSAGE
-                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
+                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).Distinct().ToListAsync();
 
 
-                                        var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
+                                        var savedRecord = record.Distinct().ToList().FirstOrDefault();
 
-                                        updateStatus1.NotifyAutoReg = false;
-                                        updateStatus1.NotifyAutoRegOn = DateTime.UtcNow;
-                                        updateStatus1.NotifyAutoRegMsg = notifyAutoReg.message;
+                                        savedRecord.NotifyAutoReg = false;
+                                        savedRecord.NotifyAutoRegOn = DateTime.UtcNow;
+                                        savedRecord.NotifyAutoRegMsg = notifyAutoReg.message;
 
                                         //SAVE CHANGES
                                         await _context.SaveChangeAsync();
@@ -733,13 +733,13 @@ namespace Infrastructure.Persistence.Repositories
                                         // Status "0" marks the record as notified. The row is
                                         // found by the assessment number saved as
                                         // TransactionRefNo and by the payment reference.
-                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == assDetailsWithoutAssessmentNoDefault.PaymentRefNumber).Distinct().ToListAsync();
+                                        var record = await _context.RoadTaxesRecords.Where(r => r.TransactionRefNo == roadTaxesPaymentNotification.Customer_id && r.PaymentRefNumber == reportWithAssessmentNo.PaymentRefNumber).Distinct().ToListAsync();
 
 
-                                        var updateStatus1 = record.Distinct().ToList().FirstOrDefault();
-                                        updateStatus1.NotifyAutoReg = true;
-                                        updateStatus1.NotifyAutoRegOn = DateTime.UtcNow;
-                                        updateStatus1.NotifyAutoRegMsg = notifyAutoReg.message;
+                                        var savedRecord = record.Distinct().ToList().FirstOrDefault();
+                                        savedRecord.NotifyAutoReg = true;
+                                        savedRecord.NotifyAutoRegOn = DateTime.UtcNow;
+                                        savedRecord.NotifyAutoRegMsg = notifyAutoReg.message;
 
                                         //SAVE CHANGES
                                         if (await _context.SaveChangeAsync() > 0)
@@ -780,7 +780,7 @@ namespace Infrastructure.Persistence.Repositories
                                 return new Response<string>()
                                 {
                                     Succeeded = false,
-                                    Message = $"{json.customerVerification.StatusMessage} For Transaction Ref. No. : {assRefNo} and Payment Ref. No - {assDetailsWithoutAssessmentNoDefault.PaymentRefNumber}"
+                                    Message = $"{json.customerVerification.StatusMessage} For Transaction Ref. No. : {assRefNo} and Payment Ref. No - {reportWithAssessmentNo.PaymentRefNumber}"
                                 };
 
 
@@ -797,7 +797,7 @@ namespace Infrastructure.Persistence.Repositories
                         return new Response<string>
                         {
                             Succeeded = false,
-                            Message = $"Empty Transaction Ref. No. Found Against This Payment Ref. No {(distinctCustomerIdFromColectionReportDetail.FirstOrDefault() ?? collectionReportDetail.FirstOrDefault()).PaymentRefNumber}"
+                            Message = $"Empty Transaction Ref. No. Found Against This Payment Ref. No {(reportsWithAssessmentNo.FirstOrDefault() ?? collectionReportDetail.FirstOrDefault()).PaymentRefNumber}"
 
                         };
 
@@ -816,12 +816,12 @@ namespace Infrastructure.Persistence.Repositories
             {
                 // Any exception in the body, including failed HTTP calls, JSON parsing or a null
                 // row, becomes a failed response carrying the text from Output().
-                var p = ex.Output();
+                var message = ex.Output();
 
                 return new Response<string>
                 {
                     Succeeded = false,
-                    Message = p,
+                    Message = message,
                 };
 
 

@@ -73,7 +73,7 @@ namespace Infrastructure.Persistence.Repositories
             p.Add("RevenueCode", request.RevenueCode);
             // Task.FromResult wraps a synchronous Dapper call, so the query blocks the calling
             // thread; the await adds no concurrency.
-            var sql = await Task.FromResult(_dapper.GetAll<RevenueDetailsDto>(
+            var revenueDetails = await Task.FromResult(_dapper.GetAll<RevenueDetailsDto>(
                                  @"
                     SELECT a.AgencyCode, a.AgencyName, b.RevenueCode, b.RevenueName
                     FROM Collection.CollectionAgency a
@@ -83,7 +83,7 @@ namespace Infrastructure.Persistence.Repositories
 
             // When several rows match the revenue code, the first row returned is used. No match
             // gives null.
-            return sql.FirstOrDefault();
+            return revenueDetails.FirstOrDefault();
         }
 
         // VERIFY PAYMENT DETAILS
@@ -92,7 +92,7 @@ namespace Infrastructure.Persistence.Repositories
             var _response = new Response<PaymentDetails>();
             var p = new DynamicParameters();
             p.Add("PaymentReferenceNo", request.PaymentReferenceNo);
-            var sql = await Task.FromResult(_dapper.Get<PaymentDetails>(
+            var paymentDetails = await Task.FromResult(_dapper.Get<PaymentDetails>(
                                  @"
                         SELECT PayerName, AssessmentNo, PayerID, PayerUtin, NormalisedBy, NormalisedDate, 
                                PayerAddress, Amount, PaymentPeriod, PaymentDate, PaymentRefNumber, 
@@ -100,12 +100,12 @@ namespace Infrastructure.Persistence.Repositories
                                PaymentMethodCode, ChannelCode, AgencyCode, AgencyName, RevenueCode, RevenueName 
                         FROM [Collection].[CollectionReport] 
                         WHERE (PaymentRefNumber = @PaymentReferenceNo OR IcmaReceipt = @PaymentReferenceNo)", p, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
-            var output = JsonConvert.SerializeObject(sql, Formatting.Indented);
-            if (sql != null)
+            var output = JsonConvert.SerializeObject(paymentDetails, Formatting.Indented);
+            if (paymentDetails != null)
             {
                 _response.Succeeded = true;
                 _response.Message = "Transaction Successful.";
-                _response.Data = sql;
+                _response.Data = paymentDetails;
                 return _response;
             }
 
@@ -120,7 +120,7 @@ namespace Infrastructure.Persistence.Repositories
             var _response = new Response<PaymentDetails>();
             var p = new DynamicParameters();
             p.Add("PaymentReferenceNo", request.PaymentReferenceNo);
-            var sql = await Task.FromResult(_dapper.Get<PaymentDetails>(
+            var paymentDetails = await Task.FromResult(_dapper.Get<PaymentDetails>(
                                  @"SELECT PayerName, PayerAddress, Amount, PaymentPeriod, PaymentDate, PaymentRefNumber, 
                                IcmaReceipt, ReceiptNo, BankName, BankCode, BranchName, BranchCode, 
                                PaymentMethodCode, PaymentBalance, ChannelCode, AgencyCode, AgencyName, 
@@ -130,11 +130,11 @@ namespace Infrastructure.Persistence.Repositories
                           AND PaymentBalance > 0 
                           AND (PayerID IS NOT NULL OR PayerUtin IS NOT NULL)", p, commandType: CommandType.Text, _appSettings.DefaultConnection)).ConfigureAwait(false);
 
-            if (sql != null)
+            if (paymentDetails != null)
             {
                 _response.Succeeded = true;
                 _response.Message = "Transaction Successful.";
-                _response.Data = sql;
+                _response.Data = paymentDetails;
 
                 return _response;
             }
@@ -171,9 +171,9 @@ namespace Infrastructure.Persistence.Repositories
 
                     // QuerySingleOrDefaultAsync throws if more than one row has this PaymentId;
                     // the general catch reports that as an unknown error.
-                    var sql = await connection.QuerySingleOrDefaultAsync<PaymentDetails>(query, new { PaymentId = paymentId });
+                    var paymentDetails = await connection.QuerySingleOrDefaultAsync<PaymentDetails>(query, new { PaymentId = paymentId });
 
-                    if (sql == null)
+                    if (paymentDetails == null)
                     {
                         _response.Message = "Payment not found";
                         _response.Succeeded = false;
@@ -183,7 +183,7 @@ namespace Infrastructure.Persistence.Repositories
 
                     _response.Message = "Payment found";
                     _response.Succeeded = true;
-                    _response.Data = sql;
+                    _response.Data = paymentDetails;
 
                     return _response;
                 }
@@ -220,9 +220,9 @@ namespace Infrastructure.Persistence.Repositories
             try
             {
                 //Check if valid RefNo and CollectionReport info
-                var validatePaymentRefNo = _context.CollectionReports?.FirstOrDefault(x => x.PaymentRefNumber == request.PaymentRefNumber);
+                var existingReport = _context.CollectionReports?.FirstOrDefault(x => x.PaymentRefNumber == request.PaymentRefNumber);
 
-                if (validatePaymentRefNo == null)
+                if (existingReport == null)
                 {
                     _response.Succeeded = false;
                     _response.Message = $"Transaction Unsuccessful. This Payment Ref. No. {request.PaymentRefNumber} Not Found.";
@@ -235,42 +235,42 @@ namespace Infrastructure.Persistence.Repositories
                 var modifyTable = new CollectionReportModification()
                 {
                     MerchantCode = _appSettings.MerchantCode,
-                    ColProviderCode = validatePaymentRefNo.ColProviderCode,
-                    ChannelCode = validatePaymentRefNo.ChannelCode,
-                    PaymentRefNumber = validatePaymentRefNo.PaymentRefNumber,
-                    PaymentDate = validatePaymentRefNo.PaymentDate,
-                    Amount = validatePaymentRefNo.Amount.Value,
-                    PayerName = validatePaymentRefNo.PayerName,
-                    PayerID = validatePaymentRefNo.PayerID,
-                    PayerAddress = validatePaymentRefNo.PayerAddress,
-                    DepositSlipNumber = validatePaymentRefNo.DepositSlipNumber,
-                    TelephoneNumber = validatePaymentRefNo.TelephoneNumber,
-                    PaymentMethodCode = validatePaymentRefNo.PaymentMethodCode,
-                    PaymentValueStatusCode = validatePaymentRefNo.PaymentValueStatusCode,
-                    ValueStatus = validatePaymentRefNo.ValueStatus,
-                    ValueDate = validatePaymentRefNo.ValueDate,
-                    ReceiptNo = validatePaymentRefNo.ReceiptNo,
-                    IcmaReceipt = validatePaymentRefNo.IcmaReceipt,
-                    IcmaReceiptDate = validatePaymentRefNo.IcmaReceiptDate,
-                    RevenueId = validatePaymentRefNo.RevenueId.Value,
-                    RevenueCode = validatePaymentRefNo.RevenueCode,
-                    RevenueName = validatePaymentRefNo.RevenueName,
-                    AgencyId = validatePaymentRefNo.AgencyId.Value,
-                    AgencyName = validatePaymentRefNo.AgencyName,
-                    AgencyCode = validatePaymentRefNo.AgencyCode,
-                    BankCode = validatePaymentRefNo.BankCode,
-                    BankName = validatePaymentRefNo.BankName,
-                    BranchId = validatePaymentRefNo.BranchId,
-                    BranchCode = validatePaymentRefNo.BranchCode,
-                    BranchName = validatePaymentRefNo.BranchName,
-                    ChequeNumber = validatePaymentRefNo.ChequeNumber,
-                    ChequeBankCode = validatePaymentRefNo.ChequeBankCode,
-                    ChequeBankName = validatePaymentRefNo.ChequeBankName,
-                    PostedBy = validatePaymentRefNo.PostedBy,
-                    CreatedDate = validatePaymentRefNo.CreatedDate,
-                    IsReversed = validatePaymentRefNo.IsReversed,
-                    ReversedDate = validatePaymentRefNo.ReversedDate,
-                    TransactionReference = validatePaymentRefNo.TransactionReference
+                    ColProviderCode = existingReport.ColProviderCode,
+                    ChannelCode = existingReport.ChannelCode,
+                    PaymentRefNumber = existingReport.PaymentRefNumber,
+                    PaymentDate = existingReport.PaymentDate,
+                    Amount = existingReport.Amount.Value,
+                    PayerName = existingReport.PayerName,
+                    PayerID = existingReport.PayerID,
+                    PayerAddress = existingReport.PayerAddress,
+                    DepositSlipNumber = existingReport.DepositSlipNumber,
+                    TelephoneNumber = existingReport.TelephoneNumber,
+                    PaymentMethodCode = existingReport.PaymentMethodCode,
+                    PaymentValueStatusCode = existingReport.PaymentValueStatusCode,
+                    ValueStatus = existingReport.ValueStatus,
+                    ValueDate = existingReport.ValueDate,
+                    ReceiptNo = existingReport.ReceiptNo,
+                    IcmaReceipt = existingReport.IcmaReceipt,
+                    IcmaReceiptDate = existingReport.IcmaReceiptDate,
+                    RevenueId = existingReport.RevenueId.Value,
+                    RevenueCode = existingReport.RevenueCode,
+                    RevenueName = existingReport.RevenueName,
+                    AgencyId = existingReport.AgencyId.Value,
+                    AgencyName = existingReport.AgencyName,
+                    AgencyCode = existingReport.AgencyCode,
+                    BankCode = existingReport.BankCode,
+                    BankName = existingReport.BankName,
+                    BranchId = existingReport.BranchId,
+                    BranchCode = existingReport.BranchCode,
+                    BranchName = existingReport.BranchName,
+                    ChequeNumber = existingReport.ChequeNumber,
+                    ChequeBankCode = existingReport.ChequeBankCode,
+                    ChequeBankName = existingReport.ChequeBankName,
+                    PostedBy = existingReport.PostedBy,
+                    CreatedDate = existingReport.CreatedDate,
+                    IsReversed = existingReport.IsReversed,
+                    ReversedDate = existingReport.ReversedDate,
+                    TransactionReference = existingReport.TransactionReference
                 };
                 // The audit row is only tracked by the context here; nothing reaches the database
                 // until SaveChangeAsync further down. The early return for an unknown revenue code
