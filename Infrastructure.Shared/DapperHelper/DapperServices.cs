@@ -25,7 +25,7 @@ namespace Infrastructure.Shared.DapperHelper
         /// <summary>
         /// Name of the connection string used when callers pass none.
         /// </summary>
-        private readonly string Connectionstring = "DefaultConnection";
+        private readonly string DefaultConnectionName = "DefaultConnection";
         public DapperServices(IConfiguration config, ILogger<DapperServices> logger)
         {
             _config = config;
@@ -41,7 +41,7 @@ namespace Infrastructure.Shared.DapperHelper
         {
             if (string.IsNullOrEmpty(connecString))
             {
-                connecString = Connectionstring;
+                connecString = DefaultConnectionName;
             }
             return new SqlConnection(_config.GetConnectionString(connecString));
         }

@@ -118,8 +118,7 @@ namespace WebApi.Services
                             // This reloads every row that shares the TransactionRefNo, not only
                             // the projected one. All of them get marked, so rows that Distinct
                             // collapsed are not posted again.
-                            var returnValue = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
-                            pushTransactionsToVIS = returnValue;
+                            pushTransactionsToVIS = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                             // One timestamp is taken before the loop so every row of this
                             // reference gets the same SentToVISOn.
                             var pushDate = DateTime.Now;
@@ -138,8 +137,7 @@ namespace WebApi.Services
                         }
                         else
                         {
-                            var returnValue = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
-                            pushTransactionsToVIS = returnValue;
+                            pushTransactionsToVIS = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
 
                             // The match is exact and case-sensitive. A reply worded any other way
                             // leaves the rows unsent and sets a Failed status with the reply's
@@ -166,11 +164,11 @@ namespace WebApi.Services
                         }
                     }
                 }
-                catch (Exception x)
+                catch (Exception ex)
                 {
                     // Errors inside the batch become a Failed result instead of propagating, so
                     // the scheduler sees a normal return. Rows already saved keep their sent flag.
-                    var output = x.Output();
+                    var output = ex.Output();
 
                     returnee.StatusId = Status.Failed.ToInt();
                     returnee.StatusMessage = output;

@@ -29,17 +29,17 @@ namespace WebApi.Services
         public async Task<MessageClass> PushData()
         {
             Log.Information("Push AutoReg RoadWorthiness To VIS started successfully. " + DateTime.UtcNow);
-            var notifications = new MessageClass();
-            var notification = new List<RoadTaxesRecord>();
+            var result = new MessageClass();
+            var recordsForReference = new List<RoadTaxesRecord>();
             var request = string.Empty;
             // When the setting is off this returns OK without touching the database. A later run
             // picks up the records, but only while they still fall in that day's window.
             if (!Convert.ToBoolean(_appSettings.VISNotificationRequire))
             {
-                notifications.StatusId = (int)StatusType.OK;
-                notifications.StatusMessage = $"Push AutoReg RoadWorthiness Transactions to VIS Service is not activated for this Merchant. {DateTime.UtcNow}";
-                Log.Information(JsonConvert.SerializeObject(notifications.StatusMessage));
-                return notifications;
+                result.StatusId = (int)StatusType.OK;
+                result.StatusMessage = $"Push AutoReg RoadWorthiness Transactions to VIS Service is not activated for this Merchant. {DateTime.UtcNow}";
+                Log.Information(JsonConvert.SerializeObject(result.StatusMessage));
+                return result;
             }
 
             try
@@ -79,10 +79,10 @@ namespace WebApi.Services
                 // With an empty result nothing is hashed or posted, and the status is OK.
                 if (!records.Any())
                 {
-                    notifications.StatusId = (int)StatusType.OK;
-                    notifications.StatusMessage = $"No AutoReg RoadWorthiness Record(s) to push VIS Database as at - {DateTime.Now}";
-                    Log.Information(notifications.StatusMessage);
-                    return notifications;
+                    result.StatusId = (int)StatusType.OK;
+                    result.StatusMessage = $"No AutoReg RoadWorthiness Record(s) to push VIS Database as at - {DateTime.Now}";
+                    Log.Information(result.StatusMessage);
+                    return result;
                 }
                 // The trimmed bearer is hashed once per run, and every request is signed with that
                 // same SHA-512 value.
@@ -116,73 +116,73 @@ namespace WebApi.Services
                     };
                     // A null reply stops the whole run. Records already marked stay sent, and the
                     // rest stay unsent for a later run.
-                    var data = await _genericHttpClientHandlerService.PostAsync<AutoRegVehicleDetails, VISResponse>(_appSettings.VISServiceUrl + AppConstants.VISServiceMethod, postingRequestDetails, HashSHA512Bearer);
-                    if (data == null)
+                    var visResponse = await _genericHttpClientHandlerService.PostAsync<AutoRegVehicleDetails, VISResponse>(_appSettings.VISServiceUrl + AppConstants.VISServiceMethod, postingRequestDetails, HashSHA512Bearer);
+                    if (visResponse == null)
                     {
-                        notifications.StatusId = (int)StatusType.Failed;
-                        notifications.StatusMessage = $"Sorry, your request to push this {postingRequestDetails.Registration_Number} record to VIS can not be process this time. VIS Service is down. Kindly try later.";
-                        return notifications;
+                        result.StatusId = (int)StatusType.Failed;
+                        result.StatusMessage = $"Sorry, your request to push this {postingRequestDetails.Registration_Number} record to VIS can not be process this time. VIS Service is down. Kindly try later.";
+                        return result;
                     }
-                    if (data.status)
+                    if (visResponse.status)
                     {
                         // Every row sharing the TransactionRefNo is marked, including rows that
                         // Distinct merged and rows outside today's window.
-                        notification = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
+                        recordsForReference = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                         // All rows for one transaction get the same sent time.
                         var SentToVISOn = DateTime.Now;
-                        foreach (var items in notification)
+                        foreach (var record in recordsForReference)
                         {
-                            notifications.StatusId = (int)StatusType.OK;
-                            notifications.StatusMessage = data.message;
-                            items.IsSentToVIS = true;
-                            items.SentToVISOn = SentToVISOn;
-                            items.VISResponseMsg = notifications.StatusMessage;
+                            result.StatusId = (int)StatusType.OK;
+                            result.StatusMessage = visResponse.message;
+                            record.IsSentToVIS = true;
+                            record.SentToVISOn = SentToVISOn;
+                            record.VISResponseMsg = result.StatusMessage;
                             // Saving inside the loop commits each row on its own, so an exception
                             // partway leaves earlier rows marked.
                             await _context.SaveChangeAsync();
                         }
                         // request is never assigned, so this logs an empty request body.
-                        Log.Information($"RequestBody {request}" + " | ResponseBody - " + notifications.StatusMessage);
+                        Log.Information($"RequestBody {request}" + " | ResponseBody - " + result.StatusMessage);
                     }
                     else
                     {
-                        notification = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
+                        recordsForReference = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                         // Only this exact message from the service counts as delivered. Any other
                         // rejection leaves the rows unsent, so they are retried, and sets a Failed
                         // status with the service's message.
-                        if (!data.status && data.message == "Transaction already Posted")
+                        if (!visResponse.status && visResponse.message == "Transaction already Posted")
                         {
                             var SentToVISOn = DateTime.Now;
-                            foreach (var items in notification)
+                            foreach (var record in recordsForReference)
                             {
-                                notifications.StatusId = (int)StatusType.OK;
-                                notifications.StatusMessage = data.message;
-                                items.IsSentToVIS = true;
-                                items.SentToVISOn = SentToVISOn;
-                                items.VISResponseMsg = notifications.StatusMessage;
+                                result.StatusId = (int)StatusType.OK;
+                                result.StatusMessage = visResponse.message;
+                                record.IsSentToVIS = true;
+                                record.SentToVISOn = SentToVISOn;
+                                record.VISResponseMsg = result.StatusMessage;
                                 await _context.SaveChangeAsync();
                             }
-                            Log.Information($"RequestBody {request}" + " | ResponseBody - " + notifications.StatusMessage);
+                            Log.Information($"RequestBody {request}" + " | ResponseBody - " + result.StatusMessage);
                         }
                         else
                         {
-                            notifications.StatusId = (int)StatusType.Failed;
-                            notifications.StatusMessage = data.message;
+                            result.StatusId = (int)StatusType.Failed;
+                            result.StatusMessage = visResponse.message;
                         }
                     }
                 }
 
-                return notifications;
+                return result;
             }
-            catch (Exception item)
+            catch (Exception ex)
             {
                 // Any exception, including a database failure, is turned into a Failed status
                 // instead of being rethrown, so a calling scheduled job sees a normal return.
-                var output = item.Output();
-                notifications.StatusId = (int)StatusType.Failed;
-                notifications.StatusMessage = output;
-                Log.Fatal($"Push AutoReg Records to VIS Service was not successful for this request {request} With this fault - {notifications.StatusMessage}");
-                return notifications;
+                var output = ex.Output();
+                result.StatusId = (int)StatusType.Failed;
+                result.StatusMessage = output;
+                Log.Fatal($"Push AutoReg Records to VIS Service was not successful for this request {request} With this fault - {result.StatusMessage}");
+                return result;
             }
         }
 

@@ -35,8 +35,8 @@ namespace WebApi.Services
             Log.Information($"Push Single AutoReg RoadWorthiness record {transactionRefNo} To VIS started successfully. {DateTime.UtcNow}");
 
             var _returnResult = new Application.MessageClass();
-            var listOfResultx = new List<RoadTaxesRecord>();
-            string xRequestBody = string.Empty;
+            var recordsForReference = new List<RoadTaxesRecord>();
+            string requestBody = string.Empty;
             try
             {
                 // Only unsent roadworthiness rows with this exact reference are read. The input is
@@ -81,7 +81,7 @@ namespace WebApi.Services
 
                 foreach (var item in DataToBePosted)
                 {
-                    AutoRegVehicleDetails PModel = new AutoRegVehicleDetails
+                    AutoRegVehicleDetails vehicleDetails = new AutoRegVehicleDetails
                     {
                         VehicleMake = item.VehicleMake,
                         VehicleModel = item.VehicleModel,
@@ -108,33 +108,33 @@ namespace WebApi.Services
 
                     // The serialized body is kept outside the try block so that the catch handler
                     // can log the exact payload that failed.
-                    xRequestBody = JsonConvert.SerializeObject(PModel);
-                    var VISResponse = await _genericHttpClientHandlerService.PostAsync<AutoRegVehicleDetails, VISResponse>(_appSettings.VISServiceUrl + AppConstants.VISServiceMethod, PModel, hashedSHA512Bearer, null);
+                    requestBody = JsonConvert.SerializeObject(vehicleDetails);
+                    var visResponse = await _genericHttpClientHandlerService.PostAsync<AutoRegVehicleDetails, VISResponse>(_appSettings.VISServiceUrl + AppConstants.VISServiceMethod, vehicleDetails, hashedSHA512Bearer, null);
                     // A null reply is treated as the service being unreachable. The method returns
                     // -1 at once, and no rows are changed, so a later call can retry.
-                    if (VISResponse == null)
+                    if (visResponse == null)
                     {
                         _returnResult.StatusId = -1;
                         _returnResult.StatusMessage = "Sorry, your request can not be process this time. Service is down. Kindly try later.";
-                        _returnResult.StatusMessage = "Sorry, your request to push this " + PModel.Registration_Number + " record to VIS can not be process this time. VIS Service is down. Kindly try later.";
+                        _returnResult.StatusMessage = "Sorry, your request to push this " + vehicleDetails.Registration_Number + " record to VIS can not be process this time. VIS Service is down. Kindly try later.";
                         return _returnResult;
                     }
 
-                    if (VISResponse.status)
+                    if (visResponse.status)
                     {
                         // The service is called once per reference, but every stored row with that
                         // transaction reference is marked, including rows with another revenue
                         // code or ones already flagged, so the reference will not be picked up
                         // again.
-                        listOfResultx = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
+                        recordsForReference = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                         // The timestamp is taken once, so all rows marked in this pass share the
                         // same SentToVISOn value.
                         var dateNow = DateTime.Now;
 
-                        foreach (var record in listOfResultx)
+                        foreach (var record in recordsForReference)
                         {
                             _returnResult.StatusId = 1;
-                            _returnResult.StatusMessage = VISResponse.message;
+                            _returnResult.StatusMessage = visResponse.message;
                             record.IsSentToVIS = true;
                             record.SentToVISOn = dateNow;
                             record.VISResponseMsg = _returnResult.StatusMessage;
@@ -142,34 +142,34 @@ namespace WebApi.Services
                             // earlier rows stay marked, and control falls to the catch block.
                             await _context.SaveChangeAsync();
                         }
-                        Log.Information($"RequestBody {xRequestBody} | ResponseBody - {_returnResult.StatusMessage}");
+                        Log.Information($"RequestBody {requestBody} | ResponseBody - {_returnResult.StatusMessage}");
                     }
                     else
                     {
-                        listOfResultx = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
+                        recordsForReference = await _context.RoadTaxesRecords.Where(x => x.TransactionRefNo == item.TransactionRefNo).ToListAsync();
                         // The service reports a duplicate only through this exact message text, so
                         // the comparison must match it character for character. Such a reply is
                         // then treated like a success, and the local rows are marked as sent.
-                        if (!VISResponse.status && VISResponse.message == "Transaction already Posted")
+                        if (!visResponse.status && visResponse.message == "Transaction already Posted")
                         {
                             var dateNow = DateTime.Now;
 
-                            foreach (var record in listOfResultx)
+                            foreach (var record in recordsForReference)
                             {
                                 _returnResult.StatusId = 1;
-                                _returnResult.StatusMessage = VISResponse.message;
+                                _returnResult.StatusMessage = visResponse.message;
                                 record.IsSentToVIS = true;
                                 record.SentToVISOn = dateNow;
                                 record.VISResponseMsg = _returnResult.StatusMessage;
                                 await _context.SaveChangeAsync();
                             }
-                            Log.Information($"RequestBody {xRequestBody} | ResponseBody - {_returnResult.StatusMessage}");
+                            Log.Information($"RequestBody {requestBody} | ResponseBody - {_returnResult.StatusMessage}");
 
                         }
                         else
                         {
                             _returnResult.StatusId = -1;
-                            _returnResult.StatusMessage = VISResponse.message;
+                            _returnResult.StatusMessage = visResponse.message;
                         }
                     }
                 }
@@ -181,7 +181,7 @@ namespace WebApi.Services
                 var exceptionMessage = ex.Output();
                 _returnResult.StatusId = -1;
                 _returnResult.StatusMessage = exceptionMessage;
-                Log.Fatal($"Unable to push this Transaction Ref. No - {transactionRefNo} to VIS Service was not successful for this request {xRequestBody} With this fault - {_returnResult.StatusMessage}");
+                Log.Fatal($"Unable to push this Transaction Ref. No - {transactionRefNo} to VIS Service was not successful for this request {requestBody} With this fault - {_returnResult.StatusMessage}");
                 return _returnResult;
             };
 

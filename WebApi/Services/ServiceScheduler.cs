@@ -239,10 +239,9 @@ namespace WebApi.Services
 
 
         /// <summary>
-        /// Keeps letters, digits and whitespace, so digits survive despite the name. For example,
-        /// "AB-12 c!" becomes "AB12 c".
+        /// Keeps letters, digits and whitespace. For example, "AB-12 c!" becomes "AB12 c".
         /// </summary>
-        private static string RemoveAllNonLetterCharacters(string text)
+        private static string RemoveNonLetterOrDigitCharacters(string text)
         {
             return string.Join("", text.Where(ch => char.IsLetterOrDigit(ch) || char.IsWhiteSpace(ch)));
         }
@@ -686,7 +685,7 @@ namespace WebApi.Services
                 // catch below.
                 DateTime dateTime = Convert.ToDateTime(_appSettings.PDMSStartDate);
                 var pdmsStartDate = Convert.ToDateTime(dateTime.ToString("yyyy MM dd", DateTimeFormatInfo.InvariantInfo));
-                var paymentRecordsWithoutAssessmentNo = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
+                var paymentRecordsForPlatformOwner = await _context.CollectionReports.Where(x => (x.isRepositoryUpdate == false || x.isRepositoryUpdate == null)
                 && x.RevenueCode == _appSettings.UnclassifiedRevenueCode
                 && !x.IsPushedToPlatformOwner
                 && x.AssessmentNo != null
@@ -695,9 +694,9 @@ namespace WebApi.Services
                   .OrderByDescending(x => x.PaymentDate)
                   .Take(100)
                   .ToListAsync().ConfigureAwait(false);
-                if (paymentRecordsWithoutAssessmentNo.Any())
+                if (paymentRecordsForPlatformOwner.Any())
                 {
-                    foreach (var item in paymentRecordsWithoutAssessmentNo)
+                    foreach (var item in paymentRecordsForPlatformOwner)
                     {
 
                         // Payer Platform Owner Normalization End-Point ...
