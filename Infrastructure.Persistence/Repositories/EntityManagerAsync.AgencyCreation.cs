@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DapperParameters = System.Collections.Generic.Dictionary<string, object>;
 using System.Data;
 using Domain.DataBaseEntities;
 using Dapper;

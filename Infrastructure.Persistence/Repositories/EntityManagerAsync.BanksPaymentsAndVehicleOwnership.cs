@@ -455,7 +455,7 @@ namespace Infrastructure.Persistence.Repositories
 
                     // The duplicate check sees rows already saved and rows added earlier in this
                     // loop, so a Reference is taken once per request.
-                    if (_context.FRSCVehicleOwnership.Local.Any(v => v.Reference == item.Reference) || await ((ApplicationDbContext)_context).FRSCVehicleOwnership.AnyAsync(v => v.Reference == item.Reference, cancellationToken).ConfigureAwait(false))
+                    if (_context.FRSCVehicleOwnership.Local.Any(v => v.Reference == item.Reference) || await _context.FRSCVehicleOwnership.AnyAsync(v => v.Reference == item.Reference, cancellationToken).ConfigureAwait(false))
                     {
                         issue.StatusMessage = "Record already exists.";
                         issue.Status = false;

@@ -234,7 +234,6 @@ namespace Infrastructure.Persistence.Repositories
         public async Task<List<CollectionSearchResponseDto>> GetCollectionsByPaymentReferences(List<string> paymentRefs)
         {
             var data = new List<CollectionSearchResponseDto>();
-            var response = new Response<List<CollectionSearchResponseDto>>();
             try
             {
                 // One query runs per reference, so the number of database round trips grows with
@@ -356,8 +355,7 @@ namespace Infrastructure.Persistence.Repositories
                                          PaymentStatus = coll.PaymentStatus,
                                          ReceiptNumber = coll.ReceiptNumber,
                                      }).OrderBy(x => x.CollectionDate);
-                        var collection = await query.ToListAsync().ConfigureAwait(false);
-                        return collection;
+                        return await query.ToListAsync().ConfigureAwait(false);
                     }
 
                     else
@@ -397,8 +395,7 @@ namespace Infrastructure.Persistence.Repositories
                                          PaymentStatus = coll.PaymentStatus,
                                          ReceiptNumber = coll.ReceiptNumber
                                      }).OrderBy(x => x.CollectionDate);
-                        var collection = await query.ToListAsync().ConfigureAwait(false);
-                        return collection;
+                        return await query.ToListAsync().ConfigureAwait(false);
                     }
                 }
 
@@ -439,8 +436,7 @@ namespace Infrastructure.Persistence.Repositories
                                      PaymentStatus = coll.PaymentStatus,
                                      ReceiptNumber = coll.ReceiptNumber,
                                  }).OrderBy(x => x.CollectionDate);
-                    var collection = await query.ToListAsync().ConfigureAwait(false);
-                    return collection;
+                    return await query.ToListAsync().ConfigureAwait(false);
                 }
             }
 
@@ -484,8 +480,7 @@ namespace Infrastructure.Persistence.Repositories
                                  ReceiptNumber = coll.ReceiptNumber,
                              }).OrderBy(x => x.CollectionDate);
                 // Each branch returns the list directly, and an empty match gives an empty list.
-                var collection = await query.ToListAsync().ConfigureAwait(false);
-                return collection;
+                return await query.ToListAsync().ConfigureAwait(false);
             }
         }
 

@@ -117,8 +117,7 @@ namespace Infrastructure.Persistence.Repositories
             }
             // SingleAsync throws if more than one active row shares the code. The validity check
             // above only rules out the case of no matching row.
-            Merchant merchant = await _context.Merchant.SingleAsync(x => (x.MerchantCode == merchantCode) && (x.IsActive));
-            return merchant;
+            return await _context.Merchant.SingleAsync(x => (x.MerchantCode == merchantCode) && (x.IsActive));
         }
 
         public bool IsMerchantValid(string merchantCode) =>
@@ -139,9 +138,7 @@ namespace Infrastructure.Persistence.Repositories
             var reports = _context.CollectionReportNormal
                                    .Where(x => paymentRefs.Contains(x.PaymentReferenceNo));
 
-            var result = await ToCollectionReportDataOutputDto(reports);
-
-            return result;
+            return await ToCollectionReportDataOutputDto(reports);
         }
 
         /// <summary>
@@ -173,7 +170,7 @@ namespace Infrastructure.Persistence.Repositories
             // The join runs in memory against the IQueryable, so reports is enumerated a second
             // time. Any receipt number that appears on more than one row produces one output row
             // per matching pair. For example, two rows sharing a ReceiptNo give four results.
-            var result = collectionReports
+            return collectionReports
                                     .Join(reports,
                                           outter => outter.ReceiptNo,
                                           inner => inner.ReceiptNo,
@@ -195,8 +192,6 @@ namespace Infrastructure.Persistence.Repositories
                                        ItemCode = x.outter.ItemCode,
                                        categories = ToCollectionReportCategoryDto(x.outter.CollectionReportNormalSplit)
                                    }).ToList();
-
-            return result;
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Infrastructure.Persistence.Repositories
             // yesterday up to tomorrow.
             var yesterdayDate = DateTime.Today.AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
-            var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(10000000);
+            var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(TimeSpan.TicksPerSecond);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
             //Get Feed
@@ -192,7 +192,7 @@ namespace Infrastructure.Persistence.Repositories
         {
             var yesterdayDate = DateTime.Today.AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
-            var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(10000000);
+            var tomorrowDate = DateTime.Today.AddDays(1).AddTicks(TimeSpan.TicksPerSecond);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
             //Get Feed
@@ -413,7 +413,7 @@ namespace Infrastructure.Persistence.Repositories
             // when the date is formatted.
             var yesterdayDate = Convert.ToDateTime(request.StartDate).AddDays(-1);
             string yesterday = yesterdayDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
-            var tomorrowDate = Convert.ToDateTime(request.EndDate).AddDays(1).AddTicks(10000000);
+            var tomorrowDate = Convert.ToDateTime(request.EndDate).AddDays(1).AddTicks(TimeSpan.TicksPerSecond);
             string tomorrow = tomorrowDate.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo);
 
             //Get Feed

@@ -60,8 +60,7 @@ namespace Infrastructure.Persistence.Repositories
                     TransactionId = Guid.NewGuid()
                 };
 
-                var result = new Response<string>();
-                result = await _genericHttpClientHandlerService.PostAsync<PaymentNormalizationRequest, Response<string>>(_appSettings.PaymentNormalizationBaseUrl + AppConstants.PostPaymentInPaymentNormalizationMethod, newEntry, "", null);
+                var result = await _genericHttpClientHandlerService.PostAsync<PaymentNormalizationRequest, Response<string>>(_appSettings.PaymentNormalizationBaseUrl + AppConstants.PostPaymentInPaymentNormalizationMethod, newEntry, "", null);
 
                 if (result == null)
                 {
@@ -228,7 +227,7 @@ namespace Infrastructure.Persistence.Repositories
                     payerId = string.IsNullOrEmpty(collectionDetails.PayerUtin) ? null : collectionDetails.PayerUtin;
                     // The sender's receipt number wins. Otherwise the configured prefix is
                     // followed by the generated number.
-                    receiptNo = string.IsNullOrEmpty(collectionDetails.ReceiptNo) ? _appSettings.ReceiptPrefixValue + String.Join("", new[] { newReceiptNo }) : collectionDetails.ReceiptNo;
+                    receiptNo = string.IsNullOrEmpty(collectionDetails.ReceiptNo) ? _appSettings.ReceiptPrefixValue + newReceiptNo : collectionDetails.ReceiptNo;
 
                     // Optional text fields that are blank are stored as null. Value status
                     // defaults to "00"/"CLEARED", currency to "NGN", and value and receipt dates
@@ -507,7 +506,7 @@ namespace Infrastructure.Persistence.Repositories
                     payerId = string.IsNullOrEmpty(sentData.PayerUtin) ? null : sentData.PayerUtin;
                     // The receipt number is always generated here. This command carries no receipt
                     // number of its own.
-                    receiptNo = _appSettings.ReceiptPrefixValue + String.Join("", new[] { newReceiptNo });
+                    receiptNo = _appSettings.ReceiptPrefixValue + newReceiptNo;
 
                     // PayerUtin and the normalisation fields are left null, so these entries are
                     // never forwarded for normalisation. Balance starts at the proposed amount.

@@ -87,7 +87,7 @@ namespace Infrastructure.Persistence.Repositories
                     PayerAddress = request.PayerAddress,
                     PaymentRefNumber = request.PaymentRefNumber,
                     TransactionRefNo = request.TransactionRefNo,
-                    Amount = Convert.ToDecimal(request.Amount),
+                    Amount = request.Amount,
                     RevenueCode = null,
                     RevenueName = null,
                     AgencyCode = _appSettings.AutoRegAgencyCode,
@@ -214,7 +214,7 @@ namespace Infrastructure.Persistence.Repositories
                     PayerAddress = request.PayerAddress,
                     PaymentRefNumber = request.PaymentRefNumber,
                     TransactionRefNo = request.TransactionRefNo,
-                    Amount = Convert.ToDecimal(request.Amount),
+                    Amount = request.Amount,
                     RevenueCode = null,
                     RevenueName = null,
                     AgencyCode = _appSettings.AutoRegAgencyCode,
@@ -397,7 +397,7 @@ namespace Infrastructure.Persistence.Repositories
         {
             // A history row counts as a completed link only when NormalisedBy, PayerUtin and
             // NormalisedDate are all set. Rows with any of them missing do not block a new link.
-            var resp1 = _context.CollectionReportNormalisations
+            return _context.CollectionReportNormalisations
                 .Where(x => paymentRefNumbers.Contains(x.PaymentRefNumber)
                             &&
                             x.NormalisedBy != null
@@ -405,15 +405,14 @@ namespace Infrastructure.Persistence.Repositories
                             x.PayerUtin != null
                             &&
                             x.NormalisedDate != null
-                );
-            return resp1.ToList();
+                ).ToList();
         }
 
         private List<CollectionReport> CheckCollectionReportStatus(List<string> paymentRefNumbers)
         {
             // On collection reports, either PayerUtin or PayerID is enough to count as linked,
             // together with NormalisedBy and NormalisedDate.
-            var resp = _context.CollectionReports
+            return _context.CollectionReports
                 .Where(x => paymentRefNumbers.Contains(x.PaymentRefNumber)
                             &&
                             x.NormalisedBy != null
@@ -421,8 +420,7 @@ namespace Infrastructure.Persistence.Repositories
                             (x.PayerUtin != null || x.PayerID != null)
                             &&
                             x.NormalisedDate != null
-                );
-            return resp.ToList();
+                ).ToList();
         }
 
         private List<CollectionReportNormalisation> ToCollectionReportNormalisations(List<CollectionNormaliseDto> payments, string platformCode = null, int? userId = null)

@@ -352,18 +352,17 @@ namespace Infrastructure.Persistence.Repositories
                                 //CALL AUTOREG PAYMENT NOTIFICATION ENDPOINT
 
                                 //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
-                                var amount = Convert.ToDecimal(reportWithAssessmentNo.Amount);
+                                var amount = reportWithAssessmentNo.Amount;
                                 // Formats the collection report amount, not the AutoReg amount,
                                 // with two decimals in invariant format, then drops the comma
                                 // group separators, so 12345.6 becomes "12,345.60" and then
                                 // "12345.60" whatever the server culture. The hash and the Total
                                 // field must carry this same string.
-                                var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
+                                var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).Split(new char[] { ',', ',' }));
 
                                 //CREATE HASH
                                 var hash = $"{reportWithAssessmentNo.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
 
-                                string hashJson = JsonConvert.SerializeObject(hash); //NEWTONSOFT
 
                                 // The payment date is sent as a four-digit year, then two-digit
                                 // month and day, in invariant format, so the server culture cannot
@@ -654,15 +653,14 @@ namespace Infrastructure.Persistence.Repositories
                                     //CALL AUTOREG PAYMENT NOTIFICATION ENDPOINT
 
                                     //FORMAT AMOUNT WITHOUT GROUP SEPARATORS
-                                    var amount = Convert.ToDecimal(reportWithAssessmentNo.Amount);
+                                    var amount = reportWithAssessmentNo.Amount;
                                     // Same formatting as the verified branch. For example, 12345.6
                                     // is sent as "12345.60" whatever the server culture.
-                                    var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).ToString().Split(new char[] { ',', ',' }));
+                                    var total = string.Concat(amount.ToString("N2", NumberFormatInfo.InvariantInfo).Split(new char[] { ',', ',' }));
 
                                     //CREATE HASH
                                     var hash = $"{reportWithAssessmentNo.AssessmentNo}{_appSettings.AutoRegPasskey.Trim()}{total}".CreateSHA512();
 
-                                    string hashJson = JsonConvert.SerializeObject(hash); //NEWTONSOFT
 
                                     // Invariant year-month-day format, the same as the verified
                                     // branch.

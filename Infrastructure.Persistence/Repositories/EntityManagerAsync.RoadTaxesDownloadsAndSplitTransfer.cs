@@ -78,8 +78,7 @@ namespace Infrastructure.Persistence.Repositories
                         // Each matched record is saved on its own, so records flagged before a
                         // later failure stay flagged. SaveChangeAsync gets a fresh token, not the
                         // caller's, so cancellation never stops this write.
-                        int saveChanges = await _context.SaveChangeAsync(new CancellationToken()) > 0 ? 1 : 0;
-                        if (saveChanges > 0)
+                        if (await _context.SaveChangeAsync(new CancellationToken()) > 0)
                         {
                             resp.Succeeded = true;
                             resp.Message = "Record updated successfully.";
@@ -175,8 +174,7 @@ namespace Infrastructure.Persistence.Repositories
                             existRecord.IsDownloadedToPDMS = true;
                             // Saved once per line with a fresh token, so a failure partway leaves
                             // earlier lines of the same reference committed.
-                            int saveChanges = await _context.SaveChangeAsync(new CancellationToken()) > 0 ? 1 : 0;
-                            if (saveChanges > 0)
+                            if (await _context.SaveChangeAsync(new CancellationToken()) > 0)
                             {
                                 resp.Succeeded = true;
                                 resp.Message = "Record updated successfully.";
@@ -337,7 +335,7 @@ namespace Infrastructure.Persistence.Repositories
                         NormalisedDate = splittedCollectionReportfirst.NormalisedDate,
                         UserId = null,
                         PlatformCode = splittedCollectionReportfirst.PlatformCode,
-                        Balance = Convert.ToDecimal(splittedCollectionReportfirst.Amount),
+                        Balance = splittedCollectionReportfirst.Amount,
                         StateCode = null,
                         IsPaymentPeriodSplitted = false,
                         IsPushedToPlatformOwner = false,
