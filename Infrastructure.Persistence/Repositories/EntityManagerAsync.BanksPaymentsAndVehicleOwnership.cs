@@ -213,7 +213,7 @@ namespace Infrastructure.Persistence.Repositories
 
                             if (!collections.Any())
                             {
-                                message.StatusId = -1;
+                                message.StatusId = ResponseMessage.Failure;
                                 message.StatusMessage =
                                     $"Payment Reference No. Not Found For :- {request.PaymentRefNumber}";
                                 return message;
@@ -236,13 +236,13 @@ namespace Infrastructure.Persistence.Repositories
 
                                     if (await _context.SaveChangeAsync() > 0)
                                     {
-                                        message.StatusId = 1;
+                                        message.StatusId = ResponseMessage.Success;
                                         message.StatusMessage = $"Record updated successfully in collection database For :- {request.PaymentRefNumber}";
                                         return message; ;
                                     }
                                     else
                                     {
-                                        message.StatusId = -1;
+                                        message.StatusId = ResponseMessage.Failure;
                                         message.StatusMessage = $"Unable to update record in collections table successfully For :- {request.PaymentRefNumber}";
                                         return message;
                                     }
@@ -252,7 +252,7 @@ namespace Infrastructure.Persistence.Repositories
                             }
                             // Reached only when the payment balance is below the proposed amount,
                             // because the list is non-empty at this point.
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             message.StatusMessage = $"Proposed Amount can't be greater than Payment Balance For Payment Ref. No. :- {request.PaymentRefNumber}";
 
                             break;
@@ -275,7 +275,7 @@ namespace Infrastructure.Persistence.Repositories
                         {
 
                             message.StatusMessage = $"Unknown Source Id :- {request.SourceId}";
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             break;
                         }
                 }
@@ -286,7 +286,7 @@ namespace Infrastructure.Persistence.Repositories
                 // Any exception becomes StatusId -1 carrying the exception text. Nothing is
                 // rethrown to the caller.
                 var outputmessage = $"{ex.Output()}";
-                message.StatusId = -1;
+                message.StatusId = ResponseMessage.Failure;
                 message.StatusMessage = outputmessage;
                 return message;
             }
@@ -324,7 +324,7 @@ namespace Infrastructure.Persistence.Repositories
                         default:
                             {
                                 message.StatusMessage = $"Unknown Source Id :- {code}";
-                                message.StatusId = -1;
+                                message.StatusId = ResponseMessage.Failure;
                                 break;
                             }
 
@@ -333,7 +333,7 @@ namespace Infrastructure.Persistence.Repositories
                 else
                 {
                     message.StatusMessage = $"Invalid Collection Provider code - {request.CollectionReportDetails.ColProviderCode}";
-                    message.StatusId = -1;
+                    message.StatusId = ResponseMessage.Failure;
                 }
 
 
@@ -341,7 +341,7 @@ namespace Infrastructure.Persistence.Repositories
             catch (Exception ex)
             {
                 string outputmessage = $"{ex.Output()}";
-                message.StatusId = -1;
+                message.StatusId = ResponseMessage.Failure;
                 message.StatusMessage = outputmessage;
                 return message;
             }

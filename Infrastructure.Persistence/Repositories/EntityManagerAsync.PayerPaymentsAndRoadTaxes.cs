@@ -295,7 +295,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!records.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = "Payment Reference No Not Found.";
                     return response;
                 }
@@ -307,11 +307,11 @@ namespace Infrastructure.Persistence.Repositories
                 // and this is reported as a failure.
                 if (await _context.SaveChangeAsync() > 0)
                 {
-                    response.StatusId = 1;
+                    response.StatusId = ResponseMessage.Success;
                     response.StatusMessage = "Record updated successfully in collection database.";
                     return response;
                 }
-                response.StatusId = -1;
+                response.StatusId = ResponseMessage.Failure;
                 response.StatusMessage = "Unable to update record in collections table successfully";
             }
             catch (Exception ex)
@@ -319,7 +319,7 @@ namespace Infrastructure.Persistence.Repositories
                 // On any exception the caller gets StatusId -1 and the exception's text; the error
                 // is not rethrown.
                 string message = ex.Output();
-                response.StatusId = -1;
+                response.StatusId = ResponseMessage.Failure;
                 response.StatusMessage = message;
                 return response;
             }

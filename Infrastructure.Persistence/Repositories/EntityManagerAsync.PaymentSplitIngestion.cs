@@ -39,7 +39,7 @@ namespace Infrastructure.Persistence.Repositories
                     // nullable amounts, Sum skips nulls, so a null Amount counts as 0.
                     if (collectionReports.Sum(x => x.Amount) != request.AmountPaid)
                     {
-                        message.StatusId = -1;
+                        message.StatusId = ResponseMessage.Failure;
                         message.StatusMessage = $"Payment Amount {collectionReports.Sum(x => x.Amount)} must be equal to the requested amount {request.AmountPaid} for Payment Reference No. Found {request.PaymentRefNumber}.";
                         return message;
                     }
@@ -50,7 +50,7 @@ namespace Infrastructure.Persistence.Repositories
                         // shares of 600 + 400 but refuse 600 + 300.
                         if (request.PaymentSplittedDetail.Sum(x => x.SplitedAmount) != request.AmountPaid)
                         {
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             message.StatusMessage = $"Request Amount {request.AmountPaid} must be equal to the requested amount details {request.PaymentSplittedDetail.Sum(x => x.SplitedAmount)} for Payment Reference No. Found {request.PaymentRefNumber}.";
                             return message;
                         }
@@ -61,7 +61,7 @@ namespace Infrastructure.Persistence.Repositories
                         var existingSplits = await _context.CollectionSplittedReport.Where(x => x.PaymentRefNumber == request.PaymentRefNumber).ToListAsync(cancellationToken).ConfigureAwait(false);
                         if (existingSplits.Any())
                         {
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             message.StatusMessage = $"Request previously received for Payment Reference No. {request.PaymentRefNumber}. ";
                             return message;
                         }
@@ -69,7 +69,7 @@ namespace Infrastructure.Persistence.Repositories
                         // A missing SplitedAmount counts as 0, so it is refused here too.
                         if (splitDetails.Where(p => (p.SplitedAmount ?? 0) <= 0).OrderBy(p => p.PayerName).ToList().Any())
                         {
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             message.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}. ";
                             return message;
                         }
@@ -204,26 +204,26 @@ namespace Infrastructure.Persistence.Repositories
                             // together. A positive result is treated as success.
                             if (await _context.CommitTransactionAsync(cancellationToken) > 0)
                             {
-                                message.StatusId = 1;
+                                message.StatusId = ResponseMessage.Success;
                                 message.StatusMessage = $"Record received successfully For :- {request.PaymentRefNumber}";
                                 return message;
                             }
-                            message.StatusId = -1;
+                            message.StatusId = ResponseMessage.Failure;
                             message.StatusMessage = $"Unable to process record successfully For :- {request.PaymentRefNumber}";
                             return message;
                         }
-                        message.StatusId = -1;
+                        message.StatusId = ResponseMessage.Failure;
                         message.StatusMessage = $"Payment Balance can't be less than zero For Payment Ref. No. :- {request.PaymentRefNumber}";
                         return message;
                     }
                 }
                 // This is reached only when no collection row has the requested reference.
-                message.StatusId = -1;
+                message.StatusId = ResponseMessage.Failure;
                 message.StatusMessage = "Payment Reference No. Not Found " + request.PaymentRefNumber;
             }
             catch (Exception ex)
             {
-                message.StatusId = -1;
+                message.StatusId = ResponseMessage.Failure;
                 message.StatusMessage = ex.Output();
                 // Any exception discards the pending work in the transaction. The exception text
                 // becomes the status message.

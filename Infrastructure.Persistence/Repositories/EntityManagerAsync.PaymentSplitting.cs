@@ -45,7 +45,7 @@ namespace Infrastructure.Persistence.Repositories
                         .ConfigureAwait(false);
                     if (!splittedCollectionReportsList.Any())
                     {
-                        response.StatusId = -1;
+                        response.StatusId = ResponseMessage.Failure;
                         response.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
                                            " - Not Found in splitted table.";
                         return response;
@@ -61,7 +61,7 @@ namespace Infrastructure.Persistence.Repositories
 
                     if (!collectionReportsList.Any())
                     {
-                        response.StatusId = -1;
+                        response.StatusId = ResponseMessage.Failure;
                         response.StatusMessage = "Splitted Payment Reference No. - " + request.PaymentRefNumber +
                                            " - Not Found in collection report table.";
                         return response;
@@ -80,7 +80,7 @@ namespace Infrastructure.Persistence.Repositories
                         
                         if (!destinationParents.Any())
                         {
-                            response.StatusId = -1;
+                            response.StatusId = ResponseMessage.Failure;
                             response.StatusMessage = "Parent Payment record not found in destination database for " +
                                                splittedCollectionReportfirst.ParentPaymentRefNumber + ".";
                             return response;
@@ -190,7 +190,7 @@ namespace Infrastructure.Persistence.Repositories
                         {
                             return new MessageClass
                             {
-                                StatusId = 1,
+                                StatusId = ResponseMessage.Success,
                                 StatusMessage =
                                     "Splitted Payment is now available for download locally for - " +
                                     request.PaymentRefNumber + "."
@@ -199,7 +199,7 @@ namespace Infrastructure.Persistence.Repositories
 
                         return new MessageClass
                         {
-                            StatusId = -1,
+                            StatusId = ResponseMessage.Failure,
                             StatusMessage = "Unable to process record successfully For :- " +
                                             request.PaymentRefNumber
                         };
@@ -207,7 +207,7 @@ namespace Infrastructure.Persistence.Repositories
 
                     return new MessageClass
                     {
-                        StatusId = -1,
+                        StatusId = ResponseMessage.Failure,
                         StatusMessage = "Payment not found For Payment Ref. No. :- " + request.PaymentRefNumber
                     };
                 }
@@ -221,7 +221,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!collectionReportsList.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = "Payment record not found in source database for " +
                                        request.PaymentRefNumber + ".";
                     return response;
@@ -233,7 +233,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!destinationReports.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = "Payment record not found in destination database for " +
                                        request.PaymentRefNumber + ".";
                     return response;
@@ -272,7 +272,7 @@ namespace Infrastructure.Persistence.Repositories
                 {
                     return new MessageClass
                     {
-                        StatusId = 1,
+                        StatusId = ResponseMessage.Success,
                         StatusMessage = "Modified Payment is now available for download locally for - " +
                                         request.PaymentRefNumber + "."
                     };
@@ -280,7 +280,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = "Unable to process record successfully For :- " + request.PaymentRefNumber
                 };
             }
@@ -291,7 +291,7 @@ namespace Infrastructure.Persistence.Repositories
                 var message = e.Output();
                  return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = message
                 };
             }
@@ -317,7 +317,7 @@ namespace Infrastructure.Persistence.Repositories
 
             if (!collectionReports.Any())
             {
-                return CreateResponse(response, -1, $"Payment Reference No. Not Found {request.PaymentRefNumber}");
+                return CreateResponse(response, ResponseMessage.Failure, $"Payment Reference No. Not Found {request.PaymentRefNumber}");
             }
 
             if (!ValidatePaymentAmounts(request, collectionReports, response))
@@ -333,7 +333,7 @@ namespace Infrastructure.Persistence.Repositories
             // the request before any amount check on the details.
             if (splittedReports.Any())
             {
-                return CreateResponse(response, -1, $"Request previously received for Payment Reference No. {request.PaymentRefNumber}");
+                return CreateResponse(response, ResponseMessage.Failure, $"Request previously received for Payment Reference No. {request.PaymentRefNumber}");
             }
 
             if (!ValidateSplittedAmounts(request, response))
@@ -346,7 +346,7 @@ namespace Infrastructure.Persistence.Repositories
             // when all the amounts agree.
             if (firstReport.PaymentBalance <= 0)
             {
-                return CreateResponse(response, -1, $"Payment Balance can't be less than zero for Payment Ref. No. {request.PaymentRefNumber}");
+                return CreateResponse(response, ResponseMessage.Failure, $"Payment Balance can't be less than zero for Payment Ref. No. {request.PaymentRefNumber}");
             }
 
             // The parent copy, the child rows and the IsSplitted flag are written inside one
@@ -356,14 +356,14 @@ namespace Infrastructure.Persistence.Repositories
 
             await ProcessMainAndSplittedRecordsAsync(firstReport, request, cancellationToken);
 
-            return await _context.CommitTransactionAsync(cancellationToken) > 0 ? CreateResponse(response, 1, $"Record received successfully for Payment Ref. No. {request.PaymentRefNumber}") :
-                CreateResponse(response, -1, $"Unable to process record for Payment Ref. No. {request.PaymentRefNumber}");
+            return await _context.CommitTransactionAsync(cancellationToken) > 0 ? CreateResponse(response, ResponseMessage.Success, $"Record received successfully for Payment Ref. No. {request.PaymentRefNumber}") :
+                CreateResponse(response, ResponseMessage.Failure, $"Unable to process record for Payment Ref. No. {request.PaymentRefNumber}");
         }
         catch (Exception e)
         {
             var message = e.Output();
             _logger.LogCritical(e.Message);
-            return CreateResponse(response, -1, message);
+            return CreateResponse(response, ResponseMessage.Failure, message);
         }
     }
         #region Helpers
@@ -386,7 +386,7 @@ namespace Infrastructure.Persistence.Repositories
         var sumCollectionReports = collectionReports.Sum(x => x.Amount);
         if (sumCollectionReports != request.AmountPaid)
         {
-            response.StatusId = -1;
+            response.StatusId = ResponseMessage.Failure;
             response.StatusMessage = $"Payment Amount {sumCollectionReports} must be equal to the requested amount {request.AmountPaid} for Payment Reference No. {request.PaymentRefNumber}.";
             _logger.LogWarning(response.StatusMessage);
             return false;
@@ -395,7 +395,7 @@ namespace Infrastructure.Persistence.Repositories
         var sumRequestedAmount = request.PaymentSplittedDetail.Sum(x => x.SplitedAmount);
         if (sumRequestedAmount != request.AmountPaid)
         {
-            response.StatusId = -1;
+            response.StatusId = ResponseMessage.Failure;
             response.StatusMessage = $"Request Amount {request.AmountPaid} must be equal to the requested amount details {request.PaymentSplittedDetail.Sum(x => x.SplitedAmount)} for Payment Reference No. {request.PaymentRefNumber}.";
             _logger.LogWarning(response.StatusMessage);
             return false;
@@ -416,7 +416,7 @@ namespace Infrastructure.Persistence.Repositories
 
         if (invalidSplitDetails.Any())
         {
-            response.StatusId = -1;
+            response.StatusId = ResponseMessage.Failure;
             response.StatusMessage = $"Splitted Amount must be greater than Zero for Payment Reference No. {request.PaymentRefNumber}.";
             _logger.LogWarning(response.StatusMessage);
             return false;
@@ -580,20 +580,20 @@ namespace Infrastructure.Persistence.Repositories
             // If a row already exists, the call reports success without writing anything, so
             // repeating a call for the same reference returns the same result.
             if (await _context.CollectionReportNormalisations.AnyAsync(x => x.PaymentRefNumber.Equals(request.PaymentRefNumber.Trim()), cancellationToken))
-                return new MessageClass { StatusId = 1, StatusMessage = "Record inserted into collection report normalisation table successfully" };
+                return new MessageClass { StatusId = ResponseMessage.Success, StatusMessage = "Record inserted into collection report normalisation table successfully" };
 
             _context.CollectionReportNormalisations.Add(transParameter);
 
             if (await _context.SaveChangeAsync(cancellationToken) > 0)
                 return new MessageClass
                 {
-                    StatusId = 1,
+                    StatusId = ResponseMessage.Success,
                     StatusMessage = "Record inserted into collection report normalisation table successfully"
                 };
                 // Reached when the save reports zero rows written.
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = "Unable to insert record into collection report normalisation table successfully"
                 };
             }
@@ -602,7 +602,7 @@ namespace Infrastructure.Persistence.Repositories
             var message = e.Output();
              return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = message
                 };
         }

@@ -50,7 +50,7 @@ namespace Infrastructure.Persistence.Repositories
                 // same time can both pass.
                 if (_context.RoadTaxesRecords.Any(r => r.TransactionRefNo == request.TransactionRefNo))
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
                     jsonentry = JsonConvert.SerializeObject(request);
                     return messageClass;
@@ -148,12 +148,12 @@ namespace Infrastructure.Persistence.Repositories
                         var result = (await _context.SaveChangeAsync());
                         if (result > 0)
                         {
-                            messageClass.StatusId = 1;
+                            messageClass.StatusId = ResponseMessage.Success;
                             messageClass.StatusMessage = "Transaction Successful.";
                         }
                         else
                         {
-                            messageClass.StatusId = -1;
+                            messageClass.StatusId = ResponseMessage.Failure;
                             messageClass.StatusMessage = "Transaction Unsuccessful";
                         }
                         // The commit runs even when nothing was saved, so the status message is
@@ -167,7 +167,7 @@ namespace Infrastructure.Persistence.Repositories
                 // Any exception, including a retry that gives up, is returned as StatusId -1 with
                 // the formatted message rather than rethrown.
                 var msg = e.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = msg;
                 return messageClass;
             }
@@ -183,7 +183,7 @@ namespace Infrastructure.Persistence.Repositories
             {
                 if (_context.RoadTaxesRecords.Any(r => r.TransactionRefNo == request.TransactionRefNo))
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = "Transaction Reference Number previously exist with us for Transaction Ref. No. : " + request.TransactionRefNo;
                     jsonentry = JsonConvert.SerializeObject(request);
                     return messageClass;
@@ -267,17 +267,17 @@ namespace Infrastructure.Persistence.Repositories
                 var result = (await _context.SaveChangeAsync());
                 if (result > 0)
                 {
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = "Transaction Successful.";
                     return messageClass;
                 }
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = "Transaction Unsuccessful";
             } 
             catch (Exception e)
             {
                 var msg = e.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = msg;
                 return messageClass;
             }
@@ -313,7 +313,7 @@ namespace Infrastructure.Persistence.Repositories
                 // that comes back.
                 var res = await Task.FromResult(_dapper.Execute<int>(deleteQuery ?? "", parameters, commandType: CommandType.Text, _appSettings.DMPSLOGEVENTSConnection));
                 messageClass.StatusMessage = "Record deleted successfully";
-                messageClass.StatusId = 1;
+                messageClass.StatusId = ResponseMessage.Success;
                 var json = JsonConvert.SerializeObject(messageClass);
 
             }
@@ -486,12 +486,12 @@ namespace Infrastructure.Persistence.Repositories
                     _appSettings.VisServiceBaseUrl + AppConstants.VisPushAutoRegSingleRoadWorthinessMethod,
                     transactionRefNo
                     );
-                messageClass.StatusId = apiResponse != null && apiResponse.Succeeded ? 1 : -1;
+                messageClass.StatusId = apiResponse != null && apiResponse.Succeeded ? ResponseMessage.Success : ResponseMessage.Failure;
                 messageClass.StatusMessage = apiResponse == null ? "Service Return this error - " : apiResponse.Succeeded ? apiResponse.Message : $"Service Return this message - {apiResponse.Message}";
             }
             catch (Exception err)
             {
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{err.Output()} as at {DateTime.UtcNow}";
             }
             return messageClass;

@@ -245,7 +245,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!splittedCollectionReportsList.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Splitted Payment Reference No. - {request.PaymentRefNumber} - Not Found.";
                     return response;
                 }
@@ -257,7 +257,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (collectionReportObj.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Request previously received for Splitted Payment Reference No. {request.PaymentRefNumber}.";
                     return response;
                 }
@@ -272,7 +272,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!collectionReportObj.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Parent Payment Reference No. - {splittedCollectionReportfirst.ParentPaymentRefNumber} - Not Found.";
                     return response;
                 }
@@ -356,13 +356,13 @@ namespace Infrastructure.Persistence.Repositories
                         await _context.SaveChangeAsync(cancellationToken);
                         return new MessageClass
                         {
-                            StatusId = 1,
+                            StatusId = ResponseMessage.Success,
                             StatusMessage = $"Record process successfully For :- {request.PaymentRefNumber}"
                         };
                     }
                     return new MessageClass
                     {
-                        StatusId = -1,
+                        StatusId = ResponseMessage.Failure,
                         StatusMessage = $"Unable to process record successfully For :- {request.PaymentRefNumber}"
                     };
                 }
@@ -370,7 +370,7 @@ namespace Infrastructure.Persistence.Repositories
                 // out for a non-empty list.
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = $"Payment Balance can't be less than zero For Payment Ref. No. :- {request.PaymentRefNumber}"
                 };
                 
@@ -382,7 +382,7 @@ namespace Infrastructure.Persistence.Repositories
                 message = ex.Output();
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = message
                 };
             }

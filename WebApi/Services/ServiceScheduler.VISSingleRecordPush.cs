@@ -68,7 +68,7 @@ namespace WebApi.Services
                 // both an unknown reference and one that was already sent.
                 if (!DataToBePosted.Any())
                 {
-                    _returnResult.StatusId = 1;
+                    _returnResult.StatusId = Status.Success.ToInt();
                     _returnResult.StatusMessage = "No Record Details found for Transaction Ref. No - " + transactionRefNo + " to push as at - " + DateTime.Now;
                     Log.Information(_returnResult.StatusMessage);
                     return _returnResult;
@@ -114,7 +114,7 @@ namespace WebApi.Services
                     // -1 at once, and no rows are changed, so a later call can retry.
                     if (visResponse == null)
                     {
-                        _returnResult.StatusId = -1;
+                        _returnResult.StatusId = Status.Failed.ToInt();
                         _returnResult.StatusMessage = "Sorry, your request can not be process this time. Service is down. Kindly try later.";
                         _returnResult.StatusMessage = "Sorry, your request to push this " + vehicleDetails.Registration_Number + " record to VIS can not be process this time. VIS Service is down. Kindly try later.";
                         return _returnResult;
@@ -133,7 +133,7 @@ namespace WebApi.Services
 
                         foreach (var record in recordsForReference)
                         {
-                            _returnResult.StatusId = 1;
+                            _returnResult.StatusId = Status.Success.ToInt();
                             _returnResult.StatusMessage = visResponse.message;
                             record.IsSentToVIS = true;
                             record.SentToVISOn = dateNow;
@@ -156,7 +156,7 @@ namespace WebApi.Services
 
                             foreach (var record in recordsForReference)
                             {
-                                _returnResult.StatusId = 1;
+                                _returnResult.StatusId = Status.Success.ToInt();
                                 _returnResult.StatusMessage = visResponse.message;
                                 record.IsSentToVIS = true;
                                 record.SentToVISOn = dateNow;
@@ -168,7 +168,7 @@ namespace WebApi.Services
                         }
                         else
                         {
-                            _returnResult.StatusId = -1;
+                            _returnResult.StatusId = Status.Failed.ToInt();
                             _returnResult.StatusMessage = visResponse.message;
                         }
                     }
@@ -179,7 +179,7 @@ namespace WebApi.Services
                 // Any exception, including a failed save, is turned into a -1 status carrying the
                 // exception text, so callers never see it thrown.
                 var exceptionMessage = ex.Output();
-                _returnResult.StatusId = -1;
+                _returnResult.StatusId = Status.Failed.ToInt();
                 _returnResult.StatusMessage = exceptionMessage;
                 Log.Fatal($"Unable to push this Transaction Ref. No - {transactionRefNo} to VIS Service was not successful for this request {requestBody} With this fault - {_returnResult.StatusMessage}");
                 return _returnResult;

@@ -80,7 +80,7 @@ namespace WebApi.Services
                 // -1 rather than thrown.
                 if (apiResponse == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this error - {apiResponse}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -88,7 +88,7 @@ namespace WebApi.Services
                 }
                 else if (apiResponse != null && !apiResponse.Succeeded)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this message - {apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -98,7 +98,7 @@ namespace WebApi.Services
                 {
 
                     // Status 1 echoes the service message unchanged.
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"{apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = true;
@@ -110,7 +110,7 @@ namespace WebApi.Services
                 isProcessSuccess = false;
                 // Output() turns the exception into text for the status message.
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -142,7 +142,7 @@ namespace WebApi.Services
                     );
                 if (apiResponse == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this error - {apiResponse}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -150,7 +150,7 @@ namespace WebApi.Services
                 }
                 else if (apiResponse != null && !apiResponse.Succeeded)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this message - {apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -159,7 +159,7 @@ namespace WebApi.Services
                 else
                 {
 
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"{apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = true;
@@ -170,7 +170,7 @@ namespace WebApi.Services
             {
                 isProcessSuccess = false;
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -198,7 +198,7 @@ namespace WebApi.Services
                     );
                 if (apiResponse == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this error - {apiResponse}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -206,7 +206,7 @@ namespace WebApi.Services
                 }
                 else if (apiResponse != null && !apiResponse.Succeeded)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this message - {apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -215,7 +215,7 @@ namespace WebApi.Services
                 else
                 {
 
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"{apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = true;
@@ -226,7 +226,7 @@ namespace WebApi.Services
             {
                 isProcessSuccess = false;
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -268,7 +268,7 @@ namespace WebApi.Services
                     );
                 if (apiResponse == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this error - {apiResponse}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -276,7 +276,7 @@ namespace WebApi.Services
                 }
                 else if (apiResponse != null && !apiResponse.Succeeded)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this message - {apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -285,7 +285,7 @@ namespace WebApi.Services
                 else
                 {
 
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"{apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = true;
@@ -296,7 +296,7 @@ namespace WebApi.Services
             {
                 isProcessSuccess = false;
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -326,7 +326,7 @@ namespace WebApi.Services
                     );
                 if (apiResponse == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this error - {apiResponse}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -334,7 +334,7 @@ namespace WebApi.Services
                 }
                 else if (apiResponse != null && !apiResponse.Succeeded)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = $"Service Return this message - {apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = false;
@@ -343,7 +343,7 @@ namespace WebApi.Services
                 else
                 {
 
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"{apiResponse.Message}";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                     isProcessSuccess = true;
@@ -354,7 +354,7 @@ namespace WebApi.Services
             {
                 isProcessSuccess = false;
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -428,21 +428,21 @@ namespace WebApi.Services
                             // describes only the last item processed.
                             if (updateInAssessmentRepoResponse == null)
                             {
-                                messageClass.StatusId = -1;
+                                messageClass.StatusId = ResponseMessage.Failure;
                                 messageClass.StatusMessage = $"Service Return this error - {updateInAssessmentRepoResponse}";
                                 Log.Information(JsonConvert.SerializeObject(messageClass));
 
                             }
                             else if (updateInAssessmentRepoResponse != null && !updateInAssessmentRepoResponse.Succeeded)
                             {
-                                messageClass.StatusId = -1;
+                                messageClass.StatusId = ResponseMessage.Failure;
                                 messageClass.StatusMessage = $"Service Return this message - {updateInAssessmentRepoResponse.Message}";
                                 Log.Information(JsonConvert.SerializeObject(messageClass));
 
                             }
                             else
                             {
-                                messageClass.StatusId = 1;
+                                messageClass.StatusId = ResponseMessage.Success;
                                 messageClass.StatusMessage = updateInAssessmentRepoResponse.Message;
                                 Log.Information(JsonConvert.SerializeObject(messageClass));
 
@@ -460,7 +460,7 @@ namespace WebApi.Services
                     }
                     else
                     {
-                        messageClass.StatusId = 1;
+                        messageClass.StatusId = ResponseMessage.Success;
                         messageClass.StatusMessage = $"No Valid Assessment No. Found in the Available Record To Process UnSpecify Agency Payment In Assessment Repository Database - {DateTime.Now} ";
                         Log.Information(JsonConvert.SerializeObject(messageClass));
                     }
@@ -470,7 +470,7 @@ namespace WebApi.Services
                 }
                 else
                 {
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"No Record Found To Process UnSpecify Agency Payment In Assessment Repository Database. - {DateTime.Now} ";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                 }
@@ -480,7 +480,7 @@ namespace WebApi.Services
             catch (Exception err)
             {
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -569,21 +569,21 @@ namespace WebApi.Services
                                     "");
                                 if (updateInAssessmentRepoResponse == null)
                                 {
-                                    messageClass.StatusId = -1;
+                                    messageClass.StatusId = ResponseMessage.Failure;
                                     messageClass.StatusMessage = $"Service Return this error - {updateInAssessmentRepoResponse}";
                                     Log.Information(JsonConvert.SerializeObject(messageClass));
 
                                 }
                                 else if (updateInAssessmentRepoResponse != null && !updateInAssessmentRepoResponse.Succeeded)
                                 {
-                                    messageClass.StatusId = -1;
+                                    messageClass.StatusId = ResponseMessage.Failure;
                                     messageClass.StatusMessage = $"Service Return this message - {updateInAssessmentRepoResponse.Message}";
                                     Log.Information(JsonConvert.SerializeObject(messageClass));
 
                                 }
                                 else
                                 {
-                                    messageClass.StatusId = 1;
+                                    messageClass.StatusId = ResponseMessage.Success;
                                     messageClass.StatusMessage = updateInAssessmentRepoResponse.Message;
                                     Log.Information(JsonConvert.SerializeObject(messageClass));
 
@@ -607,13 +607,13 @@ namespace WebApi.Services
                                         var saveChanges = await _context.SaveChangeAsync();
                                         if (saveChanges > 0)
                                         {
-                                            messageClass.StatusId = 1;
+                                            messageClass.StatusId = ResponseMessage.Success;
                                             messageClass.StatusMessage = $"Record updated in collections table successfully For Payment Code { searchPaymentRecords.AssessmentNo } for Payment Ref. No - { searchPaymentRecords.PaymentRefNumber}";
                                             Log.Information(JsonConvert.SerializeObject(messageClass));
                                         }
                                         else
                                         {
-                                            messageClass.StatusId = -1;
+                                            messageClass.StatusId = ResponseMessage.Failure;
                                             messageClass.StatusMessage = $"Unable to updated record in collections table successfully For Payment Code { item.AssessmentNo } for Payment Ref. No - { item.PaymentRefNumber}";
                                             Log.Information(JsonConvert.SerializeObject(messageClass));
                                         }
@@ -621,7 +621,7 @@ namespace WebApi.Services
                                     }
                                     else
                                     {
-                                        messageClass.StatusId = -1;
+                                        messageClass.StatusId = ResponseMessage.Failure;
                                         messageClass.StatusMessage = $"Payment Ref. No Not Found { item.PaymentRefNumber } Unable to updated record in collections table successfully For Payment Code { item.AssessmentNo}";
                                         Log.Information(JsonConvert.SerializeObject(messageClass));
 
@@ -638,7 +638,7 @@ namespace WebApi.Services
                     }
                     else
                     {
-                        messageClass.StatusId = 1;
+                        messageClass.StatusId = ResponseMessage.Success;
                         messageClass.StatusMessage = $"No Valid Assessment No. Found in the Available Record To Process Specify Agency Payment In Assessment Repository Database - {DateTime.Now} ";
                         Log.Information(JsonConvert.SerializeObject(messageClass));
                     }
@@ -648,7 +648,7 @@ namespace WebApi.Services
                 }
                 else
                 {
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"No Record Found To Process Specify Agency Payment In Assessment Repository Database. - {DateTime.Now} ";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                 }
@@ -658,7 +658,7 @@ namespace WebApi.Services
             catch (Exception err)
             {
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = $"{errors} as at {DateTime.UtcNow}";
                 Log.Fatal(JsonConvert.SerializeObject(messageClass));
                 return messageClass;
@@ -733,13 +733,13 @@ namespace WebApi.Services
                                         "");
                                     if (updateInPlatformOwner == null)
                                     {
-                                        messageClass.StatusId = -1;
+                                        messageClass.StatusId = ResponseMessage.Failure;
                                         messageClass.StatusMessage = $"Service return this error - {updateInPlatformOwner}";
                                         Log.Information(JsonConvert.SerializeObject(messageClass));
                                     }
                                     else if (updateInPlatformOwner != null && !updateInPlatformOwner.Succeeded)
                                     {
-                                        messageClass.StatusId = -1;
+                                        messageClass.StatusId = ResponseMessage.Failure;
                                         messageClass.StatusMessage = $"Service return this message - {updateInPlatformOwner.Message}";
                                         Log.Information(JsonConvert.SerializeObject(messageClass));
                                     }
@@ -758,14 +758,14 @@ namespace WebApi.Services
 
                                 default:
                                     messageClass.StatusMessage = $"Unknown platform code - {platform}";
-                                    messageClass.StatusId = -1;
+                                    messageClass.StatusId = ResponseMessage.Failure;
                                     break;
                             }
                         }
                         else
                         {
                             messageClass.StatusMessage = $"Invalid platform code - {item.PlatformCode}";
-                            messageClass.StatusId = -1;
+                            messageClass.StatusId = ResponseMessage.Failure;
                         }
 
                     }
@@ -774,7 +774,7 @@ namespace WebApi.Services
                 }
                 else
                 {
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = $"No Valid Payment Ref. No. Found in the Available Record To Process Payment In Collection Database - {DateTime.Now} ";
                     Log.Information(JsonConvert.SerializeObject(messageClass));
                 }
@@ -787,7 +787,7 @@ namespace WebApi.Services
                 // Unlike the other jobs, this catch does not log. The error text is only returned
                 // to the caller.
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = errors;
 
             }
@@ -808,7 +808,7 @@ namespace WebApi.Services
                     .Where(x => x.PaymentRefNumber == paymentRefNumber).FirstOrDefaultAsync().ConfigureAwait(false);
                 if (searchPaymentRecordsForUpdate == null)
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = "Payment Reference No. Not Found For :- " + paymentRefNumber;
                     return messageClass;
                 }
@@ -818,12 +818,12 @@ namespace WebApi.Services
                 int saveChanges = await _context.SaveChangeAsync();
                 if (saveChanges > 0)
                 {
-                    messageClass.StatusId = 1;
+                    messageClass.StatusId = ResponseMessage.Success;
                     messageClass.StatusMessage = "Record updated successfully in collection database For :- " + paymentRefNumber;
                 }
                 else
                 {
-                    messageClass.StatusId = -1;
+                    messageClass.StatusId = ResponseMessage.Failure;
                     messageClass.StatusMessage = "Unable to update record in collections table successfully For :- " + paymentRefNumber;
                 }
             }
@@ -832,7 +832,7 @@ namespace WebApi.Services
                 // Exceptions are turned into a -1 status here, so the calling loop keeps going
                 // with the next payment.
                 var errors = err.Output();
-                messageClass.StatusId = -1;
+                messageClass.StatusId = ResponseMessage.Failure;
                 messageClass.StatusMessage = errors;
                 return messageClass;
             }
@@ -850,7 +850,7 @@ namespace WebApi.Services
             var saveChanges = await _context.SaveChangeAsync();
             return new MessageClass
             {
-                StatusId = saveChanges > 0 ? 1 : -1,
+                StatusId = saveChanges > 0 ? ResponseMessage.Success : ResponseMessage.Failure,
                 StatusMessage = (saveChanges > 0 ? "Record updated in collections table successfully" : "Unable to update record in collections table") + $" for Payment Ref. No - {paymentRecord.PaymentRefNumber}"
             };
         }
@@ -865,11 +865,11 @@ namespace WebApi.Services
             try
             {
                 _dapper.Execute<int>("DELETE FROM Logs.PaymentCollectionsService WHERE TimeStamp <= @TimeStamp", parameters, CommandType.Text, _appSettings.DMPSLOGEVENTSConnection);
-                return new MessageClass { StatusId = 1, StatusMessage = "Record deleted successfully" };
+                return new MessageClass { StatusId = ResponseMessage.Success, StatusMessage = "Record deleted successfully" };
             }
             catch (Exception e)
             {
-                return new MessageClass { StatusId = -1, StatusMessage = e.Output() };
+                return new MessageClass { StatusId = ResponseMessage.Failure, StatusMessage = e.Output() };
             }
         }
     }
