@@ -117,8 +117,7 @@ namespace Infrastructure.Persistence.Repositories
             }
             // SingleAsync throws if more than one active row shares the code. The validity check
             // above only rules out the case of no matching row.
-            Merchant merchant = await _context.Merchant.SingleAsync(x => (x.MerchantCode == merchantCode) && (x.IsActive));
-            return merchant;
+            return await _context.Merchant.SingleAsync(x => (x.MerchantCode == merchantCode) && (x.IsActive));
         }
 
         public bool IsMerchantValid(string merchantCode) =>
@@ -139,9 +138,7 @@ namespace Infrastructure.Persistence.Repositories
             var reports = _context.CollectionReportNormal
                                    .Where(x => paymentRefs.Contains(x.PaymentReferenceNo));
 
-            var result = await ToCollectionReportDataOutputDto(reports);
-
-            return result;
+            return await ToCollectionReportDataOutputDto(reports);
         }
 
         /// <summary>
@@ -173,7 +170,7 @@ namespace Infrastructure.Persistence.Repositories
             // The join runs in memory against the IQueryable, so reports is enumerated a second
             // time. Any receipt number that appears on more than one row produces one output row
             // per matching pair. For example, two rows sharing a ReceiptNo give four results.
-            var result = collectionReports
+            return collectionReports
                                     .Join(reports,
                                           outter => outter.ReceiptNo,
                                           inner => inner.ReceiptNo,
@@ -195,8 +192,6 @@ namespace Infrastructure.Persistence.Repositories
                                        ItemCode = x.outter.ItemCode,
                                        categories = ToCollectionReportCategoryDto(x.outter.CollectionReportNormalSplit)
                                    }).ToList();
-
-            return result;
         }
 
         /// <summary>
@@ -377,7 +372,7 @@ namespace Infrastructure.Persistence.Repositories
             }
 
 
-            var data1 = await _context.CollectionAgencys
+            var agencies = await _context.CollectionAgencys
                                       .Where(x => x.MerchantCode == request.MerchantCode
                                                   && x.isInternal == false)
                                       .ToListAsync(cancellationToken)
@@ -385,7 +380,7 @@ namespace Infrastructure.Persistence.Repositories
 
             // An empty match is reported as Succeeded false with an empty list, never a null Data.
             // The same applies in the BillPurpose branch.
-            if (!data1.Any())
+            if (!agencies.Any())
             {
 
                 response.Succeeded = false;
@@ -397,7 +392,7 @@ namespace Infrastructure.Persistence.Repositories
             }
 
 
-            data = _mapper.Map<List<CollectionAgencyDto>>(data1);
+            data = _mapper.Map<List<CollectionAgencyDto>>(agencies);
             response.Succeeded = true;
             response.Message = "Transaction Successful for Merchant Code : " + request.MerchantCode;
             response.Data = data;

@@ -78,8 +78,7 @@ namespace Infrastructure.Persistence.Repositories
                         // Each matched record is saved on its own, so records flagged before a
                         // later failure stay flagged. SaveChangeAsync gets a fresh token, not the
                         // caller's, so cancellation never stops this write.
-                        int saveChanges = await _context.SaveChangeAsync(new CancellationToken()) > 0 ? 1 : 0;
-                        if (saveChanges > 0)
+                        if (await _context.SaveChangeAsync(new CancellationToken()) > 0)
                         {
                             resp.Succeeded = true;
                             resp.Message = "Record updated successfully.";
@@ -175,8 +174,7 @@ namespace Infrastructure.Persistence.Repositories
                             existRecord.IsDownloadedToPDMS = true;
                             // Saved once per line with a fresh token, so a failure partway leaves
                             // earlier lines of the same reference committed.
-                            int saveChanges = await _context.SaveChangeAsync(new CancellationToken()) > 0 ? 1 : 0;
-                            if (saveChanges > 0)
+                            if (await _context.SaveChangeAsync(new CancellationToken()) > 0)
                             {
                                 resp.Succeeded = true;
                                 resp.Message = "Record updated successfully.";
@@ -247,7 +245,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!splittedCollectionReportsList.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Splitted Payment Reference No. - {request.PaymentRefNumber} - Not Found.";
                     return response;
                 }
@@ -259,7 +257,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (collectionReportObj.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Request previously received for Splitted Payment Reference No. {request.PaymentRefNumber}.";
                     return response;
                 }
@@ -274,7 +272,7 @@ namespace Infrastructure.Persistence.Repositories
 
                 if (!collectionReportObj.Any())
                 {
-                    response.StatusId = -1;
+                    response.StatusId = ResponseMessage.Failure;
                     response.StatusMessage = $"Parent Payment Reference No. - {splittedCollectionReportfirst.ParentPaymentRefNumber} - Not Found.";
                     return response;
                 }
@@ -337,7 +335,7 @@ namespace Infrastructure.Persistence.Repositories
                         NormalisedDate = splittedCollectionReportfirst.NormalisedDate,
                         UserId = null,
                         PlatformCode = splittedCollectionReportfirst.PlatformCode,
-                        Balance = Convert.ToDecimal(splittedCollectionReportfirst.Amount),
+                        Balance = splittedCollectionReportfirst.Amount,
                         StateCode = null,
                         IsPaymentPeriodSplitted = false,
                         IsPushedToPlatformOwner = false,
@@ -358,13 +356,13 @@ namespace Infrastructure.Persistence.Repositories
                         await _context.SaveChangeAsync(cancellationToken);
                         return new MessageClass
                         {
-                            StatusId = 1,
+                            StatusId = ResponseMessage.Success,
                             StatusMessage = $"Record process successfully For :- {request.PaymentRefNumber}"
                         };
                     }
                     return new MessageClass
                     {
-                        StatusId = -1,
+                        StatusId = ResponseMessage.Failure,
                         StatusMessage = $"Unable to process record successfully For :- {request.PaymentRefNumber}"
                     };
                 }
@@ -372,7 +370,7 @@ namespace Infrastructure.Persistence.Repositories
                 // out for a non-empty list.
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = $"Payment Balance can't be less than zero For Payment Ref. No. :- {request.PaymentRefNumber}"
                 };
                 
@@ -384,7 +382,7 @@ namespace Infrastructure.Persistence.Repositories
                 message = ex.Output();
                 return new MessageClass
                 {
-                    StatusId = -1,
+                    StatusId = ResponseMessage.Failure,
                     StatusMessage = message
                 };
             }

@@ -60,8 +60,7 @@ namespace Infrastructure.Persistence.Repositories
                     TransactionId = Guid.NewGuid()
                 };
 
-                var result = new Response<string>();
-                result = await _genericHttpClientHandlerService.PostAsync<PaymentNormalizationRequest, Response<string>>(_appSettings.PaymentNormalizationBaseUrl + AppConstants.PostPaymentInPaymentNormalizationMethod, newEntry, "", null);
+                var result = await _genericHttpClientHandlerService.PostAsync<PaymentNormalizationRequest, Response<string>>(_appSettings.PaymentNormalizationBaseUrl + AppConstants.PostPaymentInPaymentNormalizationMethod, newEntry, "", null);
 
                 if (result == null)
                 {
@@ -199,11 +198,11 @@ namespace Infrastructure.Persistence.Repositories
                     {
                         // Drops the last two characters of the platform code, so "DRATETRA" becomes
                         // "EVLET". Codes of two characters or fewer give an empty string.
-                        var platFormCodeReversed = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
+                        var shortPlatformCode = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
                         // Format is bank code|reversed merchant + shortened
                         // platform|dd-MM-yyyy|receipt digits|ddMMyyyyhhmmss. For example, bank 011
                         // on 05-03-2024 gives "011|21CBAEVLET|05-03-2024|<digits>|05032024...".
-                        formedPaymentRef = $"{collectionDetails.BankCode}|{merchantReversed}{platFormCodeReversed}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
+                        formedPaymentRef = $"{collectionDetails.BankCode}|{merchantReversed}{shortPlatformCode}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
                     }
                     else
                     {
@@ -212,13 +211,13 @@ namespace Infrastructure.Persistence.Repositories
 
                     // The match is exact, so a reference that differs only by spaces or letter
                     // case passes this check.
-                    var doesPaymentRefExist = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
-                    if (doesPaymentRefExist != null)
+                    var existingPaymentRef = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
+                    if (existingPaymentRef != null)
                     {
                         return new MessageClass()
                         {
                             StatusId = ResponseMessage.Failure,
-                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + doesPaymentRefExist,
+                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + existingPaymentRef,
                         };
                     }
 
@@ -228,7 +227,7 @@ namespace Infrastructure.Persistence.Repositories
                     payerId = string.IsNullOrEmpty(collectionDetails.PayerUtin) ? null : collectionDetails.PayerUtin;
                     // The sender's receipt number wins. Otherwise the configured prefix is
                     // followed by the generated number.
-                    receiptNo = string.IsNullOrEmpty(collectionDetails.ReceiptNo) ? _appSettings.ReceiptPrefixValue + String.Join("", new[] { newReceiptNo }) : collectionDetails.ReceiptNo;
+                    receiptNo = string.IsNullOrEmpty(collectionDetails.ReceiptNo) ? _appSettings.ReceiptPrefixValue + newReceiptNo : collectionDetails.ReceiptNo;
 
                     // Optional text fields that are blank are stored as null. Value status
                     // defaults to "00"/"CLEARED", currency to "NGN", and value and receipt dates
@@ -482,9 +481,9 @@ namespace Infrastructure.Persistence.Repositories
                         // A null PlatFormName throws here, and the caller receives a Failure
                         // message. A name of two characters or fewer leaves nothing in the
                         // reference.
-                        var platFormCodeReversed = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
+                        var shortPlatformCode = new String(platFormCode.Reverse().Skip(2).Reverse().ToArray());
 
-                        formedPaymentRef = $"{sentData.BankCode}|{merchantReversed}{platFormCodeReversed}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
+                        formedPaymentRef = $"{sentData.BankCode}|{merchantReversed}{shortPlatformCode}|{strPaymentDate}|{actualReceiptPart}|{strFullDate}";
                     }
                     else
                     {
@@ -493,13 +492,13 @@ namespace Infrastructure.Persistence.Repositories
 
                     // Exact-match duplicate check. A reference already in the ledger rejects the
                     // whole entry.
-                    var doesPaymentRefExist = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
-                    if (doesPaymentRefExist != null)
+                    var existingPaymentRef = (_context.CollectionReports.FirstOrDefault(x => x.PaymentRefNumber == formedPaymentRef))?.PaymentRefNumber;
+                    if (existingPaymentRef != null)
                     {
                         return new MessageClass()
                         {
                             StatusId = ResponseMessage.Failure,
-                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + doesPaymentRefExist,
+                            StatusMessage = "Duplicated Payment Ref. No. Detected. : " + existingPaymentRef,
                         };
                     }
 
@@ -507,7 +506,7 @@ namespace Infrastructure.Persistence.Repositories
                     payerId = string.IsNullOrEmpty(sentData.PayerUtin) ? null : sentData.PayerUtin;
                     // The receipt number is always generated here. This command carries no receipt
                     // number of its own.
-                    receiptNo = _appSettings.ReceiptPrefixValue + String.Join("", new[] { newReceiptNo });
+                    receiptNo = _appSettings.ReceiptPrefixValue + newReceiptNo;
 
                     // PayerUtin and the normalisation fields are left null, so these entries are
                     // never forwarded for normalisation. Balance starts at the proposed amount.
